@@ -1,0 +1,193 @@
+using System;
+using System.Collections.Generic;
+using Microsoft.Xna.Framework.Input;
+
+/// <summary>
+/// Save hotkey for the editor. Shift saves to a new numbered copy named "name__N"; a plain press
+/// overwrites the current file.
+/// </summary>
+public class EasySaverEditor
+{
+    protected Keys selectKey;
+    protected LowGame editor;
+
+    protected string iterationMark = "__";
+
+    public int iteration = 1;
+
+    public EasySaverEditor(LowGame newEditor, Keys newKey)
+    {
+        editor = newEditor;
+        selectKey = newKey;
+    }
+
+    public bool Update()
+    {
+        bool ret = false;
+
+        // Returns true on any press, even when no file is set and nothing was saved.
+        if (editor.NewKeyPressed(selectKey) == true)
+        {
+
+            if (editor.currentFileSet == true)
+            {
+
+
+                if (Microsoft.Xna.Framework.Input.Keyboard.GetState().IsKeyDown(Keys.LeftShift) == true ||
+                    Microsoft.Xna.Framework.Input.Keyboard.GetState().IsKeyDown(Keys.RightShift) == true)
+                {
+                    string ext = System.IO.Path.GetExtension(editor.currentFileName.Text);
+                    string fileName =  System.IO.Path.GetFileName(editor.currentFileName.Text);
+                    string fileNameOnly = System.IO.Path.GetFileNameWithoutExtension(editor.currentFileName.Text);
+                    string totalStr = System.IO.Path.GetFullPath(editor.currentFileName.Text);
+                    // Replace removes every match of the file name in the full path, so a folder
+                    // with the same name is changed too.
+                    string startStr = totalStr.Replace(fileName, "");
+
+                    // Strips the old "__N" suffix before adding the next one. At iteration 1 the
+                    // name is taken as having no suffix.
+                    if (iteration > 1)
+                    {
+                        int instance = fileNameOnly.IndexOf(iterationMark);
+                        int fileLength = fileNameOnly.Length;
+                        if (instance > -1)
+                        {
+                            fileNameOnly = fileNameOnly.Remove(instance, fileLength - instance);
+                        }
+
+                    }
+
+                    // Example: "level__3" at iteration 3 becomes "level__4".
+                    iteration++;
+                    fileNameOnly = fileNameOnly + iterationMark + iteration.ToString();
+
+                    string fullName = startStr + fileNameOnly + ext;
+
+                    editor.SaveSceneOnly(fullName);
+                }
+                else
+                {
+                    editor.SaveSceneOnly(editor.currentFileName.Text);
+                }
+            }
+
+            return (true);
+        }
+
+        return ret;
+    }
+
+    /// <summary>
+    /// Syncs the counter to a loaded file name. Example: "level__7" sets iteration to 7. No mark,
+    /// or a value of 0 or below, leaves it at 1. A suffix that is not a number throws.
+    /// </summary>
+    public void UpdateIteration(string pathName)
+    {
+        string fileNameOnly = System.IO.Path.GetFileNameWithoutExtension(pathName);
+
+        iteration = 1;
+
+        int instance = fileNameOnly.IndexOf(iterationMark);
+        if (instance > -1)
+        {
+            string resultIt = fileNameOnly.Substring(instance);
+            resultIt = resultIt.Remove(0, iterationMark.Length);
+            int totIt = Convert.ToInt32(resultIt);
+            if (totIt > 0)
+            {
+                iteration = totIt;
+            }
+        }
+
+    }
+}
+
+
+/// <summary>
+/// Same numbering as the editor saver, but it only works out the new path into saveStr and leaves
+/// saving to the caller.
+/// </summary>
+public class EasySaver
+{
+    protected Keys selectKey;
+    protected LowGame editor;
+
+    protected string iterationMark = "__";
+
+    public int iteration = 1;
+
+    public EasySaver(LowGame newEditor, Keys newKey)
+    {
+        editor = newEditor;
+        selectKey = newKey;
+    }
+
+    public bool Update(bool currentFileSet, ref string saveStr)
+    {
+        bool ret = false;
+
+        if (editor.NewKeyPressed(selectKey) == true)
+        {
+
+            // Without shift, saveStr is left unchanged and the caller saves to the current name.
+            if (currentFileSet == true)
+            {
+
+
+                if (Microsoft.Xna.Framework.Input.Keyboard.GetState().IsKeyDown(Keys.LeftShift) == true ||
+                    Microsoft.Xna.Framework.Input.Keyboard.GetState().IsKeyDown(Keys.RightShift) == true)
+                {
+                    string ext = System.IO.Path.GetExtension(saveStr);
+                    string fileName = System.IO.Path.GetFileName(saveStr);
+                    string fileNameOnly = System.IO.Path.GetFileNameWithoutExtension(saveStr);
+                    string totalStr = System.IO.Path.GetFullPath(saveStr);
+                    string startStr = totalStr.Replace(fileName, "");
+
+                    if (iteration > 1)
+                    {
+                        int instance = fileNameOnly.IndexOf(iterationMark);
+                        int fileLength = fileNameOnly.Length;
+                        if (instance > -1)
+                        {
+                            fileNameOnly = fileNameOnly.Remove(instance, fileLength - instance);
+                        }
+
+                    }
+
+                    iteration++;
+                    fileNameOnly = fileNameOnly + iterationMark + iteration.ToString();
+
+                    string fullName = startStr + fileNameOnly + ext;
+
+                    saveStr = fullName;
+                }
+            }
+
+            return (true);
+        }
+
+        return ret;
+    }
+
+    /// <summary>
+    /// Same parsing as the editor version; a suffix that is not a number throws a FormatException.
+    /// </summary>
+    public void UpdateIteration(string pathName)
+    {
+        string fileNameOnly = System.IO.Path.GetFileNameWithoutExtension(pathName);
+
+        iteration = 1;
+
+        int instance = fileNameOnly.IndexOf(iterationMark);
+        if (instance > -1)
+        {
+            string resultIt = fileNameOnly.Substring(instance);
+            resultIt = resultIt.Remove(0, iterationMark.Length);
+            int totIt = Convert.ToInt32(resultIt);
+            if (totIt > 0)
+            {
+                iteration = totIt;
+            }
+        }
+    }
+}

@@ -1,0 +1,85 @@
+using Microsoft.Xna.Framework;
+using EHelp;
+using DrawNodeLib;
+
+
+namespace ClockClasses
+{
+    /// <summary>
+    /// Tracks one joint on another object and reports how far it moved each frame, so an attached
+    /// object can follow it.
+    /// </summary>
+    public class AttachInfo
+    {
+        private int attachJointId = -1;
+        private Vector2 oldAttachPos = Vector2.Zero;
+        public GameObj attachObj = null;
+
+        public bool UseAttachPos()
+        {
+            if ( attachObj != null && !attachObj.AttachOverride )
+            {
+                return true;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// The position baseline is reset only when the joint or object changes, so re-sending the
+        /// same pair does not cause a jump.
+        /// </summary>
+        public void NewAttachJointId( int newJointId, GameObj newObj )
+        {
+            bool newAttachObj = false;
+
+            if ( newObj != attachObj )
+            {
+                attachObj = newObj;
+
+                newAttachObj = true;
+            }
+
+            if ( newJointId != attachJointId || newAttachObj )
+            {
+                attachJointId = newJointId;
+
+                if ( attachJointId == -1 || attachObj == null )
+                {
+                    oldAttachPos = Vector2.Zero;
+                }
+                else
+                {
+                    if ( attachObj != null )
+                    {
+                        oldAttachPos = ( (AnimNode)attachObj.GetJoint( attachJointId ) ).DrawPos;
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Returns the joint movement since the last call and then rebases. If the object has been
+        /// deleted, the attachment is dropped and zero is returned.
+        /// </summary>
+        public Vector2 Update( FrameTime frameTime )
+        {
+            if ( attachJointId > -1 && attachObj != null )
+            {
+                if ( attachObj.Deleted )
+                {
+                    attachJointId = -1;
+                    attachObj = null;
+                    return Vector2.Zero;
+                }
+
+                Vector2 retPos = ( (AnimNode)attachObj.GetJoint( attachJointId ) ).DrawPos - oldAttachPos;
+
+                oldAttachPos = ( (AnimNode)attachObj.GetJoint( attachJointId ) ).DrawPos;
+
+                return retPos;
+            }
+
+            return Vector2.Zero;
+        }
+    }
+}

@@ -1,0 +1,111 @@
+using System.IO;
+using EHelp;
+using DrawNodeLib;
+
+namespace ClockClasses
+{
+    public class GamePlayTime
+    {
+        public int hours;
+        public int minutes;
+        public int seconds;
+
+        /// <summary>
+        /// Only hours, minutes and seconds are written out, so a partial second is lost on save and
+        /// reload.
+        /// </summary>
+        int milliseconds;     // Purely internal, never saved
+
+        public GamePlayTime()
+        {
+
+        }
+
+        public void Reset()
+        {
+            hours = 0;
+            minutes = 0;
+            seconds = 0;
+            milliseconds = 0;
+        }
+
+        /// <summary>
+        /// Leftover milliseconds past 1000 are dropped, and at most one second is added per call,
+        /// so large steps undercount.
+        /// </summary>
+        public void AddStep( int newStep )
+        {
+            milliseconds += newStep;
+
+            if ( milliseconds >= 1000 )
+            {
+                milliseconds = 0;
+
+                AddSecond();
+            }
+        }
+
+        void AddSecond()
+        {
+            ++seconds;
+
+            if ( seconds == 60 )
+            {
+                seconds = 0;
+
+                ++minutes;
+
+                if ( minutes == 60 )
+                {
+                    minutes = 0;
+
+                    ++hours;
+                }
+            }
+        }
+
+        //----------------------------------
+        //-------     SAVING DATA          --------------
+        //----------------------------------
+        public void Save( FileStream fs, string saveTitle )
+        {
+            AnimNode.AddTextLine( fs, saveTitle );
+
+            AnimNode.AddTextLine( fs, hours.ToString() );
+            AnimNode.AddTextLine( fs, minutes.ToString() );
+            AnimNode.AddTextLine( fs, seconds.ToString() );
+        }
+        /// <summary>
+        /// Must read in the same order Save writes: a title line, then hours, minutes and seconds.
+        /// </summary>
+        public void Load( BinaryReader sr )
+        {
+            AnimNode.ReadString( sr );     // Don't need this data
+
+            hours = AnimNode.ReadIntInternational( sr );
+            minutes = AnimNode.ReadIntInternational( sr );
+            seconds = AnimNode.ReadIntInternational( sr );
+        }
+
+        public string GetDebugString()
+        {
+            return ( "hours: " + hours + "minutes: " + minutes + "seconds: " + seconds + "ms: " + milliseconds );
+        }
+
+        public string GetDisplayStringHours()
+        {
+            return ( hours + " : " + minutes + " :: " + seconds );
+        }
+
+        public string GetDisplayStringSeconds()
+        {
+            if ( hours > 0 )
+            {
+                return ( GetDisplayStringHours() );
+            }
+
+            return ( minutes + " :: " + seconds );
+        }
+
+    }
+}

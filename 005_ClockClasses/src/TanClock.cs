@@ -1,0 +1,19 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Storage;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Storage;
+using EditorHelp;
+
+/// <summary>
+/// Hand clock using the tan clock artwork, with default settings otherwise.
+/// </summary>
+[LevEditClass]
+public class TanClock : HandClock
+{
+    public override void Initialize(Level newLevel, Vector2 startPos, string objName)
+    {
+        base.Initialize(newLevel, startPos, objName);
+        drawNodeName = "clocks\\tanclock";
+    }
+}
