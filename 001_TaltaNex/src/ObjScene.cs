@@ -7,9 +7,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Input;
 using Xna = Microsoft.Xna.Framework;
 
-using FileLib;
-using MIVENOREffect;
-using MIVENORSkelMove;
 using TaltaNex;
 
 public class ObjScene : Scene
@@ -862,10 +859,10 @@ public class ObjScene : Scene
             LoadHeader(sr, ref loadFileVersion, ref tempInt, ref editor.camInfo, this, true);
             editor.EasySaverIteration = tempInt;
 
-            PointCallback = editor.GetToolCallback(LowGame.TOOL_BOX.PointBox);
-            settingsCallback = editor.GetToolCallback(LowGame.TOOL_BOX.Setting);
-            eventsCallback = editor.GetToolCallback(LowGame.TOOL_BOX.Events);
-            otherDataCallback = editor.GetToolCallback(LowGame.TOOL_BOX.OtherData);
+            PointCallback = editor.GetToolCallback(LowGame.TOOL_BOX.JOINT);
+            settingsCallback = editor.GetToolCallback(LowGame.TOOL_BOX.QUAD);
+            eventsCallback = editor.GetToolCallback(LowGame.TOOL_BOX.COLL);
+            otherDataCallback = editor.GetToolCallback(LowGame.TOOL_BOX.TEXT);
         }
         else
         {

@@ -83,7 +83,7 @@ public class BEffect
             else
             {
                 // Without a content manager, a blank 256x256 texture is created.
-                texture = new Texture2D(graphics.GraphicsDevice, 256, 256, 1, TextureUsage.None, SurfaceFormat.Color);
+                texture = new Texture2D(graphics.GraphicsDevice, 256, 256, false, SurfaceFormat.Color);
             }
         }        
     }
@@ -96,10 +96,10 @@ public class BEffect
         if (basicEffectVertexDeclaration == null)
         {
             // The declaration is created once and shared by all instances.
-            basicEffectVertexDeclaration = new VertexDeclaration(graphics.GraphicsDevice, VertexPositionColorTexture.VertexElements);
+            basicEffectVertexDeclaration = VertexPositionColorTexture.VertexDeclaration;
         }
 
-        basicEffect = new BasicEffect(graphics.GraphicsDevice, null);
+        basicEffect = new BasicEffect(graphics.GraphicsDevice);
         basicEffect.Alpha = this.alpha;
         basicEffect.DiffuseColor = new Vector3(1, 1, 1);
         basicEffect.Texture = texture;
@@ -129,7 +129,7 @@ public class BEffect
         if (vertexBuffer == null)
         {
             // Initialize static vertex buffer
-            vertexBuffer = new VertexBuffer(graphics.GraphicsDevice, VertexPositionColorTexture.SizeInBytes * BEffect.cubeVertices.Length, BufferUsage.None);
+            vertexBuffer = new VertexBuffer(graphics.GraphicsDevice, VertexPositionColorTexture.VertexDeclaration, BEffect.cubeVertices.Length, BufferUsage.None);
         }
         // Set orientation data to fire off set of vertexes onto the 3D GPU space
         SetVerts(Vector2.Zero, 1);
@@ -245,9 +245,9 @@ public class BEffect
     /// </summary>
     public static void ResetGraphics(GraphicsDeviceManager graphics)
     {
-        graphics.GraphicsDevice.RenderState.CullMode = CullMode.None;
+        graphics.GraphicsDevice.RasterizerState = RasterizerState.CullNone;
+        graphics.GraphicsDevice.BlendState = Quad.GetBlendState(Quad.staticBlendMode);
 
-        graphics.GraphicsDevice.VertexDeclaration = BEffect.basicEffectVertexDeclaration;
     }
 
     public void Draw(GraphicsDeviceManager graphics, Vector2 camPos, float camZoom)
@@ -255,16 +255,15 @@ public class BEffect
         ResetGraphics(graphics);
 
         // The buffer is detached while SetVerts rewrites it, then bound again below for drawing.
-        graphics.GraphicsDevice.Vertices[0].SetSource(null, 0, 0);
+        graphics.GraphicsDevice.SetVertexBuffer(null);
 
         // move rectangle position relative to the camera
         SetVerts(camPos, camZoom);
 
         // apply 3D image
 
-        graphics.GraphicsDevice.Vertices[0].SetSource(vertexBuffer, 0, VertexPositionColorTexture.SizeInBytes);
+        graphics.GraphicsDevice.SetVertexBuffer(vertexBuffer);
 
-        basicEffect.Begin();
 
         // Set before each pass begins, so every draw uses this instance's current alpha and
         // colour.
@@ -273,11 +272,9 @@ public class BEffect
 
         foreach (EffectPass pass in basicEffect.CurrentTechnique.Passes)
         {
-            pass.Begin();
+            pass.Apply();
             // Two primitives in a triangle list consume all six vertices.
             graphics.GraphicsDevice.DrawPrimitives(PrimitiveType.TriangleList, 0, 2);
-            pass.End();
         }
-        basicEffect.End();
     }
 }

@@ -32,7 +32,7 @@ public class DebugDraw
 
 	public void InitEffect (GraphicsDeviceManager graphics, Matrix viewMatrix, Matrix projectionMatrix)
 	{
-		bEffect = new BasicEffect(graphics.GraphicsDevice, null);
+		bEffect = new BasicEffect(graphics.GraphicsDevice);
 		bEffect.DiffuseColor = new Vector3(1, 0, 0);		
 		
 		// view/projection set here
@@ -57,7 +57,7 @@ public class DebugDraw
 		}
 		
 		// set buffer data on vertex buffer.
-		vBuffer = new VertexBuffer(graphics.GraphicsDevice, VertexPositionColorTexture.SizeInBytes * points.Length, BufferUsage.None);
+		vBuffer = new VertexBuffer(graphics.GraphicsDevice, VertexPositionColorTexture.VertexDeclaration, points.Length, BufferUsage.None);
 		vBuffer.SetData(points);
 	}
 
@@ -72,7 +72,7 @@ public class DebugDraw
 		}
 	
    		// create line index buffer
-		lineListBuffer = new IndexBuffer(graphics.GraphicsDevice, sizeof(Int16) * indices.Length, BufferUsage.None, IndexElementSize.SixteenBits);
+		lineListBuffer = new IndexBuffer(graphics.GraphicsDevice, IndexElementSize.SixteenBits, indices.Length, BufferUsage.None);
 		lineListBuffer.SetData(indices);
 	}
 	
@@ -109,33 +109,30 @@ public class DebugDraw
 
             // Unbinds the vertex buffer before SetData, since data cannot be written to a buffer
             // that is bound to the device.
-            graphics.GraphicsDevice.Vertices[0].SetSource(null, 0, 0);
+            graphics.GraphicsDevice.SetVertexBuffer(null);
             vBuffer.SetData(points);
             // One draw per segment; an odd leftover vertex is ignored, e.g. 7 points give 3 draws.
             int maxDraws = (int)(0.5f * currentPoints);
             int dl = 0;
             for (int j = 0; j < maxDraws; j++)
             {
-                bEffect.Begin();
                 // Each segment takes the colour of its first vertex, so dl steps by 2 to stay on
                 // segment starts.
                 bEffect.DiffuseColor = colors[dl];
                 BEffect.ResetGraphics(graphics);
-                graphics.GraphicsDevice.Vertices[0].SetSource(vBuffer, 0, VertexPositionColorTexture.SizeInBytes);
+                graphics.GraphicsDevice.SetVertexBuffer(vBuffer);
 
                 foreach (EffectPass effectPass in bEffect.CurrentTechnique.Passes)
                 {
-                    effectPass.Begin();
+                    effectPass.Apply();
                     graphics.GraphicsDevice.Indices = lineListBuffer;
                     // Draws one line starting at index dl over a window of two vertices, so each
                     // segment needs its own Begin and End with its own colour.
                     graphics.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.LineList,
                                                           0, 0, 2, dl, 1
                                                           );
-                    effectPass.End();
                 }
                 dl += 2;
-                bEffect.End();
             }
         }
 

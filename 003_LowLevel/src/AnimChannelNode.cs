@@ -137,20 +137,20 @@ public class AnimChannelNode
     {
         frameNum = newFrameNum;
 
-        nodeInfo = new JointSpaceInfo(null);
+        nodeInfo = new JointSpaceInfo((Joint)null);
 
-        tangentInX = new JointSpaceInfo(null);
+        tangentInX = new JointSpaceInfo((Joint)null);
         // Tangents start with zero scale so a new node adds no bezier curve until tangents are
         // set.
         tangentInX.scale = Vector2.Zero;
 
-        tangentInY = new JointSpaceInfo(null);
+        tangentInY = new JointSpaceInfo((Joint)null);
         tangentInY.scale = Vector2.Zero;
 
-        tangentOutX = new JointSpaceInfo(null);
+        tangentOutX = new JointSpaceInfo((Joint)null);
         tangentOutX.scale = Vector2.Zero;
 
-        tangentOutY = new JointSpaceInfo(null);
+        tangentOutY = new JointSpaceInfo((Joint)null);
         tangentOutY.scale = Vector2.Zero;
 
         debugId = debugIdSeed;

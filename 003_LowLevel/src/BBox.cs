@@ -28,25 +28,25 @@ public class BBox
     {
         // Only max is used, as half-extents around ofsPos, so min does not affect the drawn
         // outline.
-        ddraw.DrawRectInternal(ofsPos, Math.Abs(max.X), Math.Abs(max.Y), 0.0f, color, (int)DrawLayers.BASIC_GRANULAR);
+        ddraw.DrawRectInternal(ofsPos, Math.Abs(max.X), Math.Abs(max.Y), 0.0f, color, (int)(DebugDrawTypes.SCREENTYPE.POS | DebugDrawTypes.SCREENTYPE.ZOOM));
     }
 
     public void DebugDrawSelected(Vector2 ofsPos, DebugDraw ddraw, Vector3 color)
     {
         // The selection outline is grown by selectedRad on each half-extent, for example max (4,2)
         // draws as (6,4).
-        ddraw.DrawRectInternal(ofsPos, Math.Abs(max.X) + selectedRad, Math.Abs(max.Y) + selectedRad, 0.0f, color, (int)DrawLayers.BASIC_GRANULAR);
+        ddraw.DrawRectInternal(ofsPos, Math.Abs(max.X) + selectedRad, Math.Abs(max.Y) + selectedRad, 0.0f, color, (int)(DebugDrawTypes.SCREENTYPE.POS | DebugDrawTypes.SCREENTYPE.ZOOM));
     }
 
     public void DebugDrawIgnoreCamera(Vector2 ofsPos, DebugDraw ddraw, Vector3 color)
     {
         // The pixel layer is used instead of the granular layer, so the outline ignores the
         // camera.
-        ddraw.DrawRectInternal(ofsPos, Math.Abs(max.X), Math.Abs(max.Y), 0.0f, color, (int)DrawLayers.BASIC_PIXEL);
+        ddraw.DrawRectInternal(ofsPos, Math.Abs(max.X), Math.Abs(max.Y), 0.0f, color, 0);
     }
 
     public void DebugDrawSelectedIgnoreCamera(Vector2 ofsPos, DebugDraw ddraw, Vector3 color)
     {
-        ddraw.DrawRectInternal(ofsPos, Math.Abs(max.X) + selectedRad, Math.Abs(max.Y) + selectedRad, 0.0f, color, (int)DrawLayers.BASIC_PIXEL);
+        ddraw.DrawRectInternal(ofsPos, Math.Abs(max.X) + selectedRad, Math.Abs(max.Y) + selectedRad, 0.0f, color, 0);
     }
 }

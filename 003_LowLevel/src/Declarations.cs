@@ -500,14 +500,14 @@ public class FileMan
 
             // Every slot starts as a 256x256 DXT5 texture; it stays blank unless the big file
             // supplies data.
-            textures[curIndex] = new Texture2D(graphics.GraphicsDevice, 256, 256, 1, TextureUsage.None, SurfaceFormat.Dxt5);
+            textures[curIndex] = new Texture2D(graphics.GraphicsDevice, 256, 256, false, SurfaceFormat.Dxt5);
 
             if (bigFileTextures != null)
             {
                 if (BigFile.LoadWrap(bigFileTextures, partialPathName))
                 {
                     textures[curIndex].SetData<byte>(bigFileTextures.byteArray.array, (int)bigFileTextures.byteArray.arrayIndex,
-                        (int)bigFileTextures.byteArray.arrayCount, SetDataOptions.None);
+                        (int)bigFileTextures.byteArray.arrayCount);
                 }
                 
             }

@@ -72,24 +72,24 @@ public class JointStatics
         //Some Statics are used associated with the thread, mainly recursive stuff, and using tools 
         //over and over again, instead of reusing neccesarry.
         ThreadIndex = newThreadIndex;
-        this.addAnimData_addInfo = new JointSpaceInfo(null);
-        this.addAnimData_prevInfo = new JointSpaceInfo(null);
-        this.addAnimData_layeredAddInfo = new JointSpaceInfo(null);
-        this.updateInfoFromAnimRefPose_baseInfo = new JointSpaceInfo(null);
-        this.posUpdateRefPose_nInfo = new JointSpaceInfo(null);
-        this.updateInfoFromAnim_baseInfo = new JointSpaceInfo(null);
-        this.posUpdateAnim_nInfo = new JointSpaceInfo(null);
-        this.reprocessJoint_jInfo = new JointSpaceInfo(null);
-        this.reprocessJointSmall_jInfo = new JointSpaceInfo(null);
-        this.updateTreeRefPose_jInfo = new JointSpaceInfo(null);
-        this.refreshSkel_jInfo = new JointSpaceInfo(null);
-        this.updateTree_jInfo = new JointSpaceInfo(null);
-        this.updateTreeEditor_jInfo = new JointSpaceInfo(null); //Here since this only is updated in the editors.
+        this.addAnimData_addInfo = new JointSpaceInfo((Joint)null);
+        this.addAnimData_prevInfo = new JointSpaceInfo((Joint)null);
+        this.addAnimData_layeredAddInfo = new JointSpaceInfo((Joint)null);
+        this.updateInfoFromAnimRefPose_baseInfo = new JointSpaceInfo((Joint)null);
+        this.posUpdateRefPose_nInfo = new JointSpaceInfo((Joint)null);
+        this.updateInfoFromAnim_baseInfo = new JointSpaceInfo((Joint)null);
+        this.posUpdateAnim_nInfo = new JointSpaceInfo((Joint)null);
+        this.reprocessJoint_jInfo = new JointSpaceInfo((Joint)null);
+        this.reprocessJointSmall_jInfo = new JointSpaceInfo((Joint)null);
+        this.updateTreeRefPose_jInfo = new JointSpaceInfo((Joint)null);
+        this.refreshSkel_jInfo = new JointSpaceInfo((Joint)null);
+        this.updateTree_jInfo = new JointSpaceInfo((Joint)null);
+        this.updateTreeEditor_jInfo = new JointSpaceInfo((Joint)null); //Here since this only is updated in the editors.
 
         this.recursivePosUpdate_nInfo_array = new JointSpaceInfo[JointStatics.recursiveInfoMax];
         for (int i = 0; i < recursivePosUpdate_nInfo_array.Length; i++)
         {
-            recursivePosUpdate_nInfo_array[i] = new JointSpaceInfo(null);
+            recursivePosUpdate_nInfo_array[i] = new JointSpaceInfo((Joint)null);
         }
     }
     /// <summary>

@@ -618,7 +618,7 @@ public class Quad : AnimNode
 
         if (basicEffectVertexDeclaration == null)
         {
-            basicEffectVertexDeclaration = new VertexDeclaration(graphics.GraphicsDevice, VertexPositionColorTexture.VertexElements);
+            basicEffectVertexDeclaration = VertexPositionColorTexture.VertexDeclaration;
         }
 
         // The effect is created once and shared by all quads; the custom shader is used only when
@@ -640,7 +640,7 @@ public class Quad : AnimNode
             }
             else
             {
-                basicEffect = new BasicEffect(graphics.GraphicsDevice, null);
+                basicEffect = new BasicEffect(graphics.GraphicsDevice);
                 basicEffect.TextureEnabled = true;
                 basicEffect.VertexColorEnabled = true;
                 basicEffect.World = worldMatrix;
@@ -692,7 +692,7 @@ public class Quad : AnimNode
         for (int i = 0; i < (int)VERT_ORDER.MAX; i++)
         {
             vertPos[i] = new Vector2(0.0f, 0.0f);
-            vertOffset[i] = new JointSpaceInfo(null);
+            vertOffset[i] = new JointSpaceInfo((Joint)null);
             vertOffset[i].scale = new Vector2(1f, 1f);
         }
 
@@ -712,7 +712,7 @@ public class Quad : AnimNode
  
         if (vertexBuffer == null)
         {
-            vertexBuffer = new VertexBuffer(graphics.GraphicsDevice, VertexPositionColorTexture.SizeInBytes * quadVertices.Length, BufferUsage.None);  
+            vertexBuffer = new VertexBuffer(graphics.GraphicsDevice, VertexPositionColorTexture.VertexDeclaration, quadVertices.Length, BufferUsage.None);  
         }
 
         BEffect.ResetGraphics(graphics);        
@@ -817,19 +817,14 @@ public class Quad : AnimNode
         {
             if (vertexIndex > 0)
             {
-                sharedEffect.Begin();
-                effectPass.Begin();
 
                 // The stream is unbound before SetData, because a buffer cannot be written while
                 // it is still bound to the device.
-                graphics.GraphicsDevice.Vertices[0].SetSource(null, 0, 0);
+                graphics.GraphicsDevice.SetVertexBuffer(null);
                 vertexBuffer.SetData<VertexPositionColorTexture>(quadVertices);
-                graphics.GraphicsDevice.VertexDeclaration = basicEffectVertexDeclaration;
-                graphics.GraphicsDevice.Vertices[0].SetSource(vertexBuffer, 0, VertexPositionColorTexture.SizeInBytes);
+                graphics.GraphicsDevice.SetVertexBuffer(vertexBuffer);
+                effectPass.Apply();
                 graphics.GraphicsDevice.DrawPrimitives(PrimitiveType.TriangleList, 0, vertexIndex / 3);
-           
-                effectPass.End();
-                sharedEffect.End();
             }
 
             BEffect.beginEffectOn = false;
@@ -855,11 +850,26 @@ public class Quad : AnimNode
         SetEffectPassOn(graphics);
     }
 
+    // XNA 4.0 sets blending as one state object: source SourceAlpha and function Add, as
+    // ClockMain.ResetGraphics sets them, with the given destination blend.
+    static System.Collections.Generic.Dictionary<Blend, BlendState> blendStates = new System.Collections.Generic.Dictionary<Blend, BlendState>();
+    public static BlendState GetBlendState(Blend destinationBlend)
+    {
+        if (!blendStates.ContainsKey(destinationBlend))
+        {
+            BlendState blendState = new BlendState();
+            blendState.ColorSourceBlend = blendState.AlphaSourceBlend = Blend.SourceAlpha;
+            blendState.ColorDestinationBlend = blendState.AlphaDestinationBlend = destinationBlend;
+            blendStates[destinationBlend] = blendState;
+        }
+        return blendStates[destinationBlend];
+    }
+
     public static void SetStaticBlendMode(Blend checkBlend, GraphicsDeviceManager graphics)
     {
         if (staticBlendMode != checkBlend)
         {
-            graphics.GraphicsDevice.RenderState.DestinationBlend = checkBlend;
+            graphics.GraphicsDevice.BlendState = GetBlendState(checkBlend);
             staticBlendMode = checkBlend;
         }
     }
@@ -899,7 +909,7 @@ public class Quad : AnimNode
 
             if (staticBlendMode != blendMode)
             {
-                graphics.GraphicsDevice.RenderState.DestinationBlend = blendMode;
+                graphics.GraphicsDevice.BlendState = GetBlendState(blendMode);
                 staticBlendMode = blendMode;
             }
 

@@ -302,7 +302,7 @@ public class QuadTwoJoint : Quad
                     pos = vertOffset[i].pos + vertOffset[i].joint.drawInfo.pos;
                     posChanged = true;
                 }
-                vertOffset[i].Set(null);
+                vertOffset[i].Set((Joint)null);
                 // Set(null) is followed by a scale of One, so the unbound quad keeps its own size.
                 vertOffset[i].scale = Vector2.One;
             }

@@ -12,7 +12,6 @@ using System.Diagnostics;
 using Low;
 using ClockClasses;
 
-using DrawNodeLib;
 
 namespace ClockApp
 {
@@ -83,7 +82,7 @@ namespace ClockApp
 				// LoadState again from inside this call.
 				switch (this.loadState)
 				{
-					case MidGame.LOAD_STATE.FIRST_LOAD:
+					case MidGame.LOAD_STATE.AUDIO_LOADING:
 						this.InitFileManAndLoadAudio();
 						break;
 					case MidGame.LOAD_STATE.FRONT_MENU_LOAD_PREP:
@@ -249,7 +248,7 @@ namespace ClockApp
 			this.menuFrameTime = new FrameTime();
 
 			Window.AllowUserResizing = true;
-			Window.ClientSizeChanged += new EventHandler(this.WindowClientSizeChanged);
+			Window.ClientSizeChanged += new EventHandler<EventArgs>(this.WindowClientSizeChanged);
 
 			float screenHeight = 0.5f * viewport.Height;
 			float screenWidth = 0.5f * viewport.Width;
@@ -330,11 +329,11 @@ namespace ClockApp
 		{
 			if (MidGame.debugMakeMenus)
 			{
-				this.LoadLevel(frontMenuLevelName, MidGame.LEVEL_INDICES.FRONT);
+				this.LoadLevel(frontMenuLevelName, MidGame.LEVEL_INDICES.FRONT_MENU);
 				levelLoaded.GamePostLoad();
 				this.frontMenuLevel = levelLoaded;
 
-				this.LoadLevel(inGameMenuLevelName, MidGame.LEVEL_INDICES.INGAME);
+				this.LoadLevel(inGameMenuLevelName, MidGame.LEVEL_INDICES.IN_GAME_MENU);
 				levelLoaded.GamePostLoad();
 				this.inGameMenuLevel = levelLoaded;
 
@@ -348,14 +347,14 @@ namespace ClockApp
 			FirstLoadFinished();
 			// This setter call nests inside the FRONT_MENU_LOAD_PREP setter call. The storage wait
 			// then happens in LoadingUpdate.
-			this.LoadState = MidGame.LOAD_STATE.LOAD_DATA_WHEN_STORAGE_READY;
+			this.LoadState = MidGame.LOAD_STATE.LOADING_GAME_DATA;
 		}
 
 		private void TestLevelLoadAndPrep()
 		{
 			if (MidGame.debugMakeMenus)
 			{
-				this.LoadLevel(inGameMenuLevelName, MidGame.LEVEL_INDICES.INGAME);
+				this.LoadLevel(inGameMenuLevelName, MidGame.LEVEL_INDICES.IN_GAME_MENU);
 				levelLoaded.GamePostLoad();
 				this.inGameMenuLevel = levelLoaded;
 
@@ -369,7 +368,7 @@ namespace ClockApp
 			FirstLoadFinished();
 
 			// The test path loads game data right away and never enters
-			// LOAD_DATA_WHEN_STORAGE_READY.
+			// LOADING_GAME_DATA.
 			base.LoadGameData();
 		}
 
@@ -389,15 +388,12 @@ namespace ClockApp
 			// before render states are set, and the second runs after them.
 			graphics.ApplyChanges();
 
-			graphics.GraphicsDevice.RenderState.CullMode = CullMode.None;	// drawing via strips in DebugDraw
+			graphics.GraphicsDevice.RasterizerState = RasterizerState.CullNone;	// drawing via strips in DebugDraw
 
-			graphics.GraphicsDevice.RenderState.SourceBlend = Blend.SourceAlpha;
-			graphics.GraphicsDevice.RenderState.AlphaBlendEnable = true;
-			graphics.GraphicsDevice.RenderState.AlphaBlendOperation = BlendFunction.Add;
-			graphics.GraphicsDevice.RenderState.BlendFunction = BlendFunction.Add;
+			graphics.GraphicsDevice.BlendState = Quad.GetBlendState(Quad.staticBlendMode);
 
 			// Depth testing is off, so draw order alone decides what covers what.
-			graphics.GraphicsDevice.RenderState.DepthBufferEnable = false;
+			graphics.GraphicsDevice.DepthStencilState = DepthStencilState.None;
 
 			graphics.ApplyChanges();
 		}
@@ -426,8 +422,6 @@ namespace ClockApp
 					e.GraphicsDeviceInformation.PresentationParameters.BackBufferFormat = dm.Format;
 					e.GraphicsDeviceInformation.PresentationParameters.BackBufferHeight = dm.Height;
 					e.GraphicsDeviceInformation.PresentationParameters.BackBufferWidth = dm.Width;
-
-					e.GraphicsDeviceInformation.PresentationParameters.FullScreenRefreshRateInHz = graphics.IsFullScreen ? dm.RefreshRate : 0;
 
 					/// * problem is graphics in windowed mode aren't ready yet
 					keepDisplayRatio = (((float)dm.Height / (float)dm.Width));
@@ -464,8 +458,8 @@ namespace ClockApp
 				// vertical text scale.
 				if (keepDisplayHeight > LowGame.resMinHeight)
 				{
-					MidGame.Treb12Index = MidGame.FontNames.Trebuchet14;
-					MidGame.Treb14Index = MidGame.FontNames.Trebuchet14;
+					MidGame.Treb12Index = MidGame.FontNames.TREB_14;
+					MidGame.Treb14Index = MidGame.FontNames.TREB_14;
 					MidGame.TrebYScale = MidGame.TrebYScale960;
 				}
 			}
@@ -519,7 +513,7 @@ namespace ClockApp
 
 		private void StartTestLevel()
 		{
-			int levelIndex = (int)MidGame.LEVEL_INDICES.TEST;
+			int levelIndex = (int)MidGame.LEVEL_INDICES.TEST_LEVEL;
 			this.currentLevelIndex = (MidGame.LEVEL_INDICES)levelIndex;
 			this.LoadLevel(this.currentLevelStr, this.currentLevelIndex);
 			levelLoaded.GamePostLoad();
@@ -805,17 +799,17 @@ namespace ClockApp
 
 			switch (this.loadState)
 			{
-				case MidGame.LOAD_STATE.LOGO_FADE_IN:
-					// Both this and LoadingDraw make the same move to FIRST_LOAD, so whichever
+				case MidGame.LOAD_STATE.GAME_STARTED:
+					// Both this and LoadingDraw make the same move to AUDIO_LOADING, so whichever
 					// sees the elapsed time first triggers the load. After that the state is no
-					// longer LOGO_FADE_IN and the other check does nothing.
+					// longer GAME_STARTED and the other check does nothing.
 					if (this.currentLoadStateTime > MidGame.loadStateBufferTime + MidGame.loadFadeInTime)
 					{
-						this.LoadState = MidGame.LOAD_STATE.FIRST_LOAD;
+						this.LoadState = MidGame.LOAD_STATE.AUDIO_LOADING;
 					}
 					break;
 
-				case MidGame.LOAD_STATE.FIRST_LOAD:
+				case MidGame.LOAD_STATE.AUDIO_LOADING:
 					if (this.currentLoadStateTime > MidGame.loadStateBufferTime)
 					{
 						if (realGameActive)
@@ -829,7 +823,7 @@ namespace ClockApp
 					}
 					break;
 
-				case MidGame.LOAD_STATE.LOAD_DATA_WHEN_STORAGE_READY:
+				case MidGame.LOAD_STATE.LOADING_GAME_DATA:
 					if (base.StorageDeviceAccess != null)
 					{
 						base.LoadGameData();
@@ -1059,12 +1053,12 @@ namespace ClockApp
 		{
 			switch (this.loadState)
 			{
-				case MidGame.LOAD_STATE.LOGO_FADE_IN:
+				case MidGame.LOAD_STATE.GAME_STARTED:
 					this.FadeInLogo(frameTime);
 
 					if (this.currentLoadStateTime > MidGame.loadStateBufferTime + MidGame.loadFadeInTime)
 					{
-						this.LoadState = MidGame.LOAD_STATE.FIRST_LOAD;
+						this.LoadState = MidGame.LOAD_STATE.AUDIO_LOADING;
 					}
 					break;
 			}
@@ -1078,7 +1072,7 @@ namespace ClockApp
 			fpos.X = 500;
 			fpos.Y = fY;
 
-			fonts[(int)MidGame.FontNames.Trebuchet24].DrawString(
+			fonts[(int)MidGame.FontNames.TREB_24].DrawString(
 				testStr,
 				fpos,
 				drawColor);

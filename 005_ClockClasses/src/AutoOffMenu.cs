@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Storage;
-using EditorHelp;
 
 /// <summary>
 /// Warning overlay that reuses the base warning display with its own art and the auto power-off

@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Storage;
-using EditorHelp;
 
 /// <summary>
 /// Hand clock using the daisy artwork; low-resolution shrinking is disabled for it.

@@ -288,7 +288,7 @@ public class GameFileMan : FileMan
             CamInfo camInfo = new CamInfo();
             // Only header is passed on to Skeleton.Load. skelCount and camInfo are read here only
             // to satisfy the signature.
-            ObjScene.LoadHeader(ObjScene.publicGame.GetSkelByteArray(), out header, out skelCount, out camInfo, null, false);
+            ObjScene.LoadHeader(ObjScene.publicGame.GetSkelByteArray(), ref header, ref skelCount, ref camInfo, null, false);
             
             refPoses[myIndex] = new Skeleton("refPose");
             refPoses[myIndex].Load(ObjScene.publicGame.GetSkelByteArray(), header, null, null);

@@ -178,7 +178,7 @@ public class GameLayer : GameObj
             this.level.midGame.camInfo.Pos,
             extentsPos,
             extentsDepth,
-            GameObj.updateDist + this.DrawExtentsRadius))
+            updateDist + this.DrawExtentsRadius))
         {
             // Set only on the in-range path.
             UpdatedThisFrame = true;

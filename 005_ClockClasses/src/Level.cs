@@ -772,7 +772,7 @@ public class Level : LowObj
 			// hackCollNum is one static shared by all threads, reset by each query.
 			hackCollNum = 0;
 			
-			HitTestList(gameCollList, sharedInfo.generalCollInfo, CollNode.Style.OBJECT, collHit);
+			HitTestList(gameCollList, sharedInfo.generalCollInfo, CollNode.Style.GAMEOBJ, collHit);
 		}
 		
 		return collHit.hit;
@@ -831,7 +831,7 @@ public class Level : LowObj
 		
 		hackCollNum = 0;
 
-		HitTestList(gameCollList, sharedInfo.generalCollInfo, CollNode.Style.RECT, collHit);
+		HitTestList(gameCollList, sharedInfo.generalCollInfo, CollNode.Style.RECTANGLE, collHit);
 		return collHit.hit;
 	}
 	

@@ -49,7 +49,9 @@ public class LoadingThreadManager
         // A single-entry array pins the thread to LowGame.loadingProcessorIndex only.
         int[] runIndexArray = new int[1];
         runIndexArray[0] = processorIndex;
+#if XBOX
         thread.SetProcessorAffinity(runIndexArray);
+#endif
 
         midGame.LoadState = MidGame.LOAD_STATE.LEVEL_POST_LOADING;
     }

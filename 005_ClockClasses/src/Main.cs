@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Storage;
-using EditorHelp;
 
 /// <summary>
 /// Overlay menu that shows a different set of text entries and arrows for each clock action type,
@@ -109,7 +108,7 @@ public class MainMenu : MenuBase
     /// </summary>
     public override void PostLoad()
     {
-        textMenuObjs = new TextMenuObj[(int)TextMenuObj.INDEX.NUM_PER_LEVEL];
+        textMenuObjs = new TextMenuObj[(int)TextMenuObj.INDEX.INDEX_MAX];
         for (int i = 0; i < textMenuObjs.Length; i++)
         {
             textMenuObjs[i] = new TextMenuObj();
@@ -118,7 +117,7 @@ public class MainMenu : MenuBase
             // which entry sits in which slot.
             textMenuObjs[i].myIndex = (TextMenuObj.INDEX)i;
         }
-        arrowMenuObjs = new ArrowMenuObj[(int)ArrowMenuObj.INDEX.NUM_PER_LEVEL];
+        arrowMenuObjs = new ArrowMenuObj[(int)ArrowMenuObj.INDEX.INDEX_MAX];
         for (int i = 0; i < arrowMenuObjs.Length; i++)
         {
             arrowMenuObjs[i] = new ArrowMenuObj();
@@ -157,62 +156,62 @@ public class MainMenu : MenuBase
     public void NormalClockSetup()
     {
         TurnOffAllText();
-        textMenuObjs[(int)TextMenuObj.INDEX.ALARM].TurnOn();
-        textMenuObjs[(int)TextMenuObj.INDEX.TIMER].TurnOn();
+        textMenuObjs[(int)TextMenuObj.INDEX.EXIT_GAME].TurnOn();
+        textMenuObjs[(int)TextMenuObj.INDEX.SWITCH_CLOCKS].TurnOn();
         textMenuObjs[(int)TextMenuObj.INDEX.OPTIONS].TurnOn();
         TurnOffAllArrows();
-        arrowMenuObjs[(int)ArrowMenuObj.INDEX.SELECTOR].TurnOn(this);
-        arrowMenuObjs[(int)ArrowMenuObj.INDEX.TIMER].TurnOn(this);
-        arrowMenuObjs[(int)ArrowMenuObj.INDEX.ALARM].TurnOn(this);
+        arrowMenuObjs[(int)ArrowMenuObj.INDEX.SWITCH_CLOCKS].TurnOn(this);
+        arrowMenuObjs[(int)ArrowMenuObj.INDEX.OPTIONS].TurnOn(this);
+        arrowMenuObjs[(int)ArrowMenuObj.INDEX.EXIT_GAME].TurnOn(this);
         // The buy entry and its arrow appear only while the title runs in trial mode.
         if (Guide.IsTrialMode)
         {
-            textMenuObjs[(int)TextMenuObj.INDEX.BUY_AUTHORS].TurnOn();
-            arrowMenuObjs[(int)ArrowMenuObj.INDEX.AUTHORS].TurnOn(this);
+            textMenuObjs[(int)TextMenuObj.INDEX.BUY_GAME].TurnOn();
+            arrowMenuObjs[(int)ArrowMenuObj.INDEX.BUY_GAME].TurnOn(this);
         }
     }
 
     public void DigitalClockSetup()
     {
         TurnOffAllText();
-        textMenuObjs[(int)TextMenuObj.INDEX.ALARM].TurnOn();
-        textMenuObjs[(int)TextMenuObj.INDEX.TIMER].TurnOn();
+        textMenuObjs[(int)TextMenuObj.INDEX.EXIT_GAME].TurnOn();
+        textMenuObjs[(int)TextMenuObj.INDEX.SWITCH_CLOCKS].TurnOn();
         textMenuObjs[(int)TextMenuObj.INDEX.OPTIONS].TurnOn();
-        textMenuObjs[(int)TextMenuObj.INDEX.ALARM_SET_TEXT].TurnOn();
-        textMenuObjs[(int)TextMenuObj.INDEX.ALARM_TIME_TEXT].TurnOn();
+        textMenuObjs[(int)TextMenuObj.INDEX.SET_ALARM_TIME].TurnOn();
+        textMenuObjs[(int)TextMenuObj.INDEX.TOGGLE_ALARM].TurnOn();
         TurnOffAllArrows();
-        arrowMenuObjs[(int)ArrowMenuObj.INDEX.SELECTOR].TurnOn(this);
-        arrowMenuObjs[(int)ArrowMenuObj.INDEX.TIMER].TurnOn(this);
-        arrowMenuObjs[(int)ArrowMenuObj.INDEX.ALARM].TurnOn(this);
-        arrowMenuObjs[(int)ArrowMenuObj.INDEX.ALARM_SET_TEXT].TurnOn(this);
-        arrowMenuObjs[(int)ArrowMenuObj.INDEX.ALARM_TIME_TEXT].TurnOn(this);
+        arrowMenuObjs[(int)ArrowMenuObj.INDEX.SWITCH_CLOCKS].TurnOn(this);
+        arrowMenuObjs[(int)ArrowMenuObj.INDEX.OPTIONS].TurnOn(this);
+        arrowMenuObjs[(int)ArrowMenuObj.INDEX.EXIT_GAME].TurnOn(this);
+        arrowMenuObjs[(int)ArrowMenuObj.INDEX.SET_ALARM_TIME].TurnOn(this);
+        arrowMenuObjs[(int)ArrowMenuObj.INDEX.TOGGLE_ALARM].TurnOn(this);
         if (Guide.IsTrialMode)
         {
-            textMenuObjs[(int)TextMenuObj.INDEX.BUY_AUTHORS].TurnOn();
-            arrowMenuObjs[(int)ArrowMenuObj.INDEX.AUTHORS].TurnOn(this);
+            textMenuObjs[(int)TextMenuObj.INDEX.BUY_GAME].TurnOn();
+            arrowMenuObjs[(int)ArrowMenuObj.INDEX.BUY_GAME].TurnOn(this);
         }
     }
 
     public void DigitalClockSetAlarmTime()
     {
         TurnOffAllText();
-        textMenuObjs[(int)TextMenuObj.INDEX.SET_ALARM_CONTROLS0].TurnOn();
-        textMenuObjs[(int)TextMenuObj.INDEX.SET_ALARM_CONTROLS1].TurnOn();
+        textMenuObjs[(int)TextMenuObj.INDEX.SET_HOUR].TurnOn();
+        textMenuObjs[(int)TextMenuObj.INDEX.SET_MINUTE].TurnOn();
         TurnOffAllArrows();
-        arrowMenuObjs[(int)ArrowMenuObj.INDEX.SELECTOR].TurnOn(this);
-        arrowMenuObjs[(int)ArrowMenuObj.INDEX.ALARM_ONOFF].TurnOn(this);
+        arrowMenuObjs[(int)ArrowMenuObj.INDEX.SWITCH_CLOCKS].TurnOn(this);
+        arrowMenuObjs[(int)ArrowMenuObj.INDEX.SET_MINUTE].TurnOn(this);
     }
 
     public void OptionsSetup()
     {
         TurnOffAllText();
-        textMenuObjs[(int)TextMenuObj.INDEX.BACK].TurnOn();
-        textMenuObjs[(int)TextMenuObj.INDEX.OPTIONS_LABEL].TurnOn();
-        textMenuObjs[(int)TextMenuObj.INDEX.OPTIONS_CONTROLS].TurnOn();
+        textMenuObjs[(int)TextMenuObj.INDEX.EXIT_OPTIONS].TurnOn();
+        textMenuObjs[(int)TextMenuObj.INDEX.UP_DOWN].TurnOn();
+        textMenuObjs[(int)TextMenuObj.INDEX.CHANGE_OPTIONS].TurnOn();
         TurnOffAllArrows();
-        arrowMenuObjs[(int)ArrowMenuObj.INDEX.SELECTOR].TurnOn(this);
-        arrowMenuObjs[(int)ArrowMenuObj.INDEX.OPTIONS_CONTROLS].TurnOn(this);
-        arrowMenuObjs[(int)ArrowMenuObj.INDEX.TIMER].TurnOn(this);
+        arrowMenuObjs[(int)ArrowMenuObj.INDEX.SWITCH_CLOCKS].TurnOn(this);
+        arrowMenuObjs[(int)ArrowMenuObj.INDEX.TOGGLE_ALARM].TurnOn(this);
+        arrowMenuObjs[(int)ArrowMenuObj.INDEX.OPTIONS].TurnOn(this);
     }
     /// <summary>
     /// Requires PostLoad to have run; the arrays are not null-checked here.

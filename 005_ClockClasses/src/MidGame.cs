@@ -18,7 +18,7 @@ public class MidGame : LowGame
 		TEST_LEVEL_LOAD_PREP,
 		PRE_LEVEL_LOADING,
 		LEVEL_LOADING, LEVEL_POST_LOADING,
-		LEVEL_LOADED,	};
+		LEVEL_LOADED, FINE,	};
 
 	static public int LowestResHeight = 480;
 

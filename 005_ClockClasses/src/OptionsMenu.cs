@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Storage;
-using EditorHelp;
 
 /// <summary>
 /// Overlay listing toggleable options; the entries shown depend on the current clock's starting
@@ -73,7 +72,7 @@ public class OptionsMenu : MenuBase
         // The INIT case here does not touch textMenuObjs, so setting the state before the array is
         // created is fine.
         CurrentState = STATES.INIT;
-        textMenuObjs = new TextMenuObj[(int)TextMenuObj.OPTIONS.NUM_PER_LEVEL];
+        textMenuObjs = new TextMenuObj[(int)TextMenuObj.OPTIONS.MAX];
         for (int i = 0; i < textMenuObjs.Length; i++)
         {
             textMenuObjs[i] = new TextMenuObj();
@@ -186,7 +185,7 @@ public class OptionsMenu : MenuBase
             {
                 selectionIndex--;
                 // Wraps from the first entry to the last, e.g. index -1 becomes NUM_PER_LEVEL - 1.
-                if (selectionIndex < 0) selectionIndex = (int)(TextMenuObj.OPTIONS.NUM_PER_LEVEL - 1);
+                if (selectionIndex < 0) selectionIndex = (int)(TextMenuObj.OPTIONS.MAX - 1);
                 tests++;
             }
         }
@@ -207,7 +206,7 @@ public class OptionsMenu : MenuBase
             if (!allowed)
             {
                 selectionIndex++;
-                if (selectionIndex >= (int)TextMenuObj.OPTIONS.NUM_PER_LEVEL) selectionIndex = 0;
+                if (selectionIndex >= (int)TextMenuObj.OPTIONS.MAX) selectionIndex = 0;
                 tests++;
             }
         }
@@ -269,7 +268,7 @@ public class OptionsMenu : MenuBase
                     PlaySound("menu_updown");
                     switchSelection = true;
                     selectionIndex--;
-                    if (selectionIndex < 0) selectionIndex = (int)(TextMenuObj.OPTIONS.NUM_PER_LEVEL - 1);
+                    if (selectionIndex < 0) selectionIndex = (int)(TextMenuObj.OPTIONS.MAX - 1);
                     TestSelectionUp();
                 }
             }
@@ -280,7 +279,7 @@ public class OptionsMenu : MenuBase
                     PlaySound("menu_updown");
                     switchSelection = true;
                     selectionIndex++;
-                    if (selectionIndex >= (int)TextMenuObj.OPTIONS.NUM_PER_LEVEL) selectionIndex = 0;
+                    if (selectionIndex >= (int)TextMenuObj.OPTIONS.MAX) selectionIndex = 0;
                     TestSelectionDown();
                 }
             }

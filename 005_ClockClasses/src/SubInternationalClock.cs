@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Storage;
-using EditorHelp;
 
 /// <summary>
 /// Small hand clock drawn inside InternationalClock with a city label above it; seconds hands are

@@ -6,9 +6,7 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Content;
 using Xna = Microsoft.Xna.Framework;
 
-using MIVENOREffect;
 using TaltaNex;
-using FileLib;
 
 namespace TaltaNex
 {

@@ -638,7 +638,7 @@ namespace LowLevel
                         (nextNode != null && (float)nextNode.FrameNum == changedFrame))
                     {
                         // Been changed, update tan.
-                        for (int i = 0; i < (int)JointSpaceInfo.InfoType.MAX_INFOTYPES; ++i)
+                        for (int i = 0; i < (int)JointSpaceInfo.InfoType.MAX; ++i)
                         {
                             this.LevelTangent(currNode, (JointSpaceInfo.InfoType)i);
                         }
@@ -934,7 +934,7 @@ namespace LowLevel
         {
             AnimChannelNode checkNode = this.nodeHead;
 
-            bool[] infoTypeExists = new bool[(int)(JointSpaceInfo.InfoType.MAX_INFOTYPES)];
+            bool[] infoTypeExists = new bool[(int)(JointSpaceInfo.InfoType.MAX)];
             // set existing to false.
             for (int i = 0; i < infoTypeExists.Length; ++i)
             {
@@ -997,7 +997,7 @@ namespace LowLevel
                 AddNode(j, JointSpaceInfo.animChannelLoad_zeroInfo, null);
             }
 
-            for (int i = 0; i < (int)JointSpaceInfo.InfoType.MAX_INFOTYPES; ++i)
+            for (int i = 0; i < (int)JointSpaceInfo.InfoType.MAX; ++i)
             {
                 JointSpaceInfo.InfoType currInfoType = (JointSpaceInfo.InfoType)(i);
                 bool exists = AnimNode.ReadBool(sr);

@@ -1,10 +1,5 @@
 using System.IO;
 
-using LowLevel.World;
-using LowLevel.Players.SideScroller;
-using LowLevel.Weapons;
-using LowLevel.Effects;
-using LowLevel.World.Backgrounds;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;

@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 using EHelp;
-using DrawNodeLib;
 
 
 namespace ClockClasses

@@ -1,12 +1,9 @@
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Storage;
 
-using Helpers;
-using DrawNodeLib;
 
 namespace ClockClasses
 {
@@ -288,7 +285,7 @@ namespace ClockClasses
                         menuInactiveTime = currentStateTime + menuInactiveTimeMax;
                     // Options, clock switching, purchase and exit work only for these action
                     // types; other types leave input to the clock.
-                    if (mainMenu.ClockActionType == ClockObj.CLOCK_ACTION_TYPES.NONE ||
+                    if (mainMenu.ClockActionType == ClockObj.CLOCK_ACTION_TYPES.NORMAL ||
                         mainMenu.ClockActionType == ClockObj.CLOCK_ACTION_TYPES.DIGITAL ||
                         mainMenu.ClockActionType == ClockObj.CLOCK_ACTION_TYPES.OPTIONS)
                     {
@@ -403,7 +400,7 @@ namespace ClockClasses
             DebugDraw ddraw, CamInfo camInfo)
         {
             Joint joint = purchaseNag.GetJoint(jointId);
-            BitmapFont font = LowGame.fonts[MidGame.Treb14Index];
+            BitmapFont font = LowGame.fonts[(int)MidGame.Treb14Index];
             Vector2 drawPos = joint.DrawPos;
             Vector2 screenPos = TBox.PosToScreen(graphics, drawPos, camInfo.Pos,
                 LowGame.fontResMult * LowGame.resHeightMult);
@@ -431,7 +428,7 @@ namespace ClockClasses
             noSoundWarning.ForceAnimRefresh(updateThreadIndex);
             noSoundWarning.Draw(graphics, ddraw, camInfo);
             Joint joint = noSoundWarning.GetJoint(noSoundWarningJointId);
-            BitmapFont font = LowGame.fonts[MidGame.Treb12Index];
+            BitmapFont font = LowGame.fonts[(int)MidGame.Treb12Index];
             Vector2 drawPos = joint.DrawPos;
             Vector2 screenPos = TBox.PosToScreen(graphics, drawPos, camInfo.Pos,
                 LowGame.fontResMult * LowGame.resHeightMult);
@@ -465,7 +462,7 @@ namespace ClockClasses
                         Vector2 screenPos = Vector2.Zero;
                         screenPos.X = 300f;
                         screenPos.Y = 200f;
-                        LowGame.fonts[MidGame.Treb14Index].DrawString("press left/right", screenPos, col, 0.0f, 2f);
+                        LowGame.fonts[(int)MidGame.Treb14Index].DrawString("press left/right", screenPos, col, 0.0f, 2f);
                         Quad.PostDrawStringReset(graphics);
                     }
                     Quad.SetEffectPassOff(graphics);
@@ -473,7 +470,7 @@ namespace ClockClasses
                     Vector2 txt_screenPos = Vector2.Zero;
                     txt_screenPos.X = 400f;
                     txt_screenPos.Y = 100f;
-                    LowGame.fonts[MidGame.Treb14Index].DrawString(currentState.ToString() + " t: " + currentStateTime.ToString(),
+                    LowGame.fonts[(int)MidGame.Treb14Index].DrawString(currentState.ToString() + " t: " + currentStateTime.ToString(),
                         txt_screenPos, txt_col, 0.0f, 2f);
                     Quad.PostDrawStringReset(graphics);
                 }

@@ -4,8 +4,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.GamerServices;
 using EHelp;
-using DrawNodeLib;
-using DrawNode;
 
 namespace ClockClasses
 {

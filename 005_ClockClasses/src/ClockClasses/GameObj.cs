@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using BloomPostprocess;
 using System.Reflection;
 
 namespace ClockClasses
@@ -2250,7 +2249,7 @@ namespace ClockClasses
                 if ((dataChange & 1) == 1)
                     Angle = ReadFloat(sr);
                 else
-                    Angle = loadDefaults[(int)DefaultLoadId.ANGLE];
+                    Angle = loadDefaults[(int)LOAD_DEFAULT.ANGLE];
                 dataChange >>= 1;
 
 
@@ -2262,13 +2261,13 @@ namespace ClockClasses
                 if ((dataChange & 1) == 1)
                     posX = ReadFloat(sr);
                 else
-                    posX = loadDefaults[(int)DefaultLoadId.SCALEX];
+                    posX = loadDefaults[(int)LOAD_DEFAULT.SCALE_X];
                 dataChange >>= 1;
 
                 if ((dataChange & 1) == 1)
                     posY = ReadFloat(sr);
                 else
-                    posY = loadDefaults[(int)DefaultLoadId.SCALEY];
+                    posY = loadDefaults[(int)LOAD_DEFAULT.SCALE_Y];
                 dataChange >>= 1;
 
                 Scale = new Vector2(posX, posY);
@@ -2276,43 +2275,43 @@ namespace ClockClasses
                 if ((dataChange & 1) == 1)
                     Red = ReadFloat(sr);
                 else
-                    Red = loadDefaults[(int)DefaultLoadId.RED];
+                    Red = loadDefaults[(int)LOAD_DEFAULT.RED];
                 dataChange >>= 1;
 
                 if ((dataChange & 1) == 1)
                     Green = ReadFloat(sr);
                 else
-                    Green = loadDefaults[(int)DefaultLoadId.GREEN];
+                    Green = loadDefaults[(int)LOAD_DEFAULT.GREEN];
                 dataChange >>= 1;
 
                 if ((dataChange & 1) == 1)
                     Blue = ReadFloat(sr);
                 else
-                    Blue = loadDefaults[(int)DefaultLoadId.BLUE];
+                    Blue = loadDefaults[(int)LOAD_DEFAULT.BLUE];
                 dataChange >>= 1;
 
                 if ((dataChange & 1) == 1)
                     Alpha = ReadFloat(sr);
                 else
-                    Alpha = loadDefaults[(int)DefaultLoadId.ALPHA];
+                    Alpha = loadDefaults[(int)LOAD_DEFAULT.ALPHA];
                 dataChange >>= 1;
 
                 if ((dataChange & 1) == 1)
                     Depth = ReadFloat(sr);
                 else
-                    Depth = loadDefaults[(int)DefaultLoadId.DEPTH];
+                    Depth = loadDefaults[(int)LOAD_DEFAULT.DEPTH];
                 dataChange >>= 1;
 
                 if ((dataChange & 1) == 1)
                     HitFlagsOverride = ReadInt(sr);
                 else
-                    HitFlagsOverride = loadDefaults[(int)DefaultLoadId.HITFLAGS];
+                    HitFlagsOverride = loadDefaults[(int)LOAD_DEFAULT.HIT_FLAGS];
                 dataChange >>= 1;
 
                 if ((dataChange & 1) == 1)
                     DifficultyFlags = ReadInt(sr);
                 else
-                    DifficultyFlags = loadDefaults[(int)DefaultLoadId.DIFFICULTYFLAGS];
+                    DifficultyFlags = loadDefaults[(int)LOAD_DEFAULT.DIFF_FLAGS];
             }
 
             // varCount counts stored entries, and each property name and each value count as one.
@@ -2417,8 +2416,7 @@ namespace ClockClasses
         /// </summary>
         public void ConsiderForViewNormal(Vector2 checkPos)
         {
-            // Either the actors flag or the challenge flag is enough.
-            if ((MidGame.cameraFlags & ((int)MidGame.CAM_FLAGS.ACTORS | (int)MidGame.CAM_FLAGS.CHALLENGE)) != 0)
+            if ((MidGame.cameraFlags & (int)MidGame.CAM_FLAGS.NORMAL) != 0)
             {
                 level.ConsiderForView(checkPos);
             }
@@ -2474,7 +2472,7 @@ namespace ClockClasses
                     // line hits.
                     cNode.LineColl(callerNode.DrawPos, callerNode.EndPos, collInfo.fullInfo, collHit);
                 }
-                else if (callerNode.CollStyle == CollNode.Style.RECT)
+                else if (callerNode.CollStyle == CollNode.Style.RECTANGLE)
                 {
                     overallResult = cNode.RectColl(callerNode.DrawPos, callerNode.HalfSize, callerNode.Angle, collInfo.fullInfo, collHit, collInfo.caller.UpdateThreadIndex);
                 }
@@ -2511,7 +2509,7 @@ namespace ClockClasses
                 {
                     cNode.LineColl(collInfo.pos1, collInfo.pos2, collInfo.fullInfo, collHit);
                 }
-                else if (style == CollNode.Style.RECT)
+                else if (style == CollNode.Style.RECTANGLE)
                 {
                     cNode.RectColl(collInfo.pos1, collInfo.halfSize, collInfo.angle, collInfo.fullInfo, collHit, collInfo.caller.UpdateThreadIndex);
                 }
@@ -2519,7 +2517,7 @@ namespace ClockClasses
                 {
                     cNode.CircleColl(collInfo.pos1, collInfo.radius, collInfo.fullInfo, collHit);
                 }
-                else if (style == CollNode.Style.GAME_OBJ_COLL)
+                else if (style == CollNode.Style.GAMEOBJ)
                 {
                     RecursiveGameObjHitTest(cNode, collInfo.caller.drawNode.CollNodes.CollStart, collInfo, collHit);
                 }
@@ -2561,7 +2559,7 @@ namespace ClockClasses
                     {
                         extentsHit = CollHelp.LineRectHit(collInfo.pos1, collInfo.pos2, extentsMin, extentsMax, 0, false, extentsCollHit, collInfo.caller.UpdateThreadIndex);
                     }
-                    else if (style == CollNode.Style.RECT)
+                    else if (style == CollNode.Style.RECTANGLE)
                     {
                         extentsHit = CollHelp.RectRectHit(collInfo.pos1, collInfo.halfSize, collInfo.angle, extentsMin, extentsMax, 0, false, extentsCollHit, collInfo.caller.UpdateThreadIndex);
                     }
@@ -2569,7 +2567,7 @@ namespace ClockClasses
                     {
                         extentsHit = CollHelp.RectCircleHit(extentsMin, extentsMax, 0, collInfo.pos1, collInfo.radius, false, extentsCollHit, collInfo.caller.UpdateThreadIndex);
                     }
-                    else if (style == CollNode.Style.GAME_OBJ_COLL)
+                    else if (style == CollNode.Style.GAMEOBJ)
                     {
                         Vector2 callerMin = Vector2.Zero;
                         Vector2 callerMax = Vector2.Zero;

@@ -1,6 +1,5 @@
 using System.IO;
 using EHelp;
-using DrawNodeLib;
 
 namespace ClockClasses
 {

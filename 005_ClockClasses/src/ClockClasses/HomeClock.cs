@@ -1,8 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using DrawNodeLib;
-using DrawNode;
 using EHelp;
 using ClockClasses;
 

@@ -2,8 +2,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using EHelp;
-using DrawNodeLib;
-using DrawNode;
 using ClockClasses;
 
 namespace ClockClasses

@@ -57,7 +57,9 @@ namespace Low
             int[] affinityMask = new int[1] { processorIndex };
             // SetProcessorAffinity is the Xbox 360 XNA call that pins this thread to one hardware
             // thread.
+#if XBOX
             thread.SetProcessorAffinity( affinityMask );
+#endif
 
             while ( !LowGame.programExiting )
             {
