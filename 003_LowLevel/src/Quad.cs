@@ -823,7 +823,8 @@ public class Quad : AnimNode
                 graphics.GraphicsDevice.SetVertexBuffer(null);
                 vertexBuffer.SetData<VertexPositionColorTexture>(quadVertices);
                 graphics.GraphicsDevice.SetVertexBuffer(vertexBuffer);
-                effectPass.Apply();
+                // XNA 4.0: BasicEffect picks its technique when applied, so the pass is looked up here.
+                sharedEffect.CurrentTechnique.Passes[effectPass.Name].Apply();
                 graphics.GraphicsDevice.DrawPrimitives(PrimitiveType.TriangleList, 0, vertexIndex / 3);
             }
 

@@ -432,11 +432,11 @@ public class QuadTwoJoint : Quad
         uint tint_a = (uint)(quadAlpha * 255);
 
         uint tint_a_zero = tint_a << 24;
-        uint tint_r_zero = tint_r << 16;
+        uint tint_b_zero = tint_b << 16;
         uint tint_g_zero = tint_g << 8;
 
-        // Packed as ARGB bytes: tint (1, 0.5, 0) at alpha 1 becomes 0xFF FF 7F 00.
-        uint tint_packed = tint_a_zero | tint_r_zero | tint_g_zero | tint_b;
+        // Packed as ABGR bytes (XNA 4.0): tint (1, 0.5, 0) at alpha 1 becomes 0xFF 00 7F FF.
+        uint tint_packed = tint_a_zero | tint_b_zero | tint_g_zero | tint_r;
 
         quadVertices[vertexIndex].Position = setVertsUse[0];
         quadVertices[vertexIndex].TextureCoordinate = new Vector2(uvMin.X, uvMin.Y);

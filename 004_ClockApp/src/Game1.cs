@@ -242,6 +242,8 @@ namespace ClockApp
 			// Render state is applied here, after the device settings handler is attached, and is
 			// reapplied on every resize or fullscreen toggle because a device reset drops it.
 			this.ResetGraphics();
+			// XNA ran LoadContent again for the device of the new size; MonoGame resets it in place.
+			this.InitializeTransform();
 			Viewport viewport = graphics.GraphicsDevice.Viewport;
 
 			this.frameTime = new FrameTime();
@@ -270,7 +272,7 @@ namespace ClockApp
 			this.clockLoadingLogo.InitGraphics(graphics, this.Content, @"textures\menus\clock_loading", worldMatrix, viewMatrix, projectionMatrix);
 			this.clockLoadingLogo.HalfSize = MidGame.clockLoadingLogoHalfSize;
 
-			LowGame.useBasicEffect = false;
+			LowGame.useBasicEffect = true;
 
 			this.PrintHelp();
 
