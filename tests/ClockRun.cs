@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Reflection;
+using System.Threading;
 using Microsoft.Xna.Framework.Audio;
 using ClockApp;
 
@@ -27,10 +28,13 @@ public static class ClockRun
 		return game;
 	}
 
+	// Each frame lasts about as long as one at 60 Hz; the game steps its timers by whole
+	// milliseconds of real time.
 	public static void Frames(ClockMain game, int count)
 	{
 		for (int i = 0; i < count; i++)
 		{
+			Thread.Sleep(16);
 			game.RunOneFrame();
 		}
 	}
