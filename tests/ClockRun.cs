@@ -1,12 +1,19 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Reflection;
 using System.Threading;
 using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
 using ClockApp;
+using ClockClasses;
 
 /// <summary>
 /// Starts ClockMain as Main does and runs its frames on this thread, as monogame-formats.md §5 says.
+/// With no pad connected the program reads the keyboard, which a test presses through MonoGame's
+/// own key list.
 /// </summary>
 public static class ClockRun
 {
@@ -17,6 +24,20 @@ public static class ClockRun
 		FieldInfo audioState = typeof(SoundEffect).GetField("_systemState", BindingFlags.Static | BindingFlags.NonPublic);
 		audioState.SetValue(null, Enum.ToObject(audioState.FieldType, 0));
 		ClockObj.focusIndexLoadedStatic = 0;
+		// The engine keeps its effect, buffers and sprite batch in statics, made once for the
+		// first device; clearing them makes the code build them again for this Game's device.
+		foreach (Type type in typeof(Quad).Assembly.GetTypes())
+		{
+			foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+			{
+				if (!field.IsInitOnly && !type.ContainsGenericParameters &&
+					(typeof(GraphicsResource).IsAssignableFrom(field.FieldType) || field.FieldType == typeof(EffectPass)))
+				{
+					field.SetValue(null, null);
+				}
+			}
+		}
+		((IDictionary)typeof(Quad).GetField("blendStates", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
 
 		ClockMain game = new ClockMain(args);
 		Frames(game, 1);
@@ -37,5 +58,71 @@ public static class ClockRun
 			Thread.Sleep(16);
 			game.RunOneFrame();
 		}
+	}
+
+	public static void Hold(params Keys[] keys)
+	{
+		List<Keys> down = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+		down.Clear();
+		down.AddRange(keys);
+	}
+
+	public static void Press(ClockMain game, params Keys[] keys)
+	{
+		Hold(keys);
+		Frames(game, 3);
+		Hold();
+		Frames(game, 3);
+	}
+
+	public static List<T> FindAll<T>(ClockMain game) where T : GameObj
+	{
+		List<T> found = new List<T>();
+		GameObj.RecursiveCall(game.actionLevel.GameObjList.ObjStart, obj => { if (obj is T) found.Add((T)obj); });
+		return found;
+	}
+
+	public static T Find<T>(ClockMain game) where T : GameObj
+	{
+		return FindAll<T>(game)[0];
+	}
+
+	// Focuses a clock the way the monitor does on a switch, with the camera on it.
+	public static void Focus(ClockMain game, ClockObj clock)
+	{
+		ClockMonitor monitor = Find<ClockMonitor>(game);
+		monitor.focusClockIndex = clock.FocusIndex;
+		monitor.CurrentClock = clock;
+		game.camInfo.Pos = -clock.Pos;
+		Frames(game, 2);
+	}
+
+	// Runs frames and tells whether the named cue was among the playing ones on any of them.
+	public static bool CuePlays(ClockMain game, string cueName, int frames)
+	{
+		AudioEngine engine = game.FileManAccess.audioEngine;
+		List<Cue> cues = (List<Cue>)typeof(AudioEngine).GetField("ActiveCues", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(engine);
+		for (int i = 0; i < frames; i++)
+		{
+			Frames(game, 1);
+			if (cues.Exists(cue => cue.Name == cueName))
+			{
+				return true;
+			}
+		}
+		return false;
+	}
+
+	public static object Field(object owner, string name)
+	{
+		for (Type type = owner.GetType(); type != null; type = type.BaseType)
+		{
+			FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+			if (field != null)
+			{
+				return field.GetValue(owner);
+			}
+		}
+		throw new MissingFieldException(name);
 	}
 }

@@ -5,12 +5,19 @@ using Microsoft.Xna.Framework.Graphics;
 public class Mouse
 {
     /// <summary>
-    /// Returns null, so any GameMouse member that reads a state here throws until a real state
-    /// source is supplied.
+    /// Copies the framework's mouse state into this project's own MouseState.
     /// </summary>
     public static MouseState GetState()
     {
-        return null;
+        Microsoft.Xna.Framework.Input.MouseState state = Microsoft.Xna.Framework.Input.Mouse.GetState();
+        MouseState mouseState = new MouseState();
+        mouseState.X = state.X;
+        mouseState.Y = state.Y;
+        mouseState.LeftButton = state.LeftButton;
+        mouseState.RightButton = state.RightButton;
+        mouseState.MiddleButton = state.MiddleButton;
+        mouseState.ScrollWheelValue = state.ScrollWheelValue;
+        return mouseState;
     }
 }
 

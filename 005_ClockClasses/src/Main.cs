@@ -360,7 +360,9 @@ public class InternationalClock : ClockObj
     public override void EndFocus()
     {
         base.EndFocus();
-        for (int i = 0; i < clocks.Length; i++)
+        // The monitor, later in the layer, post-loads first and may focus this clock before its
+        // sub-clocks are spawned.
+        for (int i = 0; clocks != null && i < clocks.Length; i++)
         {
             clocks[i].EndFocus();
         }
@@ -369,7 +371,7 @@ public class InternationalClock : ClockObj
     public override void StartFocus()
     {
         base.StartFocus();
-        for (int i = 0; i < clocks.Length; i++)
+        for (int i = 0; clocks != null && i < clocks.Length; i++)
         {
             clocks[i].StartFocus();
         }

@@ -1906,8 +1906,8 @@ public class MidGame : LowGame
 
 	/// <summary>
 	/// Takes the first connected controller among indices 0 to 2 only, and the foundControllerIndex
-	/// guard keeps the lowest one. With none connected, the index stays -1 and pads[0] keeps its
-	/// previous mapping.
+	/// guard keeps the lowest one. With none connected, the index stays -1 and the keyboard takes
+	/// over pads[0].
 	/// </summary>
 	public void FindPlayerControllerIndex()
 	{
@@ -1926,6 +1926,11 @@ public class MidGame : LowGame
 		if (playerControllerIndex != -1)
 		{
         	pads[0].PlayerIndexActual = playerControllerIndex;
+		}
+		else
+		{
+			// No pad: the keyboard drives pads[0].
+			useKeyboardControls = true;
 		}
 	}
 

@@ -81,9 +81,9 @@ public class OptionsMenu : MenuBase
             // same index.
             textMenuObjs[i].myOption = (TextMenuObj.OPTIONS)i;
         }
-        selector = SpawnObj("GameObj", this, this, "menus\\selector", "", this.Pos, this.Angle, this.Scale, this.FacingDirX,
+        selector = SpawnObj("ClockClasses.GameObj", this, this, "menus\\selector", "", this.Pos, this.Angle, this.Scale, this.FacingDirX,
             this.FacingDirY, this.level, this.layer, GameObj.AddStyle.DONT_ADD);
-        warning = SpawnObj("GameObj", this, this, "menus\\screensaverwarning", "", this.Pos, this.Angle, this.Scale, this.FacingDirX,
+        warning = SpawnObj("ClockClasses.GameObj", this, this, "menus\\screensaverwarning", "", this.Pos, this.Angle, this.Scale, this.FacingDirX,
             this.FacingDirY, this.level, this.layer, GameObj.AddStyle.DONT_ADD);
     }
 

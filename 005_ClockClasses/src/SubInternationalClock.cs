@@ -14,6 +14,8 @@ public class SubInternationalClock : HandClock
 
     private string[] zoneNames = { "Pacific", "Atlantic", "London", "Paris", "Tokyo" };
     private string[] cityNames = { "Los Angeles", "New York", "London", "Paris", "Tokyo" };
+    // The time zone database's names for the cities above.
+    private string[] zoneIds = { "America/Los_Angeles", "America/New_York", "Europe/London", "Europe/Paris", "Asia/Tokyo" };
 
     private static Vector3 textTint = Vector3.One;
     /// <summary>
@@ -27,14 +29,17 @@ public class SubInternationalClock : HandClock
         base.Initialize(newLevel, startPos, objName);
         drawNodeName = "clocks\\subintclock";
         handlesSeconds = false;
+        // Spawned outside the level's list, so PostLoad finds no monitor to ask about low res.
+        allowLowResShrink = false;
     }
 
     private void ZoneConvert()
     {
+        currTime = System.TimeZoneInfo.ConvertTimeBySystemTimeZoneId(System.DateTime.UtcNow, zoneIds[zoneIndex]);
     }
 
     /// <summary>
-    /// Replaces the base time update with the zone step, which is empty here.
+    /// Replaces the base time update with the city's local time.
     /// </summary>
     public override void UpdateCurrTime()
     {

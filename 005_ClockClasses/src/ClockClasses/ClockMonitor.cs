@@ -162,11 +162,11 @@ namespace ClockClasses
                 Pos, Angle, Scale, FacingDirX, FacingDirY, level, layer,
                 GameObj.AddStyle.DONT_ADD);
             autoOffMenu.TurnOff();
-            noSoundWarning = GameObj.SpawnObj("GameObj", this, this,
+            noSoundWarning = GameObj.SpawnObj("ClockClasses.GameObj", this, this,
                 "menus\\screensaverwarning", "",
                 Pos, Angle, Scale, FacingDirX, FacingDirY, level, layer,
                 GameObj.AddStyle.DONT_ADD);
-            purchaseNag = GameObj.SpawnObj("GameObj", this, this,
+            purchaseNag = GameObj.SpawnObj("ClockClasses.GameObj", this, this,
                 "menus\\purchaseMenu", "",
                 Pos, Angle, Scale, FacingDirX, FacingDirY, level, layer,
                 GameObj.AddStyle.DONT_ADD);
