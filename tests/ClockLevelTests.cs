@@ -20,7 +20,6 @@ public class ClockLevelTests : IDisposable
 
 	public void Dispose()
 	{
-		Guide.IsTrialMode = true;
 		game.Dispose();
 	}
 
@@ -115,7 +114,7 @@ public class ClockLevelTests : IDisposable
 
 		ClockRun.Press(game, Keys.A);
 		Assert.Equal((start + 1) % 10, monitor.CurrentClock.FocusIndex);
-		Assert.Equal(ClockNameMenuState(), "ACTIVE");
+		Assert.Equal("ACTIVE", ClockNameMenuState());
 		ClockRun.Frames(game, 90);
 		Assert.True(Vector2.Distance(-game.camInfo.Pos, monitor.CurrentClock.Pos) < 50);
 

@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.Reflection;
 using System.Threading;
 using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using ClockApp;
@@ -24,6 +25,11 @@ public static class ClockRun
 		FieldInfo audioState = typeof(SoundEffect).GetField("_systemState", BindingFlags.Static | BindingFlags.NonPublic);
 		audioState.SetValue(null, Enum.ToObject(audioState.FieldType, 0));
 		ClockObj.focusIndexLoadedStatic = 0;
+		LowGame.programExiting = false;
+		ClockMonitor.showMenuControls = true;
+		MidGame.optionsSounds = true;
+		Guide.IsTrialMode = true;
+		Gamer.SignedInGamers.Clear();
 		// The engine keeps its effect, buffers and sprite batch in statics, made once for the
 		// first device; clearing them makes the code build them again for this Game's device.
 		foreach (Type type in typeof(Quad).Assembly.GetTypes())
@@ -73,6 +79,13 @@ public static class ClockRun
 		Frames(game, 3);
 		Hold();
 		Frames(game, 3);
+	}
+
+	// Wakes the hint menu and waits until it is fully up, so the monitor takes the next input.
+	public static void WakeMenu(ClockMain game)
+	{
+		Press(game, Keys.P);
+		Frames(game, 45);
 	}
 
 	public static List<T> FindAll<T>(ClockMain game) where T : GameObj
