@@ -6,7 +6,8 @@ namespace ContentBuilder
 {
     /// <summary>
     /// Writes a minimal XACT engine (.xgs), in-memory wave bank (.xwb) with one silent wave, and
-    /// sound bank (.xsb) of simple cues, under both the plain and the "Win"-prefixed file names.
+    /// sound bank (.xsb) of simple cues. The loose-file mode reads the same three files, named with
+    /// a "Win" prefix, from ClockApp/Content/audio, where they are kept as they were written here.
     /// </summary>
     public static class XactBuilder
     {
@@ -23,12 +24,9 @@ namespace ContentBuilder
             byte[] xgs = BuildEngine();
             byte[] xwb = BuildWaveBank();
             byte[] xsb = BuildSoundBank();
-            foreach (string prefix in new[] { "", "Win" })
-            {
-                File.WriteAllBytes(Path.Combine(audioDir, prefix + "clockAudio.xgs"), xgs);
-                File.WriteAllBytes(Path.Combine(audioDir, prefix + "Wave Bank.xwb"), xwb);
-                File.WriteAllBytes(Path.Combine(audioDir, prefix + "Sound Bank.xsb"), xsb);
-            }
+            File.WriteAllBytes(Path.Combine(audioDir, "clockAudio.xgs"), xgs);
+            File.WriteAllBytes(Path.Combine(audioDir, "Wave Bank.xwb"), xwb);
+            File.WriteAllBytes(Path.Combine(audioDir, "Sound Bank.xsb"), xsb);
         }
 
         static byte[] BuildEngine()

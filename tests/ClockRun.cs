@@ -25,6 +25,11 @@ public static class ClockRun
 		FieldInfo audioState = typeof(SoundEffect).GetField("_systemState", BindingFlags.Static | BindingFlags.NonPublic);
 		audioState.SetValue(null, Enum.ToObject(audioState.FieldType, 0));
 		ClockObj.focusIndexLoadedStatic = 0;
+		MidGame.debugModeOn = false;
+		MidGame.debugMakeMenus = false;
+		MidGame.useContentManager = true;
+		// The storage stand-in's folder, kept apart from the user's own.
+		Environment.SetEnvironmentVariable("XDG_DATA_HOME", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "clock-tests"));
 		LowGame.programExiting = false;
 		ClockMonitor.showMenuControls = true;
 		MidGame.optionsSounds = true;
@@ -48,7 +53,8 @@ public static class ClockRun
 		ClockMain game = new ClockMain(args);
 		Frames(game, 1);
 		Stopwatch watch = Stopwatch.StartNew();
-		while (game.actionLevel == null && watch.ElapsedMilliseconds < 20000)
+		while (game.loadState != MidGame.LOAD_STATE.TEST_LEVEL_LOAD_PREP && game.loadState != MidGame.LOAD_STATE.FINE &&
+			watch.ElapsedMilliseconds < 20000)
 		{
 			Frames(game, 1);
 		}

@@ -570,7 +570,7 @@ public class Quad : AnimNode
     {
         if (newFilePath != string.Empty)
         {
-            if (File.Exists(newFilePath) == false)
+            if (File.Exists(newFilePath.Replace('\\', Path.DirectorySeparatorChar)) == false)
             {
                 Console.WriteLine("file: {0} does not exist.", newFilePath);
                 return false;

@@ -599,7 +599,7 @@ namespace ClockApp
 			{
 				levelLoaded = new Level();
 				string fullName = this.fileMan.GetFullLevelFileName(fname);
-				var fs = new FileStream(fullName, FileMode.Open, FileAccess.Read, FileShare.Read);
+				var fs = new FileStream(fullName.Replace('\\', Path.DirectorySeparatorChar), FileMode.Open, FileAccess.Read, FileShare.Read);
 				BinaryReader br = new BinaryReader(fs);
 				// The shared level byte array from the base is reused for each load. The reader is
 				// only closed on success, so an exception here leaves the file open.
@@ -826,6 +826,7 @@ namespace ClockApp
 					break;
 
 				case MidGame.LOAD_STATE.LOADING_GAME_DATA:
+					base.PickStorageDevice();
 					if (base.StorageDeviceAccess != null)
 					{
 						base.LoadGameData();

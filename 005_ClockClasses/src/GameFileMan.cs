@@ -211,7 +211,7 @@ public class GameFileMan : FileMan
                 drawNodes[myIndex] = new ObjScene(midGame, "drawNode");
                 // Loose files are read into a scratch buffer shared through midGame. Load must
                 // finish with it before any other read reuses the buffer.
-                FileStream fileStream = new FileStream(fullPathName, FileMode.Open, FileAccess.Read, FileShare.Read);
+                FileStream fileStream = new FileStream(fullPathName.Replace('\\', Path.DirectorySeparatorChar), FileMode.Open, FileAccess.Read, FileShare.Read);
                 BinaryReader binReader = new BinaryReader(fileStream);
 
                 ByteCounter.ReadByteArray(midGame.GetDrawNodeByteArray(), binReader, fullPathName);
@@ -348,7 +348,7 @@ public class GameFileMan : FileMan
             {
                 ASSERT(File.Exists(fullPathName), "gameplay: " + fullPathName + " does not exist.");
 
-                FileStream fileStream = new FileStream(fullPathName, FileMode.Open, FileAccess.Read, FileShare.Read);
+                FileStream fileStream = new FileStream(fullPathName.Replace('\\', Path.DirectorySeparatorChar), FileMode.Open, FileAccess.Read, FileShare.Read);
                 BinaryReader binReader = new BinaryReader(fileStream);
 
                 ByteCounter.ReadByteArray(ObjScene.publicGame.GetGameplayByteArray(), binReader, fullPathName);
@@ -431,7 +431,7 @@ public class GameFileMan : FileMan
             {
                 ASSERT(File.Exists(fullPathName), "anim: " + fullPathName + " does not exist.");
 
-                FileStream fileStream = new FileStream(fullPathName, FileMode.Open, FileAccess.Read, FileShare.Read);
+                FileStream fileStream = new FileStream(fullPathName.Replace('\\', Path.DirectorySeparatorChar), FileMode.Open, FileAccess.Read, FileShare.Read);
                 BinaryReader binReader = new BinaryReader(fileStream);
 
                 ByteCounter.ReadByteArray(ObjScene.publicGame.GetAnimByteArray(), binReader, fullPathName);

@@ -1741,6 +1741,7 @@ public class MidGame : LowGame
 
 	public void SaveGameData()
 	{
+		SaveGameDataXBox();
 	}
 
 	/// <summary>
