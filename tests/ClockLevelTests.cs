@@ -8,21 +8,8 @@ using Xunit;
 using ClockApp;
 using ClockClasses;
 
-public class ClockLevelTests : IDisposable
+public class ClockLevelTests : ClockLevelRun
 {
-	ClockMain game = ClockRun.Start();
-	ClockMonitor monitor;
-
-	public ClockLevelTests()
-	{
-		monitor = ClockRun.Find<ClockMonitor>(game);
-	}
-
-	public void Dispose()
-	{
-		game.Dispose();
-	}
-
 	static float Turn(float fraction, float tilt)
 	{
 		return -fraction * MathHelper.TwoPi + tilt;

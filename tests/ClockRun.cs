@@ -145,3 +145,22 @@ public static class ClockRun
 		throw new MissingFieldException(name);
 	}
 }
+
+/// <summary>
+/// The clock level started as Main starts it, and its monitor, for one test.
+/// </summary>
+public abstract class ClockLevelRun : IDisposable
+{
+	protected ClockMain game = ClockRun.Start();
+	protected ClockMonitor monitor;
+
+	protected ClockLevelRun()
+	{
+		monitor = ClockRun.Find<ClockMonitor>(game);
+	}
+
+	public void Dispose()
+	{
+		game.Dispose();
+	}
+}

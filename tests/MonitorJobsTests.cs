@@ -8,25 +8,13 @@ using Xunit;
 using ClockApp;
 using ClockClasses;
 
-public class MonitorJobsTests : IDisposable
+public class MonitorJobsTests : ClockLevelRun
 {
-	ClockMain game = ClockRun.Start();
-	ClockMonitor monitor;
-
-	public MonitorJobsTests()
-	{
-		monitor = ClockRun.Find<ClockMonitor>(game);
-	}
-
-	public void Dispose()
-	{
-		game.Dispose();
-	}
-
 	string[] OptionRows(out string selected)
 	{
 		TextMenuObj[] rows = (TextMenuObj[])ClockRun.Field(monitor.optionsMenu, "textMenuObjs");
-		selected = rows[(int)ClockRun.Field(monitor.optionsMenu, "selectionIndex")].optionNames[(int)rows[(int)ClockRun.Field(monitor.optionsMenu, "selectionIndex")].myOption];
+		TextMenuObj current = rows[(int)ClockRun.Field(monitor.optionsMenu, "selectionIndex")];
+		selected = current.optionNames[(int)current.myOption];
 		return rows.Where(r => r.IsActive()).Select(r => r.optionNames[(int)r.myOption]).ToArray();
 	}
 
