@@ -47,11 +47,19 @@ namespace Microsoft.Xna.Framework.GamerServices
 
 	public class SignedInGamer
 	{
+		internal SignedInGamer() { }
 		public PlayerIndex PlayerIndex { get; internal set; }
 		public GamerPrivileges Privileges { get; } = new GamerPrivileges();
 	}
 
-	public class SignedInGamerCollection : List<SignedInGamer> { }
+	public class SignedInGamerCollection : IEnumerable<SignedInGamer>
+	{
+		List<SignedInGamer> gamers = new List<SignedInGamer>();
+		internal void Add(SignedInGamer gamer) { gamers.Add(gamer); }
+		internal void Clear() { gamers.Clear(); }
+		public IEnumerator<SignedInGamer> GetEnumerator() { return gamers.GetEnumerator(); }
+		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return GetEnumerator(); }
+	}
 
 	public static class Gamer
 	{
