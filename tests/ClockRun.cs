@@ -12,7 +12,8 @@ using ClockApp;
 using ClockClasses;
 
 /// <summary>
-/// Starts ClockMain as Main does and runs its frames on this thread, as monogame-formats.md §5 says.
+/// Starts ClockMain as Main does and runs its frames on this thread with Game.RunOneFrame, which
+/// runs Initialize on the first frame and pumps no window events.
 /// With no pad connected the program reads the keyboard, which a test presses through MonoGame's
 /// own key list.
 /// </summary>

@@ -1,5 +1,7 @@
 using System;
 using System.Reflection;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
 using Xunit;
 using ClockApp;
 
@@ -20,6 +22,25 @@ public class StartupTests
 			string hour = (string)typeof(ClockClasses.DigitalClock).GetMethod("Get12Str", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(clock, new object[] { shown.Hour });
 			Assert.Equal((shown.Hour % 12 == 0 ? 12 : shown.Hour % 12).ToString().PadLeft(2), hour);
 			Assert.Equal(now.Minute, shown.Minute);
+		}
+	}
+
+	[Fact]
+	public void AltEnterLeavesFullScreenAndASecondBringsItBackAtTheSameSize()
+	{
+		using (ClockMain game = ClockRun.Start())
+		{
+			// Every ApplyChanges asks for the device settings, so a size-change handler that runs
+			// itself again asks without end; the count stops it with an exception instead.
+			int asked = 0;
+			game.graphics.PreparingDeviceSettings += (sender, e) => Assert.True(++asked < 10, "the device settings were asked for again and again");
+			Viewport before = game.GraphicsDevice.Viewport;
+
+			ClockRun.Press(game, Keys.LeftAlt, Keys.Enter);
+			Assert.False(game.graphics.IsFullScreen);
+			ClockRun.Press(game, Keys.LeftAlt, Keys.Enter);
+			Assert.True(game.graphics.IsFullScreen);
+			Assert.Equal(before.Bounds, game.GraphicsDevice.Viewport.Bounds);
 		}
 	}
 }

@@ -69,6 +69,10 @@ namespace ClockApp
 		private float highestDisplayWidth = 1.0f;
 		private float highestDisplayHeight = 1.0f;
 
+		// MonoGame raises ClientSizeChanged from inside ApplyChanges, so the handler must not run
+		// again for the changes that it, or ToggleFullScreen, applies.
+		private bool graphicsChanging = false;
+
 		private const float maxResWidth = 1280;
 		private const float maxResHeight = 960;
 
@@ -469,19 +473,27 @@ namespace ClockApp
 
 		private void WindowClientSizeChanged(object sender, System.EventArgs e)
 		{
+			if (this.graphicsChanging)
+			{
+				return;
+			}
+			this.graphicsChanging = true;
 			this.ResetGraphics();
 
 			Quad.ResetGraphics();
 			Quad.PostDrawStringReset(graphics);
+			this.graphicsChanging = false;
 		}
 
 		private void ToggleFullScreen()
 		{
+			this.graphicsChanging = true;
 			graphics.ToggleFullScreen();
 			this.ResetGraphics();
 
 			Quad.ResetGraphics();
 			Quad.PostDrawStringReset(graphics);
+			this.graphicsChanging = false;
 		}
 
 		/// <summary>
