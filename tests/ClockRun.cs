@@ -21,11 +21,9 @@ public static class ClockRun
 {
 	public static ClockMain Start(params string[] args)
 	{
-		// A second Game in one process finds OpenAL shut down but marked initialized, and the
-		// clocks' focus counter still counting the first level's clocks.
+		// A second Game in one process finds OpenAL shut down but marked initialized.
 		FieldInfo audioState = typeof(SoundEffect).GetField("_systemState", BindingFlags.Static | BindingFlags.NonPublic);
 		audioState.SetValue(null, Enum.ToObject(audioState.FieldType, 0));
-		ClockObj.focusIndexLoadedStatic = 0;
 		MidGame.debugModeOn = false;
 		MidGame.debugMakeMenus = false;
 		MidGame.useContentManager = true;

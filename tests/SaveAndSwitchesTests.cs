@@ -20,9 +20,9 @@ public class SaveAndSwitchesTests
 	[Fact]
 	public void SaveDataWrittenToStorageComesBackOnTheNextStart()
 	{
-		File.Delete(SavePath());
 		using (ClockMain game = ClockRun.Start())
 		{
+			File.Delete(SavePath());
 			game.PickStorageDevice();
 			SetField(game, "gamesStarted", 7);
 			SetField(game, "saveFileFresh", false);

@@ -529,6 +529,7 @@ namespace ClockApp
 		{
 			int levelIndex = (int)MidGame.LEVEL_INDICES.TEST_LEVEL;
 			this.currentLevelIndex = (MidGame.LEVEL_INDICES)levelIndex;
+			ClockObj.focusIndexLoadedStatic = 0;
 			this.LoadLevel(this.currentLevelStr, this.currentLevelIndex);
 			levelLoaded.GamePostLoad();
 			this.actionLevel = levelLoaded;
@@ -855,6 +856,7 @@ namespace ClockApp
 		// Update values saved from frame to frame
 		protected override void Update(GameTime gameTime)
 		{
+			pressedKeys = Keyboard.GetState().GetPressedKeys();
 			this.frameTime.Update(gameTime);
 
 			this.LoadingUpdate();
@@ -915,6 +917,11 @@ namespace ClockApp
 					this.allowFullscreenChange = true;
 				}
 
+
+				if (MidGame.debugModeOn)
+				{
+					this.DebugControls(frameTime);
+				}
 
 				if (!programExiting)
 				{

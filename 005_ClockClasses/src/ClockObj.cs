@@ -163,7 +163,7 @@ public class ClockObj : GameObj
 
     /// <summary>
     /// Shared counter across all loaded clocks, so proper-index clocks get focus indices 0, 1, 2 in
-    /// load order; it is never reset here, so reloading keeps counting up.
+    /// load order; ClockMain.StartTestLevel resets it before each load of the level.
     /// </summary>
     public static int focusIndexLoadedStatic = 0;
 
