@@ -29,18 +29,24 @@ namespace ContentBuilder
             File.WriteAllBytes(Path.Combine(audioDir, "Sound Bank.xsb"), xsb);
         }
 
+        // The header that the global settings and the sound bank share.
+        static void WriteHeader(BinaryWriter w, string magic, ushort formatVersion)
+        {
+            w.Write(Encoding.ASCII.GetBytes(magic));
+            w.Write((ushort)46);               // tool version
+            w.Write(formatVersion);
+            w.Write((ushort)0);                // crc
+            w.Write(0); w.Write(0);            // last modified
+            w.Write((byte)1);                  // platform
+        }
+
         static byte[] BuildEngine()
         {
             MemoryStream ms = new MemoryStream();
             BinaryWriter w = new BinaryWriter(ms);
             int catsOffset = 77;
             int catNamesOffset = catsOffset + Categories.Length * 10;
-            w.Write(Encoding.ASCII.GetBytes("XGSF"));
-            w.Write((ushort)46);               // tool version
-            w.Write((ushort)42);               // format version
-            w.Write((ushort)0);                // crc
-            w.Write(0); w.Write(0);            // last modified
-            w.Write((byte)1);                  // platform
+            WriteHeader(w, "XGSF", 42);
             w.Write((ushort)Categories.Length);
             w.Write((ushort)0);                // variables
             w.Write((ushort)0); w.Write((ushort)0);
@@ -109,12 +115,7 @@ namespace ContentBuilder
             int simpleCuesOffset = waveBankNamesOffset + 64;
             int soundsOffset = simpleCuesOffset + Cues.Length * 5;
             int cueNamesOffset = soundsOffset + Cues.Length * 12;
-            w.Write(Encoding.ASCII.GetBytes("SDBK"));
-            w.Write((ushort)46);               // tool version
-            w.Write((ushort)43);               // format version
-            w.Write((ushort)0);                // crc
-            w.Write(0); w.Write(0);            // last modified
-            w.Write((byte)1);                  // platform
+            WriteHeader(w, "SDBK", 43);
             w.Write((ushort)Cues.Length);      // simple cues
             w.Write((ushort)0);                // complex cues
             w.Write((ushort)0);

@@ -1,7 +1,6 @@
 using System.IO;
 using System.Linq;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Storage;
 using Xunit;
 using ClockApp;
 using ClockClasses;
@@ -14,7 +13,7 @@ public class DebugControlsTests
 		using (ClockMain game = ClockRun.Start("test", "True", "True", "False", "True", "True"))
 		{
 			Assert.Equal(MidGame.LOAD_STATE.FINE, game.loadState);
-			string savePath = Path.Combine(new StorageDevice().OpenContainer("MyGameStorage").Path, "gameSave.clk");
+			string savePath = SaveAndSwitchesTests.SavePath();
 			File.Delete(savePath);
 			// LB+RB+Back on the keyboard.
 			ClockRun.Press(game, Keys.Q, Keys.E, Keys.Escape);

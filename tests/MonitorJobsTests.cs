@@ -18,6 +18,14 @@ public class MonitorJobsTests : ClockLevelRun
 		return rows.Where(r => r.IsActive()).Select(r => r.optionNames[(int)r.myOption]).ToArray();
 	}
 
+	DigitalClock FocusDigitalWithMenu()
+	{
+		DigitalClock digital = ClockRun.Find<DigitalClock>(game);
+		ClockRun.Focus(game, digital);
+		ClockRun.WakeMenu(game);
+		return digital;
+	}
+
 	[Fact]
 	public void OptionsOpenPerClockTypeMoveWrapAndToggle()
 	{
@@ -87,9 +95,7 @@ public class MonitorJobsTests : ClockLevelRun
 	[Fact]
 	public void BumpersSwitchDigitColour()
 	{
-		DigitalClock digital = ClockRun.Find<DigitalClock>(game);
-		ClockRun.Focus(game, digital);
-		ClockRun.WakeMenu(game);
+		DigitalClock digital = FocusDigitalWithMenu();
 		ClockRun.Press(game, Keys.Q);
 		Assert.Equal(Vector3.UnitY, (Vector3)ClockRun.Field(digital, "textColor"));
 		ClockRun.Press(game, Keys.E);
@@ -99,9 +105,7 @@ public class MonitorJobsTests : ClockLevelRun
 	[Fact]
 	public void HoldingBSetsTheAlarmAndAArmsIt()
 	{
-		DigitalClock digital = ClockRun.Find<DigitalClock>(game);
-		ClockRun.Focus(game, digital);
-		ClockRun.WakeMenu(game);
+		DigitalClock digital = FocusDigitalWithMenu();
 		float hour = (float)ClockRun.Field(digital, "alarmHour"), minute = (float)ClockRun.Field(digital, "alarmMinute");
 
 		ClockRun.Hold(Keys.Escape);
@@ -136,9 +140,7 @@ public class MonitorJobsTests : ClockLevelRun
 	[Fact]
 	public void ArmedAlarmRingsAtItsMinuteUntilAnyInput()
 	{
-		DigitalClock digital = ClockRun.Find<DigitalClock>(game);
-		ClockRun.Focus(game, digital);
-		ClockRun.WakeMenu(game);
+		DigitalClock digital = FocusDigitalWithMenu();
 		ClockRun.Press(game, Keys.Enter);
 		while (DateTime.Now.Second < 57)
 		{

@@ -7,7 +7,7 @@ using ClockClasses;
 
 public class SaveAndSwitchesTests
 {
-	static string SavePath()
+	internal static string SavePath()
 	{
 		return Path.Combine(new StorageDevice().OpenContainer("MyGameStorage").Path, "gameSave.clk");
 	}
