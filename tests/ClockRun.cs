@@ -60,8 +60,8 @@ public static class ClockRun
 		return game;
 	}
 
-	// Each frame lasts about as long as one at 60 Hz; the game steps its timers by whole
-	// milliseconds of real time.
+	// Each frame lasts about as long as one at 60 Hz, as on the console, so the game's timers
+	// advance at their usual pace.
 	public static void Frames(ClockMain game, int count)
 	{
 		for (int i = 0; i < count; i++)

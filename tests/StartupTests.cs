@@ -43,4 +43,13 @@ public class StartupTests
 			Assert.Equal(before.Bounds, game.GraphicsDevice.Viewport.Bounds);
 		}
 	}
+
+	// Under Xvfb a frame can take well under a millisecond; start-up waits on these steps.
+	[Fact]
+	public void AFrameShorterThanAMillisecondStillAdvancesTime()
+	{
+		FrameTime frameTime = new FrameTime();
+		frameTime.Update(new Microsoft.Xna.Framework.GameTime(TimeSpan.Zero, TimeSpan.FromTicks(5000)));
+		Assert.Equal(0.5f, frameTime.GetStep());
+	}
 }

@@ -159,9 +159,9 @@ public class FrameTime {
 
     public void Update( GameTime gameTime ) {
         if ( !stepMode || stepsRemaining > 0 ) {
-            // Uses only the Milliseconds component (0..999) of the elapsed time, which is then
-            // capped at 40 ms, so long frames do not produce large steps.
-            milliseconds = gameTime.ElapsedGameTime.Milliseconds;
+            // Uses the whole elapsed time in milliseconds, fractions included, capped at 40 ms, so
+            // long frames do not produce large steps.
+            milliseconds = (float)gameTime.ElapsedGameTime.TotalMilliseconds;
             if ( milliseconds > stepCap ) {
                 milliseconds = stepCap;
             }
