@@ -45,11 +45,7 @@ public class ObjScene : Scene
     {
         if (node.BindJoint == null)
         {
-            // Turns newVal into the change itself before recursing, so the calls below get the
-            // change as newVal while oldVal is still subtracted again. Only the first unbound node
-            // along each path gets the true change.
-            newVal = newVal - oldVal;
-            node.Pos = node.Pos + newVal;
+            node.Pos = node.Pos + (newVal - oldVal);
         }
 
         if (node.StartChild != null)
@@ -88,8 +84,7 @@ public class ObjScene : Scene
     {
         if (node.BindJoint == null)
         {
-            newVal = newVal - oldVal;
-            node.Angle = node.Angle + newVal;
+            node.Angle = node.Angle + (newVal - oldVal);
         }
 
         if (node.StartChild != null)
@@ -107,8 +102,7 @@ public class ObjScene : Scene
     {
         if (node.BindJoint == null)
         {
-            newVal = newVal - oldVal;
-            node.Depth = node.Depth + newVal;
+            node.Depth = node.Depth + (newVal - oldVal);
         }
 
         if (node.StartChild != null)
@@ -126,8 +120,7 @@ public class ObjScene : Scene
     {
         if (node.BindJoint == null)
         {
-            newVal = newVal - oldVal;
-            node.Tint = node.Tint + newVal;
+            node.Tint = node.Tint + (newVal - oldVal);
         }
 
         if (node.StartChild != null)
@@ -145,8 +138,7 @@ public class ObjScene : Scene
     {
         if (node.BindJoint == null)
         {
-            newVal = newVal - oldVal;
-            node.Alpha = node.Alpha + newVal;
+            node.Alpha = node.Alpha + (newVal - oldVal);
         }
 
         if (node.StartChild != null)

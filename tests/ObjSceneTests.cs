@@ -1,0 +1,59 @@
+using Microsoft.Xna.Framework;
+using Xunit;
+
+public class ObjSceneTests
+{
+	// A scene with two text nodes bound to no joint, the second at (1,1).
+	static ObjScene TwoNodeScene(out TextNode first, out TextNode second)
+	{
+		LowGame.allowTBoxes = false;
+		if (LowGame.fonts == null)
+		{
+			LowGame.fonts = new BitmapFont[LowGame.fontMax];
+		}
+		ObjScene scene = new ObjScene(null, "scene");
+		first = scene.TextNodes.AddTextNode(Vector2.Zero);
+		second = scene.TextNodes.AddTextNode(new Vector2(1, 1));
+		return scene;
+	}
+
+	[Fact]
+	public void EveryUnboundNodeMovesByTheChangeInPos()
+	{
+		ObjScene scene = TwoNodeScene(out TextNode first, out TextNode second);
+		scene.Pos = new Vector2(10, 0);
+		scene.Pos = new Vector2(15, 2);
+		Assert.Equal(new Vector2(15, 2), first.Pos);
+		Assert.Equal(new Vector2(16, 3), second.Pos);
+	}
+
+	[Fact]
+	public void EveryUnboundNodeTurnsByTheChangeInAngle()
+	{
+		ObjScene scene = TwoNodeScene(out TextNode first, out TextNode second);
+		scene.Angle = 1f;
+		scene.Angle = 3f;
+		Assert.Equal(3f, first.Angle);
+		Assert.Equal(3f, second.Angle);
+	}
+
+	[Fact]
+	public void EveryUnboundNodeTakesTheChangeInDepth()
+	{
+		ObjScene scene = TwoNodeScene(out TextNode first, out TextNode second);
+		scene.Depth = 2f;
+		scene.Depth = 5f;
+		Assert.Equal(5f, first.Depth);
+		Assert.Equal(5f, second.Depth);
+	}
+
+	[Fact]
+	public void EveryUnboundNodeTakesTheChangeInTintAndAlpha()
+	{
+		ObjScene scene = TwoNodeScene(out TextNode first, out TextNode second);
+		scene.Red = 0.5f;
+		scene.Alpha = 0.25f;
+		Assert.Equal(new Vector3(0.5f, 1f, 1f), second.Tint);
+		Assert.Equal(0.25f, second.Alpha);
+	}
+}
