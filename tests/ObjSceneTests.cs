@@ -1,5 +1,7 @@
+using System.IO;
 using Microsoft.Xna.Framework;
 using Xunit;
+using ClockApp;
 
 public class ObjSceneTests
 {
@@ -55,5 +57,27 @@ public class ObjSceneTests
 		scene.Alpha = 0.25f;
 		Assert.Equal(new Vector3(0.5f, 1f, 1f), second.Tint);
 		Assert.Equal(0.25f, second.Alpha);
+	}
+
+	[Fact]
+	public void SceneSavedOutsideTheEditorLoadsBack()
+	{
+		using (ClockMain game = ClockRun.Start())
+		{
+			ObjScene scene = new ObjScene(game, "saved");
+			scene.AddNewSkin("clocks\\face");
+			scene.AddNewSkin("clocks\\hands");
+			string path = Path.Combine(Path.GetTempPath(), "objSceneSave.art");
+			using (FileStream fs = File.Create(path))
+			{
+				scene.Save(fs);
+			}
+
+			ObjScene loaded = new ObjScene(game, "loaded");
+			ByteCounter.ReadByteArray(game.GetDrawNodeByteArray(), new BinaryReader(File.OpenRead(path)), path);
+			loaded.Load(game.GetDrawNodeByteArray(), null);
+			Assert.Equal("clocks\\face", loaded.GetSkinPath(0));
+			Assert.Equal("clocks\\hands", loaded.GetSkinPath(1));
+		}
 	}
 }

@@ -733,26 +733,19 @@ public class ObjScene : Scene
 
     public override void Save(FileStream fs)
     {
-        // The editor writes an iteration line and the skin list that a save from outside the
-        // editor leaves out. LoadHeader always reads both, so only a file saved from the editor
-        // reads back in line.
+        // The iteration line and the skin list are written in or out of the editor, as
+        // LoadHeader always reads both.
         AnimNode.AddTextLine(fs, fileVersion.ToString());
 
-        if (editorInUse)
-        {
-            AnimNode.AddTextLine(fs, editor.EasySaverIteration.ToString());
-        }
+        AnimNode.AddTextLine(fs, editor.EasySaverIteration.ToString());
 
         editor.camInfo.Save(fs);
 
-        if (editorInUse)
-        {
-            AnimNode.AddTextLine(fs, textureFileList.Count.ToString());
+        AnimNode.AddTextLine(fs, textureFileList.Count.ToString());
 
-            foreach (TextureFileName tex in textureFileList)
-            {
-                AnimNode.AddTextLine(fs, tex.fileName);
-            }
+        foreach (TextureFileName tex in textureFileList)
+        {
+            AnimNode.AddTextLine(fs, tex.fileName);
         }
 
         // The write order must match Load: skeleton, mesh, verlet, collision, text.
