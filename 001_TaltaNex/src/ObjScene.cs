@@ -776,11 +776,10 @@ public class ObjScene : Scene
 
     public static void LoadSkeleton(String fnamePath, ref Skeleton loadSkel, ObjScene scene, ContentManager contentMan)
     {
-        FileStream fs = new FileStream(fnamePath, FileMode.Open, FileAccess.Read, FileShare.Read);
+        using FileStream fs = new FileStream(fnamePath, FileMode.Open, FileAccess.Read, FileShare.Read);
         BinaryReader sr = new BinaryReader(fs);
 
-        // The file is read into the shared skeleton buffer. The skins are read but not kept, and a
-        // throw here leaves the stream open.
+        // The file is read into the shared skeleton buffer. The skins are read but not kept.
         ByteCounter.ReadByteArray(publicGame.GetSkelByteArray(), sr, fnamePath);
         float loadFileVersion = 0f;
         int iterVal = 0;
