@@ -106,4 +106,14 @@ public class SaveAndSwitchesTests
 			ClockRun.Frames(game, 10);
 		}
 	}
+
+	[Fact]
+	public void FirstArgumentNamesTheLevelToLoad()
+	{
+		using (ClockMain game = ClockRun.Start("ingame", "False", "False", "False", "True", "True"))
+		{
+			Assert.Equal("ingame", game.currentLevelStr);
+			Assert.Empty(ClockRun.FindAll<ClockObj>(game));
+		}
+	}
 }

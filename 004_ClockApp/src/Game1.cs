@@ -214,11 +214,11 @@ namespace ClockApp
 			{
 				if (args.Length > 0)
 				{
-					if (string.IsNullOrEmpty(this.currentLevelStr))
+					if (!string.IsNullOrEmpty((string)args[0]))
 					{
 						this.currentLevelStr = (string)args[0];
 					}
-					// Index 0 is only read when currentLevelStr is empty, but indices 1 to 5 are
+					// An empty index 0 keeps the default level, but indices 1 to 5 are
 					// always read, so any non-empty args must hold at least six entries or this
 					// throws IndexOutOfRangeException. Convert.ToBoolean on a string accepts only
 					// "True" or "False" (any case), and anything else throws FormatException.
