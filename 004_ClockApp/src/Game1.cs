@@ -576,8 +576,9 @@ namespace ClockApp
 			}
 			else
 			{
-				// The test path reloads the level without destroying the current actionLevel,
-				// unlike the R reload in DebugControls.
+				// The test path destroys the current actionLevel and reloads, as the R reload in
+				// DebugControls does.
+				base.TryActionLevelDestroy();
 				StartTestLevel();
 			}
 		}
