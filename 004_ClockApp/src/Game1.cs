@@ -604,8 +604,9 @@ namespace ClockApp
 
 			if (MidGame.useContentManager)
 			{
-				// Unloading first means only one level lives in levelContentMan at a time.
-				// Anything still holding the previous level's assets must not use them after this.
+				// Unloading first means only one level lives in levelContentMan at a time. It holds
+				// only Level objects; each Level loads its assets through its own ContentMan, which
+				// this leaves alone.
 				this.levelContentMan.Unload();
 				levelLoaded = this.levelContentMan.Load<Level>(FileMan.GetLevelFolderName() + fname);
 			}
