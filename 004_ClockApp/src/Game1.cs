@@ -614,10 +614,9 @@ namespace ClockApp
 			{
 				levelLoaded = new Level();
 				string fullName = this.fileMan.GetFullLevelFileName(fname);
-				var fs = new FileStream(fullName.Replace('\\', Path.DirectorySeparatorChar), FileMode.Open, FileAccess.Read, FileShare.Read);
+				using var fs = new FileStream(fullName.Replace('\\', Path.DirectorySeparatorChar), FileMode.Open, FileAccess.Read, FileShare.Read);
 				BinaryReader br = new BinaryReader(fs);
-				// The shared level byte array from the base is reused for each load. The reader is
-				// only closed on success, so an exception here leaves the file open.
+				// The shared level byte array from the base is reused for each load.
 				ByteCounter.ReadByteArray(base.GetLevelByteArray(), br, fullName);
 				levelLoaded.GameLoad(base.GetLevelByteArray());
 				br.Close();
