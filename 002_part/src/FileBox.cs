@@ -121,9 +121,9 @@ public class FileBox : TBox
             else
             {
                 string dir = file.Substring(last);
-                // IndexOf finds the first occurrence of the last segment. If that same segment
-                // text also appears earlier in the string, the earlier copy is the one removed.
-                int i = file.IndexOf(dir);
+                // The last segment is removed where it ends the string, not where its text
+                // first appears.
+                int i = file.LastIndexOf(dir);
                 partialPath = file.Remove(i, dir.Length);
                 if (partialPath.Length > 0 && partialPath[0] != '\\') 
                 {
@@ -321,8 +321,8 @@ public class FileBox : TBox
 
     /// <summary>
     /// Leaves the current folder. When startRestricted is set, it cannot go above startFilePath
-    /// because partialPath is already empty there. It always asks the caller to clear the typed
-    /// name.
+    /// because partialPath is already empty there; otherwise startFilePath itself moves up. It
+    /// always asks the caller to clear the typed name.
     /// </summary>
     private void GoBackDir(ref bool clear)
     {
@@ -336,10 +336,18 @@ public class FileBox : TBox
                 string dir = Path.GetDirectoryName(FullPath);
                 int last = path.LastIndexOf('\\');
                 // The last segment of FullPath, with its backslash, for example "\lvl", is removed
-                // from partialPath.
-                string toRemove = path.Substring(last);
-                int i = partialPath.IndexOf(toRemove);
-                partialPath = partialPath.Remove(i, toRemove.Length);
+                // from the end of partialPath. At the start folder there is none to remove, so the
+                // start folder becomes its parent.
+                if (equalPath)
+                {
+                    startFilePath = dir;
+                }
+                else
+                {
+                    string toRemove = path.Substring(last);
+                    int i = partialPath.LastIndexOf(toRemove);
+                    partialPath = partialPath.Remove(i, toRemove.Length);
+                }
             }
             
         }
