@@ -239,11 +239,13 @@ public class BoxInput
                                                     keyHandled = true;
                                                     // Letter keys are typed using their enum names,
                                                     // which are single capitals, and are lower-cased
-                                                    // unless shift is held.
+                                                    // unless shift is held. Keys with longer names,
+                                                    // such as OemTilde or Add, type nothing.
                                                     string addChar = pressedKeys[i].ToString();
                                                     if (!isPressShift)
                                                         addChar = addChar.ToLower();
-                                                    inputText = inputText + addChar;
+                                                    if (addChar.Length == 1)
+                                                        inputText = inputText + addChar;
                                                 }
                                             }
                                         }

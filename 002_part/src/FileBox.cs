@@ -548,9 +548,12 @@ public class FileBox : TBox
                             else
                             {
                                 change = true;
-                                // Other keys add their enum name, so letter keys add a single
-                                // capital letter, while keys such as F1 add "F1".
-                                partialFile += pressedKeys[i].ToString();
+                                // Other keys add their enum name only where it is one letter, so
+                                // keys such as F1 or OemTilde add nothing.
+                                if (pressedKeys[i].ToString().Length == 1)
+                                {
+                                    partialFile += pressedKeys[i].ToString();
+                                }
                             }
                             
                         }
