@@ -148,7 +148,9 @@ public class BoxInput
                         }
                     }
                     // If we hit number row then add to input string
-                    else if ((pressedKeys[i] >= Keys.D0) && (pressedKeys[i] <= Keys.D9))
+                    // Shift+8 in a string field is left to the asterisk case below.
+                    else if ((pressedKeys[i] >= Keys.D0) && (pressedKeys[i] <= Keys.D9) &&
+                        !(isPressShift && (pressedKeys[i] == Keys.D8) && (editType == EDIT_TYPE.STRING)))
                     {
                         keyHandled = true;
                         // Keys.D0 to D9 are consecutive enum values, so the offset is the digit.
