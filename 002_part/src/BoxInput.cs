@@ -139,10 +139,14 @@ public class BoxInput
                     else if ((pressedKeys[i] == Keys.OemMinus) && (!isPressShift))
                     {
                         keyHandled = true;
-                        // A minus sign can only start the value, replacing an empty field or "0";
-                        // elsewhere it is swallowed. With shift held it falls through to the
-                        // underscore case.
-                        if ((inputText.Length == 0) || (inputText == "0"))
+                        // A string field takes a hyphen anywhere. In a number a minus sign can only
+                        // start the value, replacing an empty field or "0"; elsewhere it is
+                        // swallowed. With shift held it falls through to the underscore case.
+                        if (editType == EDIT_TYPE.STRING)
+                        {
+                            inputText = inputText + "-";
+                        }
+                        else if ((inputText.Length == 0) || (inputText == "0"))
                         {
                             inputText = "-";
                         }
