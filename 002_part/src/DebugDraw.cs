@@ -351,7 +351,7 @@ public class DebugDraw
 		DrawLine(point, first, drawColor);
 		
         Vector2 newPoint;
-		for (int i=1;i<arcPoints;i++) {		
+		for (int i=1;i<=arcPoints;i++) {		
             newPoint = new Vector2((float)(radius * Math.Cos(curAng)) + point.X,
                                     (float)(radius * Math.Sin(curAng)) + point.Y);
             DrawLine(first, newPoint, drawColor);
