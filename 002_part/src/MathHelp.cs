@@ -170,6 +170,9 @@ public static class MathHelp
         double ang2 = VectorToAng(dir2);
         ang2 = (ang2 < Math.PI) ? ang2 + 2 * Math.PI : ang2;
         double diff = Math.Abs(ang1 - ang2);
+        // The lift moves the wrap to PI, so a difference over PI is taken the short way round:
+        // 3.04 and 3.24 become 9.32 and 3.24, whose 6.08 gives 0.2.
+        diff = (diff > Math.PI) ? 2 * Math.PI - diff : diff;
         return (float)diff;
     }
 
