@@ -139,16 +139,22 @@ public class BoxInput
                     else if ((pressedKeys[i] == Keys.OemMinus) && (!isPressShift))
                     {
                         keyHandled = true;
-                        // A minus sign can only start the value, replacing an empty field or "0";
-                        // elsewhere it is swallowed. With shift held it falls through to the
-                        // underscore case.
-                        if ((inputText.Length == 0) || (inputText == "0"))
+                        // A string field takes a hyphen anywhere. In a number a minus sign can only
+                        // start the value, replacing an empty field or "0"; elsewhere it is
+                        // swallowed. With shift held it falls through to the underscore case.
+                        if (editType == EDIT_TYPE.STRING)
+                        {
+                            inputText = inputText + "-";
+                        }
+                        else if ((inputText.Length == 0) || (inputText == "0"))
                         {
                             inputText = "-";
                         }
                     }
                     // If we hit number row then add to input string
-                    else if ((pressedKeys[i] >= Keys.D0) && (pressedKeys[i] <= Keys.D9))
+                    // Shift+8 in a string field is left to the asterisk case below.
+                    else if ((pressedKeys[i] >= Keys.D0) && (pressedKeys[i] <= Keys.D9) &&
+                        !(isPressShift && (pressedKeys[i] == Keys.D8) && (editType == EDIT_TYPE.STRING)))
                     {
                         keyHandled = true;
                         // Keys.D0 to D9 are consecutive enum values, so the offset is the digit.
@@ -239,11 +245,13 @@ public class BoxInput
                                                     keyHandled = true;
                                                     // Letter keys are typed using their enum names,
                                                     // which are single capitals, and are lower-cased
-                                                    // unless shift is held.
+                                                    // unless shift is held. Keys with longer names,
+                                                    // such as OemTilde or Add, type nothing.
                                                     string addChar = pressedKeys[i].ToString();
                                                     if (!isPressShift)
                                                         addChar = addChar.ToLower();
-                                                    inputText = inputText + addChar;
+                                                    if (addChar.Length == 1)
+                                                        inputText = inputText + addChar;
                                                 }
                                             }
                                         }
