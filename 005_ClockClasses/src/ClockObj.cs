@@ -187,9 +187,8 @@ public class ClockObj : GameObj
         monitor = (ClockMonitor)obj;
 
         // Shrink happens once at load: with lowResShrinkScale 0.03 a body scale of 1.0 becomes
-        // 0.97, and the clock moves down lowResDownY. A null monitor would throw here when
-        // shrinking is allowed.
-        if (allowLowResShrink && monitor.ShrinkLowestResolution())
+        // 0.97, and the clock moves down lowResDownY. A clock with no monitor is not shrunk.
+        if (allowLowResShrink && monitor != null && monitor.ShrinkLowestResolution())
         {
             Joint bodyJoint = GetJoint(bodyJointId);
             bodyJoint.Scale = bodyJoint.Scale - bodyJoint.Scale * lowResShrinkScale;
