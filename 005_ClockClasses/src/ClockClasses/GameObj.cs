@@ -1869,9 +1869,8 @@ namespace ClockClasses
         public static GameObj SpawnObj(string spawnClass, GameObj owner, GameObj listParent, string newDrawNodeName, string newGameplayName,
                                 Vector2 startPos, float startAngle, Vector2 startScale, Blend blendMode, MidGame midGame)
         {
-            // The editor spawn has no level. SpawnObjInternal still reads newLevel.ContentMan, so
-            // this works only with a level present.
-            GameObj spawnObj = SpawnObjInternal(spawnClass, owner, newDrawNodeName, newGameplayName, startPos, startAngle, startScale, 1, 1, blendMode, null, midGame, null, LowGame.loadingThreadIndex);
+            // The editor spawn takes the level being loaded, whose content manager it loads with.
+            GameObj spawnObj = SpawnObjInternal(spawnClass, owner, newDrawNodeName, newGameplayName, startPos, startAngle, startScale, 1, 1, blendMode, midGame.levelLoaded, midGame, null, LowGame.loadingThreadIndex);
 
             spawnObj.PostLoadWrap();
 
@@ -1975,7 +1974,7 @@ namespace ClockClasses
             GameFileMan fileMan = midGame.FileManAccess;
 
             if (fileMan.bigFileDrawNodes != null)
-                drawNode = (ObjScene)fileMan.LoadDrawNode(midGame, drawNodeName, contentMan, loadingThreadIndex);
+                drawNode = (ObjScene)fileMan.LoadDrawNode(midGame, drawNodeName, contentMan, newThreadIndex);
             else if (contentMan != null)
             {
 
