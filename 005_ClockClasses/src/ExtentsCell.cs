@@ -38,8 +38,8 @@ public class ExtentsCell
     {
         cellX = newX;
         cellY = newY;
-        grid = newGrid;
         Reset();
+        grid = newGrid;
     }
 
     public void Reset()

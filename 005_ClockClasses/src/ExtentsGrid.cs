@@ -38,7 +38,7 @@ public class ExtentsGrid
     }
 
     /// <summary>
-    /// Coordinates are truncated to int, including the cell size, so a cellWidth of 99.5 divides by
+    /// Coordinates are floored to int and the cell size truncated, so a cellWidth of 99.5 divides by
     /// 99. A size below 1 becomes 0 and throws on division.
     /// </summary>
     public void FindCellPos(Vector2 checkPos, ref int cellX, ref int cellY)
@@ -47,16 +47,17 @@ public class ExtentsGrid
         // they also need to account for the back/topleft sides of the grid being filled by negative
         // planes - instead of extending to infinity like the positive planes.
 
-        int xPos = (int)(checkPos.X - originPos.X);
-        int yPos = (int)(checkPos.Y - originPos.Y);
+        int xPos = (int)System.Math.Floor(checkPos.X - originPos.X);
+        int yPos = (int)System.Math.Floor(checkPos.Y - originPos.Y);
 
         cellX = xPos / (int)cellWidth;
         cellY = yPos / (int)cellHeight;
 
-        // Integer division rounds toward zero, so negative offsets are shifted down one cell. For
-        // example, x = -30 with width 100 gives -30/100 = 0, then -1. For x = 250 the cell is 2.
-        cellX = xPos < 0 ? cellX -= 1 : cellX;
-        cellY = yPos < 0 ? cellY -= 1 : cellY;
+        // Integer division rounds toward zero, so negative offsets that do not divide exactly are
+        // shifted down one cell. For example, x = -30 with width 100 gives -30/100 = 0, then -1;
+        // x = -100 stays -1. For x = 250 the cell is 2.
+        cellX = xPos < 0 && xPos % (int)cellWidth != 0 ? cellX -= 1 : cellX;
+        cellY = yPos < 0 && yPos % (int)cellHeight != 0 ? cellY -= 1 : cellY;
     }
 
     // the center of the cellGrid is kept at the center of the visible area, so this function simply checks how
@@ -281,6 +282,7 @@ public class ExtentsGrid
     {
         ddraw.DrawRect(Vector2.Zero, cellWidth, cellHeight, 0.0f, Vector3.UnitY);
 
+        DebugDrawCell(this, originCell, ddraw, drawCellColor);
         DebugDrawUpDown(ddraw, originCell);
 
         ExtentsCell checkCell = originCell.cellRight;
