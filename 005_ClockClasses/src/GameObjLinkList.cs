@@ -71,6 +71,10 @@ public class GameObjLinkList
             if (head == node)
             {
                 head = head.next;
+                if (head != null)
+                    head.prev = null;
+                else
+                    tail = null;
                 node.prev = null;
                 node.next = null;
             }
