@@ -213,10 +213,15 @@ public class GameFileMan : FileMan
                 // finish with it before any other read reuses the buffer.
                 FileStream fileStream = new FileStream(fullPathName.Replace('\\', Path.DirectorySeparatorChar), FileMode.Open, FileAccess.Read, FileShare.Read);
                 BinaryReader binReader = new BinaryReader(fileStream);
-
-                ByteCounter.ReadByteArray(midGame.GetDrawNodeByteArray(), binReader, fullPathName);
-                drawNodes[myIndex].Load(midGame.GetDrawNodeByteArray(), null);
-                binReader.Close();
+                try
+                {
+                    ByteCounter.ReadByteArray(midGame.GetDrawNodeByteArray(), binReader, fullPathName);
+                    drawNodes[myIndex].Load(midGame.GetDrawNodeByteArray(), null);
+                }
+                finally
+                {
+                    binReader.Close();
+                }
             }
 
             drawNodeHash.namesList[myIndex] = partialPathName;
@@ -280,22 +285,26 @@ public class GameFileMan : FileMan
 
             FileStream fileStream = new FileStream(fullPathName,  FileMode.Open, FileAccess.Read, FileShare.Read);
             BinaryReader binReader = new BinaryReader(fileStream);
+            try
+            {
+                ByteCounter.ReadByteArray(ObjScene.publicGame.GetSkelByteArray(), binReader, fullPathName);
 
-            ByteCounter.ReadByteArray(ObjScene.publicGame.GetSkelByteArray(), binReader, fullPathName);
-
-            float header = 0.0f;
-            int skelCount = 0;
-            CamInfo camInfo = new CamInfo();
-            // Only header is passed on to Skeleton.Load. skelCount and camInfo are read here only
-            // to satisfy the signature.
-            ObjScene.LoadHeader(ObjScene.publicGame.GetSkelByteArray(), ref header, ref skelCount, ref camInfo, null, false);
-            
-            refPoses[myIndex] = new Skeleton("refPose");
-            refPoses[myIndex].Load(ObjScene.publicGame.GetSkelByteArray(), header, null, null);
-            // Keeps a copy of the starting joint values alongside the live ones.
-            refPoses[myIndex].MakeJointStartCopy();
-
-            binReader.Close();
+                float header = 0.0f;
+                int skelCount = 0;
+                CamInfo camInfo = new CamInfo();
+                // Only header is passed on to Skeleton.Load. skelCount and camInfo are read here only
+                // to satisfy the signature.
+                ObjScene.LoadHeader(ObjScene.publicGame.GetSkelByteArray(), ref header, ref skelCount, ref camInfo, null, false);
+                
+                refPoses[myIndex] = new Skeleton("refPose");
+                refPoses[myIndex].Load(ObjScene.publicGame.GetSkelByteArray(), header, null, null);
+                // Keeps a copy of the starting joint values alongside the live ones.
+                refPoses[myIndex].MakeJointStartCopy();
+            }
+            finally
+            {
+                binReader.Close();
+            }
 
             refPoseHash.namesList[myIndex] = partialPathName;
             refPoseHash.currentIndex++;
@@ -350,13 +359,17 @@ public class GameFileMan : FileMan
 
                 FileStream fileStream = new FileStream(fullPathName.Replace('\\', Path.DirectorySeparatorChar), FileMode.Open, FileAccess.Read, FileShare.Read);
                 BinaryReader binReader = new BinaryReader(fileStream);
+                try
+                {
+                    ByteCounter.ReadByteArray(ObjScene.publicGame.GetGameplayByteArray(), binReader, fullPathName);
 
-                ByteCounter.ReadByteArray(ObjScene.publicGame.GetGameplayByteArray(), binReader, fullPathName);
-
-                gameplayDatas[myIndex] = new GameplayData();
-                gameplayDatas[myIndex].Load(ObjScene.publicGame.GetGameplayByteArray(), null);
-
-                binReader.Close();
+                    gameplayDatas[myIndex] = new GameplayData();
+                    gameplayDatas[myIndex].Load(ObjScene.publicGame.GetGameplayByteArray(), null);
+                }
+                finally
+                {
+                    binReader.Close();
+                }
             }
 
             gameplayHash.namesList[myIndex] = partialPathName;
@@ -433,13 +446,17 @@ public class GameFileMan : FileMan
 
                 FileStream fileStream = new FileStream(fullPathName.Replace('\\', Path.DirectorySeparatorChar), FileMode.Open, FileAccess.Read, FileShare.Read);
                 BinaryReader binReader = new BinaryReader(fileStream);
+                try
+                {
+                    ByteCounter.ReadByteArray(ObjScene.publicGame.GetAnimByteArray(), binReader, fullPathName);
 
-                ByteCounter.ReadByteArray(ObjScene.publicGame.GetAnimByteArray(), binReader, fullPathName);
-
-                animClips[myIndex].LoadHeader(ObjScene.publicGame.GetAnimByteArray());
-                animClips[myIndex].Load(ObjScene.publicGame.GetAnimByteArray(), gameObj.DrawNode.Skel, null);
-
-                binReader.Close();
+                    animClips[myIndex].LoadHeader(ObjScene.publicGame.GetAnimByteArray());
+                    animClips[myIndex].Load(ObjScene.publicGame.GetAnimByteArray(), gameObj.DrawNode.Skel, null);
+                }
+                finally
+                {
+                    binReader.Close();
+                }
             }
 
             // Applied after either load path, so cached clips always hold normalized frame bounds.

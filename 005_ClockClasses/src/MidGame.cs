@@ -1822,22 +1822,32 @@ public class MidGame : LowGame
 		if ((storageDevice != null) && (storageDevice.IsConnected))
 		{
 			StorageContainer storageContainer = storageDevice.OpenContainer(MidGame.storageDeviceContainerName);
-
-			// Get the path of the save game
-			string fileName = Path.Combine(storageContainer.Path, MidGame.gameSavePath);
-
-			if (File.Exists(fileName))
+			try
 			{
-				// Open the file for loading
-				FileStream fileStream = new FileStream(fileName, FileMode.Open,
-					FileAccess.Read, FileShare.Read);
-				gameConsole.ShowString = "Loading" + MidGame.gameSavePath;
-				LoadGameDataInternal(fileStream);
-				fileStream.Close();
-			}
+				// Get the path of the save game
+				string fileName = Path.Combine(storageContainer.Path, MidGame.gameSavePath);
 
-			// Dispose the container, to commit changes
-			storageContainer.Dispose();
+				if (File.Exists(fileName))
+				{
+					// Open the file for loading
+					FileStream fileStream = new FileStream(fileName, FileMode.Open,
+						FileAccess.Read, FileShare.Read);
+					try
+					{
+						gameConsole.ShowString = "Loading" + MidGame.gameSavePath;
+						LoadGameDataInternal(fileStream);
+					}
+					finally
+					{
+						fileStream.Close();
+					}
+				}
+			}
+			finally
+			{
+				// Dispose the container, to commit changes
+				storageContainer.Dispose();
+			}
 
 			saveFileHasLoaded = true;
 		}
@@ -1856,9 +1866,15 @@ public class MidGame : LowGame
 
 			FileStream fileStream = new FileStream(gameSavePath, FileMode.Open,
 				FileAccess.Read, FileShare.Read);
-			gameConsole.ShowString = "Loading" + MidGame.gameSavePath;
-			LoadGameDataInternal(fileStream);
-			fileStream.Close();
+			try
+			{
+				gameConsole.ShowString = "Loading" + MidGame.gameSavePath;
+				LoadGameDataInternal(fileStream);
+			}
+			finally
+			{
+				fileStream.Close();
+			}
 		}
 
 		saveFileHasLoaded = true;
@@ -1906,7 +1922,7 @@ public class MidGame : LowGame
 	}
 
 	/// <summary>
-	/// Takes the first connected controller among indices 0 to 2 only, and the foundControllerIndex
+	/// Takes the first connected controller among indices 0 to 3, and the foundControllerIndex
 	/// guard keeps the lowest one. With none connected, the index stays -1 and the keyboard takes
 	/// over pads[0].
 	/// </summary>
@@ -1915,7 +1931,7 @@ public class MidGame : LowGame
 		bool foundControllerIndex = false;
 		playerControllerIndex = -1;
 
-		for (int i = 0; i < 3; i++)
+		for (int i = 0; i < 4; i++)
 		{
 			if  ((GamePad.GetCapabilities((PlayerIndex) i).IsConnected) && (!foundControllerIndex))
 			{

@@ -29,16 +29,15 @@ namespace ClockClasses
         }
 
         /// <summary>
-        /// Leftover milliseconds past 1000 are dropped, and at most one second is added per call,
-        /// so large steps undercount.
+        /// Each whole 1000 milliseconds adds a second, and the leftover carries to the next call.
         /// </summary>
         public void AddStep( int newStep )
         {
             milliseconds += newStep;
 
-            if ( milliseconds >= 1000 )
+            while ( milliseconds >= 1000 )
             {
-                milliseconds = 0;
+                milliseconds -= 1000;
 
                 AddSecond();
             }
