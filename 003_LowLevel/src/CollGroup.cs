@@ -72,7 +72,11 @@ public class CollGroup : AnimNode
         if (startCollNode == null)
         {
             startCollNode = newColl;
-            addTo = newColl;
+        }
+        else if (addTo == null && parentStartChild == false)
+        {
+            // A top-level sibling has no parent copy, so it follows the copy before it.
+            oldCollNode.SetNextDirect(newColl);
         }
         else
         {

@@ -32,8 +32,9 @@ public class TextGroup : AnimNode
     }
 
     /// <summary>
-    /// Rebuilds a copy of the source tree depth-first. Next siblings are chained onto addTo; a
-    /// start child is attached to the new copy of its parent, which is passed in as oldTextNode.
+    /// Rebuilds a copy of the source tree depth-first. Next siblings are added as children of
+    /// addTo, or at the top level chained after the copy before them; a start child is attached
+    /// to the new copy of its parent, which is passed in as oldTextNode.
     /// </summary>
     private void RecursiveCopyBuild(TextNode copyFrom, ref TextNode startTextNode, 
                                     TextNode addTo,
@@ -66,7 +67,11 @@ public class TextGroup : AnimNode
         if (startTextNode == null)
         {
             startTextNode = newTextNode;
-            addTo = newTextNode;
+        }
+        else if (addTo == null && !parentStartChild)
+        {
+            // A top-level sibling has no parent copy, so it follows the copy before it.
+            oldTextNode.SetNextDirect(newTextNode);
         }
         else
         {
