@@ -148,15 +148,16 @@ public static class CollHelp
         // It starts above 1, so an untouched t is never taken for a hit fraction.
         float t = 2.0f;
         bool hitObj = false;
+        Vector2 hitPoint = Vector2.Zero;
 
         // Only a hit no later than the one already stored in collHit.t replaces it, so repeated
-        // calls keep the earliest hit. collHit.pos is written by the intersection even when the t
-        // test then rejects the hit.
-        if (LineLineHitInternal(ref collHit.pos, ref t, pt1, pt2, pt3, pt4) && t <= collHit.t)
+        // calls keep the earliest hit.
+        if (LineLineHitInternal(ref hitPoint, ref t, pt1, pt2, pt3, pt4) && t <= collHit.t)
         {
             hitObj = true;
             collHit.hit = true;
             collHit.t = t;
+            collHit.pos = hitPoint;
             collHit.normal = LineNormal(pt1, pt2, pt3, pt4);
         }
 
@@ -526,6 +527,7 @@ public static class CollHelp
         // Go through every line on both objects to find intersection
         int i, iNext, j, jNext;
         float t;
+        Vector2 hitPoint = Vector2.Zero;
         for (i = 0; i < 4; ++i)
         {
             iNext = (i == 3) ? 0 : i + 1;
@@ -536,11 +538,11 @@ public static class CollHelp
 
                 // Standard check for intersection
                 t = 1.0f;
-                // The first crossing found is returned at once, and its t is not compared with the
-                // stored collHit.t.
-                if (LineLineHitInternal(ref collHit.pos, ref t, vecPtsIn[i], vecPtsIn[iNext], vecOtherPtsIn[j], vecOtherPtsIn[jNext]))
+                // The first crossing no later than the stored collHit.t is returned at once.
+                if (LineLineHitInternal(ref hitPoint, ref t, vecPtsIn[i], vecPtsIn[iNext], vecOtherPtsIn[j], vecOtherPtsIn[jNext]) && t <= collHit.t)
                 {
                     collHit.t = t;
+                    collHit.pos = hitPoint;
                     collHit.hit = true;
                     return true;
                 }
@@ -551,10 +553,10 @@ public static class CollHelp
         bool hitObj = false;
 
         // No face collision, but one object can be "inside" another
-        if (!collHit.hit)
+        if (!hitObj)
         {
-            // Crossing edges have been ruled out, so one rectangle is either wholly inside the
-            // other or apart. Both directions are checked.
+            // No crossing was taken, so only a rectangle wholly inside the other counts here.
+            // Both directions are checked.
             hitObj |= RectInsideRect(vecPtsIn, vecOtherPtsIn);
 
             if (hitObj)
@@ -653,9 +655,9 @@ public static class CollHelp
             }
         }
 
-        // Without full info, a prior edge hit already decides the result, so the containment test
+        // Without full info, an edge hit above already decides the result, so the containment test
         // is skipped.
-        if (fullInfo || !collHit.hit)
+        if (fullInfo || !hitObj)
         {
             // At this point, the only collision possible is that an entire rect is inside an entire circle, 
             // since line intersection has taken care of every other possibility
@@ -669,7 +671,7 @@ public static class CollHelp
             {
                 if (isInside)
                 {
-                    if (halfSize.LengthSquared() < otherRad)
+                    if (halfSize.LengthSquared() < otherRad * otherRad)
                     {
                         collHit.allInside = true;
                     }
