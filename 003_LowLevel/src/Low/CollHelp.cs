@@ -85,9 +85,6 @@ namespace Low
         
         public static void InitStatics()
         {
-            // This line is overwritten straight away on the first call. On later calls it swaps in
-            // an array of empty slots of size maxThreads.
-            extentsVecs = new CollExtentsVecs[LowGame.maxThreads];
             if (!staticsInitted)
             {
                 staticsInitted = true;
