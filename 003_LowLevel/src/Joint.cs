@@ -84,13 +84,12 @@ public class Joint : AnimNode
     public void SubInfo(JointSpaceInfo jInfo){
 
         Vector2 diffPos = Pos - jInfo.pos;
-        // With a zero scale the rotated result is kept. Otherwise Pos is overwritten with the
-        // unrotated difference divided by scale, so the rotation on the line above only survives
-        // when scale is zero.
+        // With a zero scale the difference is only rotated. Otherwise it is divided by scale
+        // before the rotation, undoing AddInfo's rotate then scale.
         Pos = MathHelp.RotateVector(diffPos, -1 * jInfo.angle);
         if (jInfo.scale != Vector2.Zero)
         {
-            Pos = diffPos/jInfo.scale;
+            Pos = MathHelp.RotateVector(diffPos / jInfo.scale, -1 * jInfo.angle);
         }
 
         Angle = Angle - jInfo.angle;
@@ -112,8 +111,7 @@ public class Joint : AnimNode
         Pos = diffPos + jInfo.pos;
 
         Angle = Angle + jInfo.angle;
-        // Scales are added, not multiplied, so this does not exactly undo SubInfo, which divides.
-        Scale = Scale + jInfo.scale;
+        Scale = Scale * jInfo.scale;
         Tint = Tint + jInfo.tint;
         Alpha = Alpha + jInfo.alpha;
         Depth = Depth + jInfo.depth;
@@ -541,9 +539,9 @@ public class Joint : AnimNode
             Vector2 mouseVect = drawInfo.pos - camInfo.ScreenPos(gameMouse.pos);
             float mouseSize = mouseVect.Length();
 
-            // Hit test uses only debugRad plus half the cursor size, divided by zoom, so it
+            // Hit test uses only debugRad plus half the cursor size divided by zoom, so it
             // ignores joint scale.
-            if (mouseSize < (debugRad + gameMouse.halfSize.X) / camInfo.Zoom)
+            if (mouseSize < debugRad + gameMouse.halfSize.X / camInfo.Zoom)
             {
                 return true;
             }
