@@ -357,7 +357,7 @@ namespace Low
         }
         /// <summary>
         /// Circle: compares the world distance to the cursor against the radius plus the cursor
-        /// half size, both divided by zoom. Other shapes: does an axis-aligned rect test in screen
+        /// half size divided by zoom. Other shapes: does an axis-aligned rect test in screen
         /// space.
         /// </summary>
         public override bool MouseTouching(GameMouse gameMouse, CamInfo camInfo)
@@ -368,7 +368,7 @@ namespace Low
                 {
                     Vector2 posDiff = Pos - camInfo.ScreenPos(gameMouse.pos);
                     float length = posDiff.Length();
-                    if (length < (HalfSizeX + gameMouse.halfSize.X) / camInfo.Zoom)
+                    if (length < HalfSizeX + gameMouse.halfSize.X / camInfo.Zoom)
                     {
                         return true;
                     }
