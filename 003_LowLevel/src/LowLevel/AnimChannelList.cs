@@ -705,7 +705,8 @@ namespace LowLevel
             {
                 if (direction == AnimChannel.DIRECTION.NEXT)
                 {
-                    if (foundNode.FrameNum == frameNum)
+                    // From a key or between two keys, NEXT steps to the key that follows.
+                    if (foundNode.FrameNum <= frameNum)
                     {
                         foundNode = foundNode.Next;
                     }
@@ -719,7 +720,8 @@ namespace LowLevel
                 }
                 else if (direction == AnimChannel.DIRECTION.PREVIOUS)
                 {
-                    if (foundNode.FrameNum == frameNum)
+                    // From a key, or from before the first key, PREVIOUS steps back one key.
+                    if (foundNode.FrameNum >= frameNum)
                     {
                         foundNode = foundNode.Prev;
                     }
