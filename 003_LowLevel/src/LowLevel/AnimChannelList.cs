@@ -910,10 +910,8 @@ namespace LowLevel
                     // where the checknode went.
                     checkNode = this.nodeHead;
                 }
-                
-                // After a restart, Next is taken at once, so the head is not rechecked until the
-                // next restart.
-                if (checkNode != null)
+                // After a restart the new head is checked before moving on.
+                else if (checkNode != null)
                 {
                     checkNode = checkNode.Next;
                 }
