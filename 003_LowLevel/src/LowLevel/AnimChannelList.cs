@@ -601,8 +601,8 @@ namespace LowLevel
             }
         }
         /// <summary>
-        /// Recomputes tangents only for keys at the changed frame, keys whose next key is at that
-        /// frame, and keys never computed before. Keys below frame 1 are left alone.
+        /// Recomputes tangents only for keys at the changed frame, keys whose next or previous key
+        /// is at that frame, and keys never computed before. Keys below frame 1 are left alone.
         /// </summary>
         public void CalcTangents(int changedFrame)
         {
@@ -615,6 +615,7 @@ namespace LowLevel
             {
                 bool changeOccured = false;
                 AnimChannelNode nextNode = currNode.Next;
+                AnimChannelNode prevNode = currNode.Prev;
                 if (currNode.FrameNum >= 1)
                 {
                     if (currLoopStart == null)
@@ -633,9 +634,15 @@ namespace LowLevel
                     {
                         nextNode = currLoopStart;
                     }
+                    // Likewise the first key takes the last key as its previous key.
+                    if (prevNode == null)
+                    {
+                        prevNode = this.nodeTail;
+                    }
 
                     if ((float)currNode.FrameNum == changedFrame || currNode.tangentsUpdatted == false ||
-                        (nextNode != null && (float)nextNode.FrameNum == changedFrame))
+                        (nextNode != null && (float)nextNode.FrameNum == changedFrame) ||
+                        (prevNode != null && (float)prevNode.FrameNum == changedFrame))
                     {
                         // Been changed, update tan.
                         for (int i = 0; i < (int)JointSpaceInfo.InfoType.MAX; ++i)
