@@ -965,6 +965,11 @@ namespace LowLevel
                 checkNode = checkNode.Next;
                 nodeCount++;
             }
+            // With every value zero the first type is still saved, so the key frames are kept.
+            if (nodeCount > 0 && System.Array.IndexOf(infoTypeExists, true) == -1)
+            {
+                infoTypeExists[0] = true;
+            }
 
             // Format: node count, then for each info type an exists flag followed by six lines per
             // node: frame, value, tanInX, tanInY, tanOutX, tanOutY.
