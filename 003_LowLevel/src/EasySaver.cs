@@ -40,15 +40,16 @@ public class EasySaverEditor
                     string fileName =  System.IO.Path.GetFileName(editor.currentFileName.Text);
                     string fileNameOnly = System.IO.Path.GetFileNameWithoutExtension(editor.currentFileName.Text);
                     string totalStr = System.IO.Path.GetFullPath(editor.currentFileName.Text);
-                    // Replace removes every match of the file name in the full path, so a folder
-                    // with the same name is changed too.
-                    string startStr = totalStr.Replace(fileName, "");
+                    // Only the file name at the end of the full path is removed, so a folder with
+                    // the same name is kept.
+                    string startStr = totalStr.Remove(totalStr.Length - fileName.Length);
 
                     // Strips the old "__N" suffix before adding the next one. At iteration 1 the
-                    // name is taken as having no suffix.
-                    if (iteration > 1)
+                    // name is taken as having no suffix, unless it ends in "__0" or "__1", which
+                    // leave the iteration at 1.
+                    if (iteration > 1 || System.Text.RegularExpressions.Regex.IsMatch(fileNameOnly, iterationMark + "[01]$"))
                     {
-                        int instance = fileNameOnly.IndexOf(iterationMark);
+                        int instance = fileNameOnly.LastIndexOf(iterationMark);
                         int fileLength = fileNameOnly.Length;
                         if (instance > -1)
                         {
@@ -87,7 +88,7 @@ public class EasySaverEditor
 
         iteration = 1;
 
-        int instance = fileNameOnly.IndexOf(iterationMark);
+        int instance = fileNameOnly.LastIndexOf(iterationMark);
         if (instance > -1)
         {
             string resultIt = fileNameOnly.Substring(instance);
@@ -141,11 +142,11 @@ public class EasySaver
                     string fileName = System.IO.Path.GetFileName(saveStr);
                     string fileNameOnly = System.IO.Path.GetFileNameWithoutExtension(saveStr);
                     string totalStr = System.IO.Path.GetFullPath(saveStr);
-                    string startStr = totalStr.Replace(fileName, "");
+                    string startStr = totalStr.Remove(totalStr.Length - fileName.Length);
 
-                    if (iteration > 1)
+                    if (iteration > 1 || System.Text.RegularExpressions.Regex.IsMatch(fileNameOnly, iterationMark + "[01]$"))
                     {
-                        int instance = fileNameOnly.IndexOf(iterationMark);
+                        int instance = fileNameOnly.LastIndexOf(iterationMark);
                         int fileLength = fileNameOnly.Length;
                         if (instance > -1)
                         {
@@ -178,7 +179,7 @@ public class EasySaver
 
         iteration = 1;
 
-        int instance = fileNameOnly.IndexOf(iterationMark);
+        int instance = fileNameOnly.LastIndexOf(iterationMark);
         if (instance > -1)
         {
             string resultIt = fileNameOnly.Substring(instance);
