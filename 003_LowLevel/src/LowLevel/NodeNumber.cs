@@ -32,8 +32,11 @@ namespace LowLevel
                     }
                 }
                 // Anything after the marker that is not a letter goes to Convert.ToInt32, which
-                // throws on other characters or an empty suffix.
-                num = Convert.ToInt32(numString);
+                // throws on other characters; an empty suffix counts as 1.
+                if (numString.Length > 0)
+                {
+                    num = Convert.ToInt32(numString);
+                }
             }
 
             return num;
