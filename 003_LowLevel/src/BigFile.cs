@@ -90,20 +90,18 @@ public class BigFile
     }
     /// <summary>
     /// Writes the index first, then the data. With files of 10 and 30 bytes, offsets are 0 and 10,
-    /// and the size written is 30 + 10 = 40, which is the last file's length plus its start.
+    /// and the size written is 40, the end of the last file.
     /// </summary>
     public static void RecordAllFiles(BinaryWriter bw, string filePathStart, bool calledFromCP)
     {
         filePathStart = filePathStart + FileMan.hashStr + FileMan.folderNameStatic;
-        // Reset so a second build does not continue from the previous offsets; fileByteCount is
-        // not reset and only matters once a file has been recorded.
+        // Reset so a second build does not continue from the previous offsets.
         fileByteStart = 0;
         RecursiveRecordFileInfo(bw, filePathStart);
         AnimNode.AddTextLine(bw, endOfTableString);
 
-        // With no files at all this is the stale fileByteCount from an earlier run plus zero, not
-        // necessarily zero.
-        int byteCount = fileByteCount + fileByteStart;
+        // The running offset has passed every file, so it is the total data size.
+        int byteCount = fileByteStart;
         AnimNode.AddTextLine(bw, byteCount.ToString());
 
         RecursiveRecordFileData(bw, filePathStart, filePathStart, FileMan.folderNameStatic);
