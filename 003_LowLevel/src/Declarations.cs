@@ -91,15 +91,21 @@ public class ByteCounter
 
     public static void ReadByteArray(ByteArray byteArray, BinaryReader br, string fnamePath)
     {
-        long indexEnd = br.BaseStream.Length;
-        byteArray.arrayIndex = 0;
-        // Only the bytes from the current position to the end are taken, so any header must
-        // already have been read.
-        byteArray.arrayCount = indexEnd - br.BaseStream.Position;
-        byteArray.arrayGroupEnd = (int)byteArray.arrayCount;
-        // The remainder must fit in the buffer's fixed capacity.
-        br.BaseStream.Read(byteArray.array, 0, (int)byteArray.arrayCount);
-        br.Close();
+        try
+        {
+            long indexEnd = br.BaseStream.Length;
+            byteArray.arrayIndex = 0;
+            // Only the bytes from the current position to the end are taken, so any header must
+            // already have been read.
+            byteArray.arrayCount = indexEnd - br.BaseStream.Position;
+            byteArray.arrayGroupEnd = (int)byteArray.arrayCount;
+            // The remainder must fit in the buffer's fixed capacity.
+            br.BaseStream.Read(byteArray.array, 0, (int)byteArray.arrayCount);
+        }
+        finally
+        {
+            br.Close();
+        }
     }
 }
 
