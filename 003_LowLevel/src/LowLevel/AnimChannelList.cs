@@ -601,8 +601,8 @@ namespace LowLevel
             }
         }
         /// <summary>
-        /// Recomputes tangents only for keys at the changed frame, keys whose next key is at that
-        /// frame, and keys never computed before. Keys below frame 1 are left alone.
+        /// Recomputes tangents only for keys at the changed frame, keys whose next or previous key
+        /// is at that frame, and keys never computed before. Keys below frame 1 are left alone.
         /// </summary>
         public void CalcTangents(int changedFrame)
         {
@@ -615,6 +615,7 @@ namespace LowLevel
             {
                 bool changeOccured = false;
                 AnimChannelNode nextNode = currNode.Next;
+                AnimChannelNode prevNode = currNode.Prev;
                 if (currNode.FrameNum >= 1)
                 {
                     if (currLoopStart == null)
@@ -633,9 +634,15 @@ namespace LowLevel
                     {
                         nextNode = currLoopStart;
                     }
+                    // Likewise the first key takes the last key as its previous key.
+                    if (prevNode == null)
+                    {
+                        prevNode = this.nodeTail;
+                    }
 
                     if ((float)currNode.FrameNum == changedFrame || currNode.tangentsUpdatted == false ||
-                        (nextNode != null && (float)nextNode.FrameNum == changedFrame))
+                        (nextNode != null && (float)nextNode.FrameNum == changedFrame) ||
+                        (prevNode != null && (float)prevNode.FrameNum == changedFrame))
                     {
                         // Been changed, update tan.
                         for (int i = 0; i < (int)JointSpaceInfo.InfoType.MAX; ++i)
@@ -705,7 +712,8 @@ namespace LowLevel
             {
                 if (direction == AnimChannel.DIRECTION.NEXT)
                 {
-                    if (foundNode.FrameNum == frameNum)
+                    // From a key or between two keys, NEXT steps to the key that follows.
+                    if (foundNode.FrameNum <= frameNum)
                     {
                         foundNode = foundNode.Next;
                     }
@@ -719,7 +727,8 @@ namespace LowLevel
                 }
                 else if (direction == AnimChannel.DIRECTION.PREVIOUS)
                 {
-                    if (foundNode.FrameNum == frameNum)
+                    // From a key, or from before the first key, PREVIOUS steps back one key.
+                    if (foundNode.FrameNum >= frameNum)
                     {
                         foundNode = foundNode.Prev;
                     }
@@ -908,10 +917,8 @@ namespace LowLevel
                     // where the checknode went.
                     checkNode = this.nodeHead;
                 }
-                
-                // After a restart, Next is taken at once, so the head is not rechecked until the
-                // next restart.
-                if (checkNode != null)
+                // After a restart the new head is checked before moving on.
+                else if (checkNode != null)
                 {
                     checkNode = checkNode.Next;
                 }
@@ -957,6 +964,11 @@ namespace LowLevel
                 }
                 checkNode = checkNode.Next;
                 nodeCount++;
+            }
+            // With every value zero the first type is still saved, so the key frames are kept.
+            if (nodeCount > 0 && System.Array.IndexOf(infoTypeExists, true) == -1)
+            {
+                infoTypeExists[0] = true;
             }
 
             // Format: node count, then for each info type an exists flag followed by six lines per
