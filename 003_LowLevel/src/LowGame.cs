@@ -173,9 +173,9 @@ public class LowGame : Game
     {
         base.Update( gameTime );
 
-        // Milliseconds is only the 0-999 component of total game time, so this value wraps every
-        // second.
-        currentTimeMs = gameTime.TotalGameTime.Milliseconds;
+        // The whole game time in milliseconds, so it keeps counting past each second; going through
+        // long, it wraps after about 24 days instead of sticking at the int limit.
+        currentTimeMs = (int)(long)gameTime.TotalGameTime.TotalMilliseconds;
     }
 
     public void AddFont( string fontName )
@@ -247,7 +247,7 @@ public class LowGame : Game
         // Game font positions are Y-up about the viewport centre and offset by the camera.
         // Example: an 800x600 viewport, pos (10, 20) and camera (0, 0) give screen (410, 280).
         pos.X = .5f * graphics.GraphicsDevice.Viewport.Width + pos.X + camInfo.Pos.X;
-        pos.Y = .5f * graphics.GraphicsDevice.Viewport.Height - pos.Y + camInfo.Pos.Y;
+        pos.Y = .5f * graphics.GraphicsDevice.Viewport.Height - pos.Y - camInfo.Pos.Y;
     }
 
     public void ConvertHudFontToScreen( ref Vector2 pos )
