@@ -38,8 +38,8 @@ namespace LowLevel
                     return drawPos;
                 }
 
-                // Reading Pos is what refreshes drawPos, so DrawPos and SetVerts only show current
-                // values after Pos has been read.
+                // Reading Pos is what refreshes drawPos, so DrawPos only shows current values after
+                // Pos has been read; SetVerts reads it first.
                 drawPos = base.Pos;
                 return drawPos;
             }
@@ -149,14 +149,14 @@ namespace LowLevel
             // Halves repeatedly and bails out (validNum = 0) as soon as an odd value above 1
             // appears, so only powers of two end at 1. E.g. 24 -> 12 -> 6 -> 3, and 3 is odd, so
             // it is rejected.
-            while (2 < validNum)
+            while (1 < validNum)
             {
-                validNum /= 2;
                 if (1 == (validNum & 1))
                 {
                     validNum = 0;
                     break;
                 }
+                validNum /= 2;
             }
 
             // This if statement checks if the size was valid.
@@ -206,6 +206,7 @@ namespace LowLevel
 
         public override void SetVerts(Vector2 ofsPos, float zoom)
         {
+            drawPos = this.Pos;
             float angle = this.Angle;
             Vector2 halfSize = this.HalfSize;
             float posDepth = this.Depth;
@@ -248,7 +249,14 @@ namespace LowLevel
             Vector2 uvBottomLeft = new Vector2(min.X, max.Y);
             Vector2 uvBottomRight = new Vector2(max.X, max.Y);
 
-            Quad.vertexBuffer.SetData(quadVertices);
+            // Two triangles into the shared batch, ordered as QuadTwoJoint writes them.
+            Color color = new Color(new Vector4(this.Tint, this.Alpha));
+            quadVertices[vertexIndex++] = new VertexPositionColorTexture(topLeft, color, uvTopLeft);
+            quadVertices[vertexIndex++] = new VertexPositionColorTexture(bottomLeft, color, uvBottomLeft);
+            quadVertices[vertexIndex++] = new VertexPositionColorTexture(topRight, color, uvTopRight);
+            quadVertices[vertexIndex++] = new VertexPositionColorTexture(bottomLeft, color, uvBottomLeft);
+            quadVertices[vertexIndex++] = new VertexPositionColorTexture(bottomRight, color, uvBottomRight);
+            quadVertices[vertexIndex++] = new VertexPositionColorTexture(topRight, color, uvTopRight);
         }
     }
 }
