@@ -156,7 +156,10 @@ public class Mesh : AnimNode
     // Removes all textures from the Mesh.
     public void RemoveTextures()
     {
-        RecursiveRemoveTextures(QuadStart);
+        if (QuadStart != null)
+        {
+            RecursiveRemoveTextures(QuadStart);
+        }
     }
 
 
