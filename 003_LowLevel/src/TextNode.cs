@@ -85,10 +85,9 @@ public class TextNode : AnimNode
         this.id = textNode.id;
         this.LoadedBindJointId = textNode.LoadedBindJointId;
         this.LoadedBindJointTwoId = textNode.LoadedBindJointTwoId;
-        // The field is set directly and the font is set after it, so the FontIndex setter
-        // re-measures the copied text; if both nodes share a font index, the size is not
-        // recomputed here.
-        this.mainText = textNode.MainText;
+        // The text is measured as it is set, and again by the FontIndex setter if the font
+        // differs, so the size always fits the copied text.
+        this.MainText = textNode.MainText;
         this.FontIndex = textNode.FontIndex;
     }
 
@@ -420,8 +419,9 @@ public class TextNode : AnimNode
         Blue = ReadFloat(sr);
         Alpha = ReadFloat(sr);
         BlendMode = (Blend)ReadInt(sr);
-        // The text is set before FontIndex so the font setter measures the loaded text.
-        mainText = ReadString(sr);
+        // The text is measured as it is set, and the font setter measures it again if the font
+        // differs.
+        MainText = ReadString(sr);
         FontIndex = ReadInt(sr);
         loadedBindJointId = ReadInt(sr);
     }
