@@ -114,11 +114,13 @@ public class UVTool {
             if ( editor.NewKeyPressed( Keys.Down ) ) {
                 angleStep = -angleStep;
             }
-            // Halves may be negative after a mirror; the center is kept, and the absolute halves
-            // are rotated so a mirror is lost by rotating. Example: min (0,0), max (1,1), angle
-            // +90 degrees gives min (1,0), max (0,1) around center (0.5,0.5).
+            // Halves may be negative after a mirror; the center is kept, and the absolute halves,
+            // turned back by the old angle, are rotated by the new one, so a mirror is lost by
+            // rotating. Example: min (0,0), max (1,1), angle +90 degrees gives min (1,0), max
+            // (0,1) around center (0.5,0.5).
             Vector2 halfSizes = ( ( uvMax - uvMin ) * 0.5f );
             Vector2 oldHalfCenter = ( uvMin + halfSizes );
+            halfSizes = MathHelp.RotateVector( halfSizes, -uvAngle );
             uvAngle += angleStep;
             Vector2 halfSizesAbs = new Vector2( Math.Abs( halfSizes.X ), Math.Abs( halfSizes.Y ) );
             uvMin = ( MathHelp.RotateVector( halfSizesAbs, uvAngle + MathHelper.Pi ) + oldHalfCenter );
