@@ -59,7 +59,7 @@ public class TextOneJoint : TextNode
     public override void Bind(Joint newJoint)
     {
         BindJoint = newJoint;
-        Vector2 deltaPos = pos - bindJoint.drawInfo.pos;
+        Vector2 deltaPos = (pos - bindJoint.drawInfo.pos) / bindJoint.drawInfo.scale;
         pos = MathHelp.RotateVector(deltaPos, -bindJoint.drawInfo.angle);
         angle -= bindJoint.drawInfo.angle;
         scale /= bindJoint.drawInfo.scale;
@@ -83,6 +83,7 @@ public class TextOneJoint : TextNode
         tint = Tint;
         alpha = Alpha;
         scale = Scale;
+        depth = Depth;
         BindJoint = null;
     }
     /// <summary>
