@@ -478,7 +478,7 @@ Delete();
 
       if ( index > 0 )
       {
-         Vector2 oldSegment = pointList[ index ] - pointList[ index - 1 ];
+         Vector2 oldSegment = pointList[ index ] - addVec - pointList[ index - 1 ];
          Vector2 newSegment = addVec;
          if ( oldSegment != Vector2.Zero && newSegment != Vector2.Zero )
          {
@@ -627,7 +627,8 @@ Delete();
                // along the segment.
                float angleOff = angle - fromJoint.drawInfo.angle;
                angleOffset[ i ] = angleOff;
-               // The last point has no child, so its segment length stays 0.
+               // The last point's entry, set only when BindJointTwo has a child, is no segment
+               // of the chain, and GetTotalLength leaves it out.
                segmentLength[ i ] = diffVec.Length();
             }
 
@@ -647,7 +648,7 @@ Delete();
    {
       Joint moveJoint = this.BindJoint;
       float totalLength = 0;
-      for ( int i = 0; i < pointMax; ++i )
+      for ( int i = 0; i < pointMax - 1; ++i )
       {
          Vector2 drawScale = moveJoint.DrawScale;
          float avgScale = .5f * ( Math.Abs( drawScale.X ) + Math.Abs( drawScale.Y ) );
@@ -727,7 +728,7 @@ Delete();
 
       //project checkVec onto lineVec
       float dot = Vector2.Dot( checkVec, lineVec );
-      dot /= lineVecLength * checkVecLength; // normalize dot
+      dot /= lineVecLength * lineVecLength; // fraction of lineVec
       Vector2 projVec = new Vector2( lineVec.X * dot + pointList[index - 1].X, lineVec.Y * dot + pointList[index - 1].Y );
 
       Vector2 flipVec = projVec - pointList[ index ];
@@ -750,7 +751,7 @@ Delete();
 
       //project checkVec onto lineVec
       float dot = Vector2.Dot( checkVec, axis );
-      dot /= axisLen * checkVecLength; // normalize dot
+      dot /= axisLen * axisLen; // fraction of axis
       Vector2 projVec = new Vector2( axis.X * dot + pointList[0].X, axis.Y * dot + pointList[0].Y );
       Vector2 flipVec = projVec - pointList[ index ];
 
@@ -834,7 +835,7 @@ Delete();
 
          for ( int i = 1; i < startHeadingNum; ++i )
          {
-            currentPos += segmentLength[ i ] * unitLook;
+            currentPos += segmentLength[ i - 1 ] * unitLook;
             // Old positions are synced so the heading pull adds no velocity.
             pointList[ i ] = Vector2.Lerp( currentPos, pointList[ i ], .5f );
             oldPointList[ i ] = pointList[ i ];
