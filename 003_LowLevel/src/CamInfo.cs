@@ -236,10 +236,10 @@ public class CamInfo
 	
     public void Save(FileStream fs)
     {
-		// Pos is written with shake included and in the current culture's number format. Load must
-		// read the values back in the same order: X, Y, then zoom.
-		AnimNode.AddTextLine(fs, Pos.X.ToString());
-		AnimNode.AddTextLine(fs, Pos.Y.ToString());
+		// The true position is written, without shake, in the current culture's number format.
+		// Load must read the values back in the same order: X, Y, then zoom.
+		AnimNode.AddTextLine(fs, pos.X.ToString());
+		AnimNode.AddTextLine(fs, pos.Y.ToString());
 		AnimNode.AddTextLine(fs, Zoom.ToString());
     }
 

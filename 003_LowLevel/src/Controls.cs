@@ -250,6 +250,11 @@ public class Controls
         rightTrigger = 0;
         leftTrigger = 0;
         shakeTimer = 0;
+        // A rumble still running is stopped on the pad too, not only forgotten.
+        if (oldLeftMotor != 0 || oldRightMotor != 0)
+        {
+            GamePad.SetVibration((PlayerIndex)playerIndexActual, 0, 0);
+        }
         oldLeftMotor = 0;
         oldRightMotor = 0;
     }

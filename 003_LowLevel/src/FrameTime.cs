@@ -153,7 +153,7 @@ public class FrameTime {
         slowMoActive = false;
         superSlowMoActive = false;
         slowMoDebugActive = false;
-        // debugSpeedMod is not reset, so debug slow motion keeps its scale after Reset.
+        debugSpeedMod = 1f;
         speedMod = 1f; // realTime
     }
 
