@@ -78,11 +78,30 @@ public class NodeAndTimeTests
 		Assert.Equal(8f, text.Pos.Y, 4);
 	}
 
+	static int TopLevelCount(AnimNode node)
+	{
+		int count = 0;
+		for (; node != null; node = node.Next)
+		{
+			count++;
+		}
+		return count;
+	}
+
 	[Fact]
 	public void NodesThatNeedTheDeviceOrTheFonts()
 	{
 		using (ClockMain game = ClockRun.Start())
 		{
+			// A spawned clock's draw node, copied from the loaded one, keeps its top-level quads
+			// as one chain of siblings.
+			ClockObj clock = ClockRun.Find<ClockObj>(game);
+			int index = Array.IndexOf(((FileMan.HashGroup)ClockRun.Field(game.FileManAccess, "drawNodeHash")).namesList, clock.DrawNodeName);
+			ObjScene loaded = ((ObjScene[])ClockRun.Field(game.FileManAccess, "drawNodes"))[index];
+			ObjScene drawNode = clock.DrawNode;
+			Assert.True(TopLevelCount(loaded.QuadMesh.QuadStart) > 1);
+			Assert.Equal(TopLevelCount(loaded.QuadMesh.QuadStart), TopLevelCount(drawNode.QuadMesh.QuadStart));
+
 			// A quad on one joint puts its corners, where it now is, into the batch.
 			QuadOneJoint quad = new QuadOneJoint(null, new Vector2(300, 200), "q", game.graphics, string.Empty, string.Empty,
 				game.Content, null, Matrix.Identity, Matrix.Identity, Matrix.Identity);

@@ -241,7 +241,11 @@ public class Mesh : AnimNode
         if (startQuad == null)
         {
             startQuad = newQuad;
-            addTo = newQuad; // addTo will be start quad until our first child is added.
+        }
+        else if (addTo == null && !parentStartChild)
+        {
+            // A top-level sibling has no parent copy, so it follows the copy before it.
+            oldQuad.SetNextDirect(newQuad);
         }
         else
         {
