@@ -146,7 +146,7 @@ namespace Low
                 {
                     Vector2 posDiff = Pos - camInfo.ScreenPos(gameMouse.pos);
                     float length = posDiff.Length();
-                    if (length < (HalfSizeX + gameMouse.halfSize.X) / camInfo.Zoom)
+                    if (length < HalfSizeX + gameMouse.halfSize.X / camInfo.Zoom)
                     {
                         return true;
                     }
