@@ -520,8 +520,7 @@ public class Level : LowObj
 		//Track total gameplay time for the action level.
 		if(midGame.actionLevel == this)
 		{
-			// The step is cut to an int before it is added, so fractional steps are dropped.
-			midGame.totalGameplayTime.AddStep((int)(frameTime.GetStep()));
+			midGame.totalGameplayTime.AddStep(frameTime.GetStep());
 		}
 
 		//Threaded update.

@@ -13,7 +13,7 @@ namespace ClockClasses
         /// Only hours, minutes and seconds are written out, so a partial second is lost on save and
         /// reload.
         /// </summary>
-        int milliseconds;     // Purely internal, never saved
+        float milliseconds;     // Purely internal, never saved
 
         public GamePlayTime()
         {
@@ -31,7 +31,7 @@ namespace ClockClasses
         /// <summary>
         /// Each whole 1000 milliseconds adds a second, and the leftover carries to the next call.
         /// </summary>
-        public void AddStep( int newStep )
+        public void AddStep( float newStep )
         {
             milliseconds += newStep;
 
