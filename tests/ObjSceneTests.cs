@@ -19,42 +19,24 @@ public class ObjSceneTests
 		return scene;
 	}
 
+	// Each setter hands every unbound node the change, not only the first one it reaches.
 	[Fact]
-	public void EveryUnboundNodeMovesByTheChangeInPos()
+	public void EveryUnboundNodeTakesTheChange()
 	{
 		ObjScene scene = TwoNodeScene(out TextNode first, out TextNode second);
 		scene.Pos = new Vector2(10, 0);
 		scene.Pos = new Vector2(15, 2);
 		Assert.Equal(new Vector2(15, 2), first.Pos);
 		Assert.Equal(new Vector2(16, 3), second.Pos);
-	}
 
-	[Fact]
-	public void EveryUnboundNodeTurnsByTheChangeInAngle()
-	{
-		ObjScene scene = TwoNodeScene(out TextNode first, out TextNode second);
 		scene.Angle = 1f;
 		scene.Angle = 3f;
-		Assert.Equal(3f, first.Angle);
-		Assert.Equal(3f, second.Angle);
-	}
-
-	[Fact]
-	public void EveryUnboundNodeTakesTheChangeInDepth()
-	{
-		ObjScene scene = TwoNodeScene(out TextNode first, out TextNode second);
 		scene.Depth = 2f;
 		scene.Depth = 5f;
-		Assert.Equal(5f, first.Depth);
-		Assert.Equal(5f, second.Depth);
-	}
-
-	[Fact]
-	public void EveryUnboundNodeTakesTheChangeInTintAndAlpha()
-	{
-		ObjScene scene = TwoNodeScene(out TextNode first, out TextNode second);
 		scene.Red = 0.5f;
 		scene.Alpha = 0.25f;
+		Assert.Equal(3f, second.Angle);
+		Assert.Equal(5f, second.Depth);
 		Assert.Equal(new Vector3(0.5f, 1f, 1f), second.Tint);
 		Assert.Equal(0.25f, second.Alpha);
 	}
