@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.GamerServices;
@@ -116,20 +117,38 @@ public static class ClockRun
 	}
 
 	// Runs frames and tells whether the named cue was among the playing ones on any of them.
+	// The output device is paused meanwhile, so each sound stays where it started: OpenAL's null
+	// output catches up in one burst after its thread was kept waiting, and could otherwise run a
+	// short sound to its end inside the frame that plays it, before the engine's check.
 	public static bool CuePlays(ClockMain game, string cueName, int frames)
 	{
 		AudioEngine engine = game.FileManAccess.audioEngine;
 		List<Cue> cues = (List<Cue>)typeof(AudioEngine).GetField("ActiveCues", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(engine);
-		for (int i = 0; i < frames; i++)
+		Assembly monoGame = typeof(AudioEngine).Assembly;
+		Type controllerType = monoGame.GetType("Microsoft.Xna.Framework.Audio.OpenALSoundController");
+		object controller = controllerType.GetProperty("Instance").GetValue(null);
+		IntPtr device = (IntPtr)controllerType.GetField("_device", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(controller);
+		IntPtr openAL = (IntPtr)monoGame.GetType("MonoGame.OpenAL.AL").GetField("NativeLibrary").GetValue(null);
+		Marshal.GetDelegateForFunctionPointer<DeviceCall>(NativeLibrary.GetExport(openAL, "alcDevicePauseSOFT"))(device);
+		try
 		{
-			Frames(game, 1);
-			if (cues.Exists(cue => cue.Name == cueName))
+			for (int i = 0; i < frames; i++)
 			{
-				return true;
+				Frames(game, 1);
+				if (cues.Exists(cue => cue.Name == cueName))
+				{
+					return true;
+				}
 			}
+			return false;
 		}
-		return false;
+		finally
+		{
+			Marshal.GetDelegateForFunctionPointer<DeviceCall>(NativeLibrary.GetExport(openAL, "alcDeviceResumeSOFT"))(device);
+		}
 	}
+
+	delegate void DeviceCall(IntPtr device);
 
 	public static object Field(object owner, string name)
 	{
