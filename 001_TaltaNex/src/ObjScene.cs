@@ -830,47 +830,47 @@ public class ObjScene : Scene
     {
         ////Load version and cam and other info
         float loadFileVersion = 0f;
-        TBox.ONCallback PointCallback = null;
-        TBox.ONCallback settingsCallback = null;
-        TBox.ONCallback eventsCallback = null;
-        TBox.ONCallback otherDataCallback = null;
+        TBox.ONCallback jointCallback = null;
+        TBox.ONCallback quadCallback = null;
+        TBox.ONCallback collCallback = null;
+        TBox.ONCallback textCallback = null;
 
         // Both branches read the same header. The iteration value is only kept when the editor is
         // in use, and the camera info is always written into the editor.
         if (editorInUse)
         {
-            int tempInt = editor.EasySaverIteration;
-            LoadHeader(sr, ref loadFileVersion, ref tempInt, ref editor.camInfo, this, true);
-            editor.EasySaverIteration = tempInt;
+            int iteration = editor.EasySaverIteration;
+            LoadHeader(sr, ref loadFileVersion, ref iteration, ref editor.camInfo, this, true);
+            editor.EasySaverIteration = iteration;
 
-            PointCallback = editor.GetToolCallback(LowGame.TOOL_BOX.JOINT);
-            settingsCallback = editor.GetToolCallback(LowGame.TOOL_BOX.QUAD);
-            eventsCallback = editor.GetToolCallback(LowGame.TOOL_BOX.COLL);
-            otherDataCallback = editor.GetToolCallback(LowGame.TOOL_BOX.TEXT);
+            jointCallback = editor.GetToolCallback(LowGame.TOOL_BOX.JOINT);
+            quadCallback = editor.GetToolCallback(LowGame.TOOL_BOX.QUAD);
+            collCallback = editor.GetToolCallback(LowGame.TOOL_BOX.COLL);
+            textCallback = editor.GetToolCallback(LowGame.TOOL_BOX.TEXT);
         }
         else
         {
-            int tempInt2 = 0;
-            LoadHeader(sr, ref loadFileVersion, ref tempInt2, ref editor.camInfo, this, true);
+            int ignoredIteration = 0;
+            LoadHeader(sr, ref loadFileVersion, ref ignoredIteration, ref editor.camInfo, this, true);
         }
 
 
         ////Load Skel
-        skeleton.Load(sr, loadFileVersion, PointCallback, contentMan);
+        skeleton.Load(sr, loadFileVersion, jointCallback, contentMan);
 
         ////Load Mesh 
-        mesh.Load(sr, loadFileVersion, settingsCallback, contentMan);
+        mesh.Load(sr, loadFileVersion, quadCallback, contentMan);
 
         ////Load Verlet 
         skeleton.LoadVerlet(sr, loadFileVersion, contentMan);
 
         ////Load Coll
 
-        collGroup.Load(sr, loadFileVersion, eventsCallback, contentMan);
+        collGroup.Load(sr, loadFileVersion, collCallback, contentMan);
 
         ////Load Text
 
-        textGroup.Load(sr, loadFileVersion, otherDataCallback, contentMan);
+        textGroup.Load(sr, loadFileVersion, textCallback, contentMan);
 
         if (editorInUse)
         {

@@ -140,9 +140,7 @@ namespace TaltaNex
         {
             // The folder comes from a static field, so it must be set before the content manager
             // reads a big file.
-            BigFile result = BigFile.LoadBigFile(input, FileMan.folderNameStatic);
-
-            return result;
+            return BigFile.LoadBigFile(input, FileMan.folderNameStatic);
         }
     }
 }
