@@ -2,40 +2,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;
 
-public class Mouse
-{
-    /// <summary>
-    /// Copies the framework's mouse state into this project's own MouseState.
-    /// </summary>
-    public static MouseState GetState()
-    {
-        Microsoft.Xna.Framework.Input.MouseState state = Microsoft.Xna.Framework.Input.Mouse.GetState();
-        MouseState mouseState = new MouseState();
-        mouseState.X = state.X;
-        mouseState.Y = state.Y;
-        mouseState.LeftButton = state.LeftButton;
-        mouseState.RightButton = state.RightButton;
-        mouseState.MiddleButton = state.MiddleButton;
-        mouseState.ScrollWheelValue = state.ScrollWheelValue;
-        return mouseState;
-    }
-}
-
-public class MouseState
-{
-    public int X;
-    public int Y;
-    public ButtonState LeftButton;
-    public ButtonState RightButton;
-    public ButtonState MiddleButton;
-    public int ScrollWheelValue;
-
-    public MouseState()
-    {
-
-    }
-}
-
 public class GameMouse
 {
 	private Vector3 color = new Vector3(1,1,1);
