@@ -9,7 +9,7 @@ using Microsoft.Xna.Framework;
 public class DebugDraw
 {
 	// Effect Draw
-	private BasicEffect bEffect;
+	private BasicEffect basicEffect;
 	private IndexBuffer lineListBuffer;
 	private VertexPositionColorTexture[] points;
 	private Vector3[] colors;
@@ -32,12 +32,12 @@ public class DebugDraw
 
 	public void InitEffect (GraphicsDeviceManager graphics, Matrix viewMatrix, Matrix projectionMatrix)
 	{
-		bEffect = new BasicEffect(graphics.GraphicsDevice);
-		bEffect.DiffuseColor = new Vector3(1, 0, 0);		
+		basicEffect = new BasicEffect(graphics.GraphicsDevice);
+		basicEffect.DiffuseColor = new Vector3(1, 0, 0);		
 		
 		// view/projection set here
-		bEffect.View = viewMatrix;
-		bEffect.Projection = projectionMatrix;
+		basicEffect.View = viewMatrix;
+		basicEffect.Projection = projectionMatrix;
 	}
 	
 	
@@ -93,14 +93,14 @@ public class DebugDraw
             {
                 // Transforms are applied in place, so each vertex must be drawn once and rewritten
                 // before the next DrawLineList.
-                if ((screenSpace[i] & 1) > 0) // Centered
+                if ((screenSpace[i] & (int)DebugDrawTypes.SCREENTYPE.POS) > 0) // Centered
                 {
                     // Offset comes before zoom, so a world point p lands at (p + camPos) *
                     // camZoom; e.g. p.X 10, camPos.X 5, zoom 2 gives 30.
                     points[i].Position.X += camPos.X;
                     points[i].Position.Y += camPos.Y;
                 }
-                if ((screenSpace[i] & 2) > 0) // Zoom
+                if ((screenSpace[i] & (int)DebugDrawTypes.SCREENTYPE.ZOOM) > 0) // Zoom
                 {
                     points[i].Position.X *= camZoom;
                     points[i].Position.Y *= camZoom;
@@ -113,26 +113,26 @@ public class DebugDraw
             vBuffer.SetData(points);
             // One draw per segment; an odd leftover vertex is ignored, e.g. 7 points give 3 draws.
             int maxDraws = (int)(0.5f * currentPoints);
-            int dl = 0;
+            int startIndex = 0;
             for (int j = 0; j < maxDraws; j++)
             {
-                // Each segment takes the colour of its first vertex, so dl steps by 2 to stay on
-                // segment starts.
-                bEffect.DiffuseColor = colors[dl];
+                // Each segment takes the colour of its first vertex, so startIndex steps by 2 to stay
+                // on segment starts.
+                basicEffect.DiffuseColor = colors[startIndex];
                 BEffect.ResetGraphics(graphics);
                 graphics.GraphicsDevice.SetVertexBuffer(vBuffer);
 
-                foreach (EffectPass effectPass in bEffect.CurrentTechnique.Passes)
+                foreach (EffectPass effectPass in basicEffect.CurrentTechnique.Passes)
                 {
                     effectPass.Apply();
                     graphics.GraphicsDevice.Indices = lineListBuffer;
-                    // Draws one line starting at index dl over a window of two vertices, so each
-                    // segment needs its own Begin and End with its own colour.
+                    // Draws one line starting at index startIndex over a window of two vertices, so
+                    // each segment needs its own Begin and End with its own colour.
                     graphics.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.LineList,
-                                                          0, 0, 2, dl, 1
+                                                          0, 0, 2, startIndex, 1
                                                           );
                 }
-                dl += 2;
+                startIndex += 2;
             }
         }
 
@@ -342,24 +342,24 @@ public class DebugDraw
         float arcPoints = (totAng > Math.PI) ? 16 : 8; // Quality Setting
 
         double curAng = startAng;
-		double addAt = totAng / arcPoints;
+		double angStep = totAng / arcPoints;
 
-        Vector2 first = new Vector2((float)(radius * Math.Cos(curAng)) + point.X,
+        Vector2 prevPoint = new Vector2((float)(radius * Math.Cos(curAng)) + point.X,
                                     (float)(radius * Math.Sin(curAng)) + point.Y);
-        curAng += addAt;
+        curAng += angStep;
 		// The two radius lines from the centre make the arc a closed wedge.
-		DrawLine(point, first, drawColor);
+		DrawLine(point, prevPoint, drawColor);
 		
         Vector2 newPoint;
 		for (int i=1;i<=arcPoints;i++) {		
             newPoint = new Vector2((float)(radius * Math.Cos(curAng)) + point.X,
                                     (float)(radius * Math.Sin(curAng)) + point.Y);
-            DrawLine(first, newPoint, drawColor);
-			first = newPoint;
+            DrawLine(prevPoint, newPoint, drawColor);
+			prevPoint = newPoint;
 			
-			curAng += addAt;
+			curAng += angStep;
 		}
 		
-		DrawLine(point, first, drawColor);
+		DrawLine(point, prevPoint, drawColor);
 	}
 }
