@@ -34,9 +34,9 @@ public class FileBox : TBox
         {
             if (acceptBox.ON)
             {
-                // When testFileExits is false, any name is accepted, even one for a file that does
+                // When testFileExists is false, any name is accepted, even one for a file that does
                 // not exist.
-                if (!testFileExits || File.Exists(FullFilePath))
+                if (!testFileExists || File.Exists(FullFilePath))
                 {
                     inputParent.ON = false;
                     return true;                  
@@ -76,7 +76,7 @@ public class FileBox : TBox
         }
     }
 
-    public bool testFileExits;
+    public bool testFileExists;
 
     public string PartialPath {
         get
@@ -97,13 +97,12 @@ public class FileBox : TBox
     {
         get
         {
-            string test = partialPath + "\\" + partialFile;
-            if (test.Length > 0 && test[0] == '\\')
+            string pathName = partialPath + "\\" + partialFile;
+            if (pathName.Length > 0 && pathName[0] == '\\')
             {
-                string newStr = test.Remove(0, 1);
-                return newStr;
+                return pathName.Remove(0, 1);
             }
-            return test;
+            return pathName;
 
         }
         // Splits at the last backslash. For example, "maps\lvl\a.txt" gives partialPath
@@ -120,23 +119,22 @@ public class FileBox : TBox
             }
             else
             {
-                string dir = file.Substring(last);
+                string lastSegment = file.Substring(last);
                 // The last segment is removed where it ends the string, not where its text
                 // first appears.
-                int i = file.LastIndexOf(dir);
-                partialPath = file.Remove(i, dir.Length);
+                int i = file.LastIndexOf(lastSegment);
+                partialPath = file.Remove(i, lastSegment.Length);
                 if (partialPath.Length > 0 && partialPath[0] != '\\') 
                 {
                     partialPath = "\\" + partialPath;                    
                 }
-                string theNewFile = dir;
-                if (theNewFile.Length > 0 && theNewFile[0] == '\\')
+                if (lastSegment.Length > 0 && lastSegment[0] == '\\')
                 {
-                    partialFile = theNewFile.Remove(0, 1);
+                    partialFile = lastSegment.Remove(0, 1);
                 }
                 else
                 {
-                    partialFile = dir;                    
+                    partialFile = lastSegment;                    
                 }
                 
             }
@@ -157,14 +155,13 @@ public class FileBox : TBox
     {
         get
         {
-            string test = Path.GetFileNameWithoutExtension(partialFile);
-            string newTest = partialPath + "\\" + test;
-            if (newTest.Length > 0 && newTest[0] == '\\')
+            string nameNoExt = Path.GetFileNameWithoutExtension(partialFile);
+            string pathName = partialPath + "\\" + nameNoExt;
+            if (pathName.Length > 0 && pathName[0] == '\\')
             {
-                string newStr = newTest.Remove(0, 1);
-                return newStr;
+                return pathName.Remove(0, 1);
             }
-            return newTest; 
+            return pathName; 
         }
     }
 
@@ -176,14 +173,13 @@ public class FileBox : TBox
     {
         get
         {
-            string test = Path.GetFileNameWithoutExtension(possibleFileName);
-            string newTest = partialPath + "\\" + test;
-            if (newTest.Length > 0 && newTest[0] == '\\')
+            string nameNoExt = Path.GetFileNameWithoutExtension(possibleFileName);
+            string pathName = partialPath + "\\" + nameNoExt;
+            if (pathName.Length > 0 && pathName[0] == '\\')
             {
-                string newStr = newTest.Remove(0, 1);
-                return newStr;
+                return pathName.Remove(0, 1);
             }
-            return newTest;
+            return pathName;
         }
     }
 
@@ -326,21 +322,21 @@ public class FileBox : TBox
     /// </summary>
     private void GoBackDir(ref bool clear)
     {
-        bool equalPath = partialPath == "";
-        if (!startRestricted || !equalPath)
+        bool atStartFolder = partialPath == "";
+        if (!startRestricted || !atStartFolder)
         {
             // At a drive root there is no parent folder to strip.
             if (Path.GetPathRoot(FullPath) != FullPath)
             {
                 string path = FullPath;
-                string dir = Path.GetDirectoryName(FullPath);
+                string parentDir = Path.GetDirectoryName(FullPath);
                 int last = path.LastIndexOf('\\');
                 // The last segment of FullPath, with its backslash, for example "\lvl", is removed
                 // from the end of partialPath. At the start folder there is none to remove, so the
                 // start folder becomes its parent.
-                if (equalPath)
+                if (atStartFolder)
                 {
-                    startFilePath = dir;
+                    startFilePath = parentDir;
                 }
                 else
                 {
@@ -426,7 +422,7 @@ public class FileBox : TBox
                             
                             // The existence check runs on the name after its extension has been
                             // forced.
-                            if (!testFileExits || File.Exists(FullFilePath))
+                            if (!testFileExists || File.Exists(FullFilePath))
                             {
                                 pathReady = true;                                
                             }
@@ -514,13 +510,12 @@ public class FileBox : TBox
                         pressedKeys[i] != Keys.PrintScreen &&
                         pressedKeys[i] != Keys.End)
                     {
-                        // Keys.D0 to Keys.D9 have the values 48 to 57, so for example D7 - 48
-                        // gives "7".
-                        if ((int)pressedKeys[i] >= 48 && (int)pressedKeys[i] <= 57)
+                        // Keys.D0 to Keys.D9 run in order, so for example D7 - D0 gives "7".
+                        if (pressedKeys[i] >= Keys.D0 && pressedKeys[i] <= Keys.D9)
                         {
                             change = true;
-                            int temp = (int)pressedKeys[i] - 48;
-                            partialFile += temp.ToString();
+                            int digit = (int)pressedKeys[i] - (int)Keys.D0;
+                            partialFile += digit.ToString();
                         }
                         else if (pressedKeys[i] == Keys.Space)
                         {
@@ -569,7 +564,7 @@ public class FileBox : TBox
                         Console.Write(FullPath);
                         Console.WriteLine();
                         // For example, typing "lv" with extension "map" searches for "lv*.map".
-                        FileInfo[] info = dir.GetFiles(partialFile + "*." + fileExt);
+                        FileInfo[] files = dir.GetFiles(partialFile + "*." + fileExt);
                         DirectoryInfo[] dirs = dir.GetDirectories(partialFile + "*");
                         // Wraps dirIndex back into range after the matching set has shrunk or
                         // grown.
@@ -582,18 +577,18 @@ public class FileBox : TBox
                             dirIndex = 0;
                         }
                         // Up and Down cycle through the file matches and wrap at both ends.
-                        if (info.Length > 0)
+                        if (files.Length > 0)
                         {                           
                             if (pressedKeys[i] == Keys.Up)
                             {
                                 fileIndex--;
-                                if (fileIndex >= info.Length)
+                                if (fileIndex >= files.Length)
                                 {
                                     fileIndex = 0;
                                 }
                                 else if (fileIndex < 0)
                                 {
-                                    fileIndex = info.Length - 1;
+                                    fileIndex = files.Length - 1;
                                 }
                                 fileChange = true;
                                 dirChange = false;
@@ -601,26 +596,26 @@ public class FileBox : TBox
                             else if (pressedKeys[i] == Keys.Down)
                             {
                                 fileIndex++;
-                                if (fileIndex >= info.Length)
+                                if (fileIndex >= files.Length)
                                 {
                                     fileIndex = 0;
                                 }
                                 else if (fileIndex < 0)
                                 {
-                                    fileIndex = info.Length - 1;
+                                    fileIndex = files.Length - 1;
                                 }
                                 fileChange = true;
                                 dirChange = false;
                             }
                             else
                             {
-                                if (fileIndex >= info.Length)
+                                if (fileIndex >= files.Length)
                                 {
                                     fileIndex = 0;
                                 }
                                 else if (fileIndex < 0)
                                 {
-                                    fileIndex = info.Length - 1;
+                                    fileIndex = files.Length - 1;
                                 }
                                 // Tab or Right completes the typed text to the highlighted file,
                                 // unless directory cycling is active.
@@ -630,7 +625,7 @@ public class FileBox : TBox
                                     if (pressedKeys[i] == Keys.Tab ||
                                         pressedKeys[i] == Keys.Right)
                                     {
-                                        partialFile = info[fileIndex].Name;
+                                        partialFile = files[fileIndex].Name;
                                     }
                                 }       
                             }                           
@@ -639,7 +634,7 @@ public class FileBox : TBox
                         else
                         {
                             // With no matching files, the file highlight is dropped so
-                            // info[fileIndex] is never read.
+                            // files[fileIndex] is never read.
                             fileChange = false;
                         }
                         // File matches are shown in lower case and directory matches in upper
@@ -649,18 +644,18 @@ public class FileBox : TBox
                             string t;
                             if (drawPartialOnly)
                             {
-                                t = PartialPath + "\\" + info[fileIndex].Name;
+                                t = PartialPath + "\\" + files[fileIndex].Name;
                             }
                             else
                             {
-                                t = FullPath + "\\" + info[fileIndex].Name;
+                                t = FullPath + "\\" + files[fileIndex].Name;
                             }
-                            possibleFileName = info[fileIndex].Name;
+                            possibleFileName = files[fileIndex].Name;
                             Text = t.ToLower();
 
-                            for (int a = 0; a < info.Length; a++)
+                            for (int a = 0; a < files.Length; a++)
                             {
-                                Console.Write(info[a].Name);
+                                Console.Write(files[a].Name);
                                 Console.WriteLine();
                             }
                         }
@@ -787,7 +782,7 @@ public class FileBox : TBox
     public override void Draw(GraphicsDeviceManager graphics, GameMouse gameMouse)
     {
         base.Draw(graphics, gameMouse);
-        Vector2 newPos = this.PosToScreen(graphics);
+        Vector2 screenPos = this.PosToScreen(graphics);
 
         string actualText;
         if (drawPartialOnly)
@@ -810,7 +805,7 @@ public class FileBox : TBox
             actualText = actualText.ToLower();
         }
 
-        font.DrawString(actualText, newPos,
+        font.DrawString(actualText, screenPos,
           new Color(partialFileColor), 0, 1.0f, Vector2.Zero);        
 
         BEffect.ResetGraphics(graphics);
