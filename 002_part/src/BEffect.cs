@@ -22,7 +22,7 @@ public class BEffect
     /// Shared by all instances; each SetVerts fills it and writes it straight into that instance's
     /// own buffer.
     /// </summary>
-    protected static VertexPositionColorTexture[] cubeVertices;
+    protected static VertexPositionColorTexture[] quadVertices;
     public static VertexDeclaration basicEffectVertexDeclaration;
     protected VertexBuffer vertexBuffer;
 
@@ -113,15 +113,15 @@ public class BEffect
     {
         InitializeEffect(graphics, Content, newFilePath, worldMatrix, viewMatrix, projectionMatrix);
 
-        // Setup cube vertexes for rendering using primitive type of trianglelist (2 triangle faces)
-        if (BEffect.cubeVertices == null)
+        // Setup quad vertexes for rendering using primitive type of trianglelist (2 triangle faces)
+        if (BEffect.quadVertices == null)
         {
             // Six vertices make two triangles; these placeholder values are overwritten by
             // SetVerts.
-            BEffect.cubeVertices = new VertexPositionColorTexture[6];
-            for (int cubeIndex = 0; cubeIndex < BEffect.cubeVertices.Length; cubeIndex++)
+            BEffect.quadVertices = new VertexPositionColorTexture[6];
+            for (int vertexIndex = 0; vertexIndex < BEffect.quadVertices.Length; vertexIndex++)
             {
-                BEffect.cubeVertices[cubeIndex] = new VertexPositionColorTexture(Vector3.One, Color.White, Vector2.Zero);
+                BEffect.quadVertices[vertexIndex] = new VertexPositionColorTexture(Vector3.One, Color.White, Vector2.Zero);
             }
         }
 
@@ -129,7 +129,7 @@ public class BEffect
         if (vertexBuffer == null)
         {
             // Initialize static vertex buffer
-            vertexBuffer = new VertexBuffer(graphics.GraphicsDevice, VertexPositionColorTexture.VertexDeclaration, BEffect.cubeVertices.Length, BufferUsage.None);
+            vertexBuffer = new VertexBuffer(graphics.GraphicsDevice, VertexPositionColorTexture.VertexDeclaration, BEffect.quadVertices.Length, BufferUsage.None);
         }
         // Set orientation data to fire off set of vertexes onto the 3D GPU space
         SetVerts(Vector2.Zero, 1);
@@ -198,21 +198,21 @@ public class BEffect
 
         // The triangles are (v1,v2,v3) and (v2,v4,v3). ResetGraphics turns culling off, so their
         // winding does not matter.
-        cubeVertices[0].Position = v1;
-        cubeVertices[0].TextureCoordinate = tex1;
-        cubeVertices[1].Position = v2;
-        cubeVertices[1].TextureCoordinate = tex3;
-        cubeVertices[2].Position = v3;
-        cubeVertices[2].TextureCoordinate = tex2;
+        quadVertices[0].Position = v1;
+        quadVertices[0].TextureCoordinate = tex1;
+        quadVertices[1].Position = v2;
+        quadVertices[1].TextureCoordinate = tex3;
+        quadVertices[2].Position = v3;
+        quadVertices[2].TextureCoordinate = tex2;
 
-        cubeVertices[3].Position = v2;
-        cubeVertices[3].TextureCoordinate = tex3; 
-        cubeVertices[4].Position = v4; 
-        cubeVertices[4].TextureCoordinate = tex4; 
-        cubeVertices[5].Position = v3; 
-        cubeVertices[5].TextureCoordinate = tex2;
+        quadVertices[3].Position = v2;
+        quadVertices[3].TextureCoordinate = tex3; 
+        quadVertices[4].Position = v4; 
+        quadVertices[4].TextureCoordinate = tex4; 
+        quadVertices[5].Position = v3; 
+        quadVertices[5].TextureCoordinate = tex2;
 
-        vertexBuffer.SetData<VertexPositionColorTexture>(cubeVertices);
+        vertexBuffer.SetData<VertexPositionColorTexture>(quadVertices);
     }
 
     public Vector2 HalfSize

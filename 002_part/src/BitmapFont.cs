@@ -28,10 +28,10 @@ public class BitmapFont
 	
 	public float MeasureString (string checkText)
 	{
-		Vector2 retVec = font.MeasureString(checkText);
+		Vector2 textSize = font.MeasureString(checkText);
         // If the checkText is empty, use previous point height size.
-        if (checkText != "") lineHeight = retVec.Y;
-		return retVec.X;
+        if (checkText != "") lineHeight = textSize.Y;
+		return textSize.X;
 	}
 
     public Vector2 MeasureStringSizes(string checkText)

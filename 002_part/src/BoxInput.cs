@@ -159,8 +159,8 @@ public class BoxInput
                         keyHandled = true;
                         // Keys.D0 to D9 are consecutive enum values, so the offset is the digit.
                         // Digits are appended for every edit type, BOOL and GAMEOBJ_LINK included.
-                        int num = (int)pressedKeys[i] - (int)Keys.D0;
-                        inputText = inputText + num.ToString();
+                        int digit = (int)pressedKeys[i] - (int)Keys.D0;
+                        inputText = inputText + digit.ToString();
                     }
                     // Othe numberic type characters allowed for certain editing
                     else if ((editType == EDIT_TYPE.FLOAT) || (editType == EDIT_TYPE.ANGLE) || (editType == EDIT_TYPE.STRING))
@@ -169,8 +169,8 @@ public class BoxInput
                         {
                             keyHandled = true;
                             // Only one decimal point is allowed per value.
-                            int existChar = inputText.IndexOf(".");
-                            if (existChar < 0)
+                            int pointIndex = inputText.IndexOf(".");
+                            if (pointIndex < 0)
                             {
                                 inputText = inputText + ".";
                             }

@@ -6,21 +6,21 @@ public static class MathHelp
 {
     public static Vector2 Hermite(Vector2 source, Vector2 sourceTan, Vector2 blendTo, Vector2 blendToTan, float blendAmount)
     {
-        Vector2 blendFloat = Vector2.Zero;
-        blendFloat.X = MathHelper.Hermite(source.X, sourceTan.X, blendTo.X, blendToTan.X, blendAmount);
-        blendFloat.Y = MathHelper.Hermite(source.Y, sourceTan.Y, blendTo.Y, blendToTan.Y, blendAmount);
+        Vector2 blended = Vector2.Zero;
+        blended.X = MathHelper.Hermite(source.X, sourceTan.X, blendTo.X, blendToTan.X, blendAmount);
+        blended.Y = MathHelper.Hermite(source.Y, sourceTan.Y, blendTo.Y, blendToTan.Y, blendAmount);
 
-        return blendFloat;
+        return blended;
     }
 
     public static Vector3 Hermite(Vector3 source, Vector3 sourceTan, Vector3 blendTo, Vector3 blendToTan, float blendAmount)
     {
-        Vector3 blendFloat = Vector3.Zero;
-        blendFloat.X = MathHelper.Hermite(source.X, sourceTan.X, blendTo.X, blendToTan.X, blendAmount);
-        blendFloat.Y = MathHelper.Hermite(source.Y, sourceTan.Y, blendTo.Y, blendToTan.Y, blendAmount);
-        blendFloat.Z = MathHelper.Hermite(source.Z, sourceTan.Z, blendTo.Z, blendToTan.Z, blendAmount);
+        Vector3 blended = Vector3.Zero;
+        blended.X = MathHelper.Hermite(source.X, sourceTan.X, blendTo.X, blendToTan.X, blendAmount);
+        blended.Y = MathHelper.Hermite(source.Y, sourceTan.Y, blendTo.Y, blendToTan.Y, blendAmount);
+        blended.Z = MathHelper.Hermite(source.Z, sourceTan.Z, blendTo.Z, blendToTan.Z, blendAmount);
 
-        return blendFloat;
+        return blended;
     }
 
     /// <summary>
@@ -30,13 +30,12 @@ public static class MathHelp
     /// </summary>
     public static float Decel(float speed, float eTime, float decel)
     {
-        float tempSpeed = speed;
         float direction = 1;
-        if (tempSpeed < 0)
+        if (speed < 0)
             direction = -1;
 
-        float absSpeed = -direction * eTime * decel;
-        speed += absSpeed;
+        float speedChange = -direction * eTime * decel;
+        speed += speedChange;
         // Check to see if already reached forward direction of zero
         if ((direction > 0) && (speed < 0))
             speed = 0;
@@ -81,8 +80,7 @@ public static class MathHelp
     public static Vector2 RandVector2(Random rand, float range)
     {
         // Each component is uniform in [-range/2, range/2), so range 10 gives values from -5 to 5.
-        Vector2 randVec = new Vector2((float)rand.NextDouble() * range - 0.5f * range, (float)rand.NextDouble() * range - 0.5f * range);
-        return randVec;
+        return new Vector2((float)rand.NextDouble() * range - 0.5f * range, (float)rand.NextDouble() * range - 0.5f * range);
     }
 
     public static Vector2 RandVector2Max(Random rand, float range)
@@ -191,7 +189,6 @@ public static class MathHelp
     {
         // Uses r = i - 2(i.n)n, which expects a unit normal. For example, i (1,-1) with n (0,1)
         // gives (1,1).
-        Vector2 reflect = incident - 2 * normal * Vector2.Dot(incident, normal);
-        return reflect;
+        return incident - 2 * normal * Vector2.Dot(incident, normal);
     }
 }

@@ -633,13 +633,13 @@ public class TBox
         {
             // Children are indented by LineHeight + TTreeWidthBuffer. With the buffer at -10, a
             // 16-pixel line indents by 6. The indent is taken off again so that siblings line up.
-            float lastDrawPosX = node.font.LineHeight + TTreeWidthBuffer;
-                drawPosX += lastDrawPosX;
+            float childIndent = node.font.LineHeight + TTreeWidthBuffer;
+                drawPosX += childIndent;
 
             UpdateTTreePosY( graphics, gameMouse,
                 node.Child, drawPosX, ref drawPosY );
 
-            drawPosX -= lastDrawPosX;
+            drawPosX -= childIndent;
         }
 
         if ( node.Next != null )
@@ -675,12 +675,12 @@ public class TBox
             if ( expander != null && expander.ON &&
                     node.Child != null )
             {
-                float lastDrawPosX = node.font.LineHeight + TTreeWidthBuffer;
-                    drawPosX += lastDrawPosX;
+                float childIndent = node.font.LineHeight + TTreeWidthBuffer;
+                    drawPosX += childIndent;
 
                 DrawTTree( graphics, gameMouse, node.Child, drawPosX, ref drawPosY );
 
-                drawPosX -= lastDrawPosX;
+                drawPosX -= childIndent;
             }
 
             if ( node.Next != null )
@@ -718,22 +718,22 @@ public class TBox
         {
             // The cast drops fractions toward zero. With -0.13, a wheel step of 120 gives -15, and
             // any step of 7 or less gives 0.
-            int wheelValue = (int)( scrollWheelMod * gameMouse.ScrollWheel() );
-            if ( wheelValue == 0 )
+            int scrollStep = (int)( scrollWheelMod * gameMouse.ScrollWheel() );
+            if ( scrollStep == 0 )
             {
                 KeyboardState keyState = Keyboard.GetState();
                 // Keys count only when the wheel gives nothing this frame. With 0.4 speed, a
                 // frameTime under 2.5 rounds down to no movement.
                 if ( keyState.IsKeyDown( scrollUpKey ) )
-                    wheelValue = (int)( scrollKeySpeed * frameTime );
+                    scrollStep = (int)( scrollKeySpeed * frameTime );
                 else if ( Keyboard.GetState().IsKeyDown( scrollDownKey ) )
-                    wheelValue = (int)( -scrollKeySpeed * frameTime );
+                    scrollStep = (int)( -scrollKeySpeed * frameTime );
             }
-            if ( wheelValue != 0 )
+            if ( scrollStep != 0 )
             {
                 // This total lets ResetScroll return the node to where it started.
-                node.scrollAmount += wheelValue;
-                node.Pos = new Vector2( node.Pos.X, node.Pos.Y + wheelValue );
+                node.scrollAmount += scrollStep;
+                node.Pos = new Vector2( node.Pos.X, node.Pos.Y + scrollStep );
                 return true;
             }
         }
