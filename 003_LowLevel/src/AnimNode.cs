@@ -287,7 +287,7 @@ public class AnimNode
             value.prev = node;
 
             if (LowGame.allowTBoxes)
-                node.nodeBox.Next = (TBox)node.next.nodeBox;
+                node.nodeBox.Next = node.next.nodeBox;
         }
         else
             RecurseSetSibling(ref node.next, ref value);
@@ -313,7 +313,7 @@ public class AnimNode
                         // Scenes override the Child property with this version,
                         // and don't add any child nodes of their own
                         // </summary>
-                        this.nodeBox.Child = (TBox)startChild.nodeBox;
+                        this.nodeBox.Child = startChild.nodeBox;
                 }
                 else    // Recursively set this node as the startChild's sibling
                     RecurseSetSibling(ref startChild, ref value);
@@ -328,7 +328,7 @@ public class AnimNode
     public void Insert(AnimNode newChild)
     {
         if (LowGame.allowTBoxes)
-            nodeBox.Insert((TBox)newChild.nodeBox);
+            nodeBox.Insert(newChild.nodeBox);
 
         // When this node is the first child, newChild becomes the parent's first child. prev is
         // null in that case, so there is no previous link to patch.
@@ -478,7 +478,7 @@ public class AnimNode
             startChild = newChild;
 
             if (LowGame.allowTBoxes)
-                this.nodeBox.Child = (TBox)newChild.nodeBox;
+                this.nodeBox.Child = newChild.nodeBox;
         }
         else
         {
@@ -490,7 +490,7 @@ public class AnimNode
             newChild.prev = last;
 
             if (LowGame.allowTBoxes)
-                last.nodeBox.SetLastNext((TBox)newChild.nodeBox);
+                last.nodeBox.SetLastNext(newChild.nodeBox);
         }
     }
 
@@ -508,7 +508,7 @@ public class AnimNode
         this.next = newNext;    //  <- since the TBoxes aren't set this way, this 'next' needs to be set manually
         
         if (LowGame.allowTBoxes)
-            nodeBox.Next = (TBox)newNext.nodeBox;
+            nodeBox.Next = newNext.nodeBox;
     }
 
     /// <summary>
@@ -856,9 +856,9 @@ public class AnimNode
         Vector2 offsetVec = new Vector2(halfMin, 0);
 
         // Main Direction to angle
-        Vector2 mainAng = connectNode.drawInfo.pos - DrawPos;
+        Vector2 toJoint = connectNode.drawInfo.pos - DrawPos;
         // Adding pi/2 turns the offset so it lies perpendicular to the line toward the joint.
-        float mainAngle = (float)(Math.Atan2(mainAng.Y, mainAng.X) + Math.PI / 2);
+        float mainAngle = (float)(Math.Atan2(toJoint.Y, toJoint.X) + Math.PI / 2);
 
         offsetVec = MathHelp.RotateVector(offsetVec, mainAngle);
         ddraw.DrawLine(offsetVec + DrawPos, connectNode.drawInfo.pos, drawColor);
@@ -1025,21 +1025,21 @@ public class AnimNode
     /// </summary>
     private static byte[] RemoveSlashR(byte[] oldInfo)
     {
-        bool bend = false;
+        bool foundSlashR = false;
         for(int index=0; index<oldInfo.Length; index++)
             if (oldInfo[index] == slashR)
-                bend = true;
+                foundSlashR = true;
 
-        if (bend)
+        if (foundSlashR)
         {
             byte[] newInfo = new byte[oldInfo.Length - 1];
 
-            bend = false;
+            foundSlashR = false;
             int newIndex = 0;
             for (int index = 0; index < oldInfo.Length; index++)
             {
-                if (oldInfo[index] == slashR && !bend)
-                    bend = true;
+                if (oldInfo[index] == slashR && !foundSlashR)
+                    foundSlashR = true;
                 else
                 {
                     newInfo[newIndex] = oldInfo[index];
@@ -1128,9 +1128,7 @@ public class AnimNode
         // locale.
         CultureInfo usCulture = new CultureInfo("en-US", false);
 
-        long ret = Convert.ToInt64(myIntString, usCulture);
-
-        return ret;
+        return Convert.ToInt64(myIntString, usCulture);
     }
 
     public static bool ReadBool(BinaryReader sr)
@@ -1171,7 +1169,7 @@ public class AnimNode
         // <summary>
         // check 256 characters for nothing.
         // </summary>
-        char[] chars = new char[256];
+        char[] chars = new char[max];
         // Reads until '\n' or 256 characters. If no '\n' is found, IndexOf returns -1 and Remove
         // throws. A '\r' before the '\n' stays in the returned string.
         while (cpChar < max)
@@ -1188,8 +1186,8 @@ public class AnimNode
         // The array is freshly allocated, so the unused tail is '\0' characters. Cutting at the
         // '\n' drops it.
         int endIndex = fullString.IndexOf('\n');
-        int index = fullString.Length;
-        fullString=fullString.Remove(endIndex, index-endIndex);
+        int length = fullString.Length;
+        fullString=fullString.Remove(endIndex, length-endIndex);
 
         return fullString;
     }
@@ -1200,9 +1198,7 @@ public class AnimNode
 
         CultureInfo usCulture=new CultureInfo("en-US", false);
 
-        float myFloat = Convert.ToSingle(myFloatString, usCulture);
-
-        return myFloat;
+        return Convert.ToSingle(myFloatString, usCulture);
     }
 
     public static int ReadIntInternational(BinaryReader sr)
@@ -1211,9 +1207,7 @@ public class AnimNode
 
         CultureInfo usCulture = new CultureInfo("en-US", false);
 
-        Int32 myInt = Convert.ToInt32(myIntString, usCulture);
-
-        return myInt;
+        return Convert.ToInt32(myIntString, usCulture);
     }
 
     public static long ReadLongInternational(BinaryReader sr)
@@ -1222,9 +1216,7 @@ public class AnimNode
 
         CultureInfo usCulture = new CultureInfo("en-US", false);
 
-        long ret = Convert.ToInt64(myIntString, usCulture);
-
-        return ret;
+        return Convert.ToInt64(myIntString, usCulture);
     }
 
     public static bool ReadBoolInternational(BinaryReader sr)
@@ -1233,9 +1225,7 @@ public class AnimNode
 
         // Convert.ToBoolean accepts only "True" or "False" (any case), not the short "T"/"F" that
         // WriteBool writes.
-        Boolean myBool = Convert.ToBoolean(myBoolString);
-
-        return myBool;
+        return Convert.ToBoolean(myBoolString);
     }
 
     /// <summary>
@@ -1413,9 +1403,7 @@ public class AnimNode
 
         CultureInfo usCulture = new CultureInfo("en-US", false);
 
-        long ret = Convert.ToInt64(myIntString, usCulture);
-
-        return ret;
+        return Convert.ToInt64(myIntString, usCulture);
     }
 
     public static bool ReadBool(ByteArray sr)
@@ -1460,7 +1448,7 @@ public class AnimNode
         // </summary>
         int cpChar = 0;
 
-        bool bend = false;
+        bool endedOnSlashR = false;
 
         // Stops at 256 characters even if no line end has been found. In that case neither '\n'
         // nor '\r' is in readChars, IndexOf returns -1, and Remove throws.
@@ -1475,7 +1463,7 @@ public class AnimNode
                 break;
             else if (readChars[cpChar] == slashR)
             {
-                bend = true;
+                endedOnSlashR = true;
                 break;
             }
 
@@ -1487,7 +1475,7 @@ public class AnimNode
 
         // \r\n
         int endIndex;
-        if (bend)
+        if (endedOnSlashR)
         {
             endIndex = fullString.IndexOf(slashR);
 
@@ -1499,8 +1487,8 @@ public class AnimNode
         else
             endIndex = fullString.IndexOf('\n');
 
-        int index = fullString.Length;
-        fullString = fullString.Remove(endIndex, index - endIndex);
+        int length = fullString.Length;
+        fullString = fullString.Remove(endIndex, length - endIndex);
 
         return fullString;
     }
