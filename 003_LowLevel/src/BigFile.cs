@@ -46,7 +46,7 @@ public class BigFile
     public static string fileAutoGenStr = @"This file is a placeholder for the BigFile compilation and is auto-generated. Any changes here will be overwritten.";
 
     public static string endOfTableString = @"EndOfTable";
-    public static string fname = @"\bigFileTemp.txt";
+    public static string recordFileName = @"\bigFileTemp.txt";
     /// <summary>
     /// Running offset shared by the index pass; each recorded file advances it by its length, so
     /// the data pass must visit files in exactly the same order.
@@ -86,7 +86,7 @@ public class BigFile
 
     public static string GetRecordName(string filePathStart)
     {
-        return (filePathStart + fname);
+        return (filePathStart + recordFileName);
     }
     /// <summary>
     /// Writes the index first, then the data. With files of 10 and 30 bytes, offsets are 0 and 10,
@@ -165,10 +165,10 @@ public class BigFile
     /// </summary>
     private static void CopyFileData(string fileName, string startName, BinaryWriter bigFile)
     {
-        int foo = fileName.IndexOf(startName);
-        fileName = fileName.Remove(0, foo + startName.Length);
-        string fn = FileMan.GetFullFileNameStatic(fileName);
-        FileStream fs = new FileStream(fn, FileMode.Open, FileAccess.Read, FileShare.Read);
+        int startIndex = fileName.IndexOf(startName);
+        fileName = fileName.Remove(0, startIndex + startName.Length);
+        string fullFileName = FileMan.GetFullFileNameStatic(fileName);
+        FileStream fs = new FileStream(fullFileName, FileMode.Open, FileAccess.Read, FileShare.Read);
         byte[] arrayIn = new byte[fs.Length];
         // A single Read may return fewer bytes than asked; any shortfall would shift every later
         // file's data against the offsets in the index.
@@ -245,8 +245,8 @@ public class BigFile
             // The first record becomes the list head even when it is the end marker, so an empty
             // index still yields one DirGroup with no name and no files.
             if (bigFile.dirGroup == null) bigFile.dirGroup = dirGroup;
-            string s1 = AnimNode.ReadString(sr);
-            if (s1 == endOfTableString)
+            string recordTag = AnimNode.ReadString(sr);
+            if (recordTag == endOfTableString)
             {
                 done = true;
                 bigBufferSize = AnimNode.ReadInt(sr);
@@ -289,11 +289,11 @@ public class BigFile
     {
         bigFile.byteArray.arrayGroupEnd = 0;
 
-        int lastIndex = fnamePath.IndexOf(bigFile.nodeStartName);
-        if (lastIndex > -1)
+        int index = fnamePath.IndexOf(bigFile.nodeStartName);
+        if (index > -1)
         {
             // The +1 also drops the separator after the start name.
-            fnamePath = fnamePath.Remove(0, lastIndex + bigFile.nodeStartName.Length + 1);
+            fnamePath = fnamePath.Remove(0, index + bigFile.nodeStartName.Length + 1);
         }
 
         bool done = false;
@@ -302,11 +302,11 @@ public class BigFile
         // "c"; a bare file name searches the start directory itself.
         while (done == false)
         {
-            lastIndex = fnamePath.IndexOf(FileMan.hashStr);
-            if (lastIndex > -1)
+            index = fnamePath.IndexOf(FileMan.hashStr);
+            if (index > -1)
             {
-                dirStr = fnamePath.Substring(0, lastIndex);
-                fnamePath = fnamePath.Remove(0, lastIndex + 1);
+                dirStr = fnamePath.Substring(0, index);
+                fnamePath = fnamePath.Remove(0, index + 1);
             }
             else
             {
