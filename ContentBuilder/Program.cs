@@ -101,7 +101,7 @@ namespace ContentBuilder
             }
             try
             {
-                FileMan.hashStr = Path.DirectorySeparatorChar.ToString();
+                FileMan.pathSepStr = Path.DirectorySeparatorChar.ToString();
                 FileMan.folderNameStatic = folder;
                 FileMan.extStatic = ext;
                 FileMan.filePathStartStatic = root;

@@ -70,17 +70,17 @@ public class BigFile
     }
     public static void UpdateFileDrawNode(string startPath)
     {
-        string drawFilePath = startPath + FileMan.hashStr + drawNodeFileName + FileMan.dotStr + drawNodeExt;
+        string drawFilePath = startPath + FileMan.pathSepStr + drawNodeFileName + FileMan.dotStr + drawNodeExt;
         UpdateFile(drawFilePath);
     }
     public static void UpdateFileAnim(string startPath)
     {
-        string animFilePath = startPath + FileMan.hashStr + animFileName + FileMan.dotStr + animExt;
+        string animFilePath = startPath + FileMan.pathSepStr + animFileName + FileMan.dotStr + animExt;
         UpdateFile(animFilePath);
     }
     public static void UpdateFileGameplay(string startPath)
     {
-        string gameplayFilePath = startPath + FileMan.hashStr + gameplayFileName + FileMan.dotStr + gameplayExt;
+        string gameplayFilePath = startPath + FileMan.pathSepStr + gameplayFileName + FileMan.dotStr + gameplayExt;
         UpdateFile(gameplayFilePath);
     }
 
@@ -94,7 +94,7 @@ public class BigFile
     /// </summary>
     public static void RecordAllFiles(BinaryWriter bw, string filePathStart, bool calledFromCP)
     {
-        filePathStart = filePathStart + FileMan.hashStr + FileMan.folderNameStatic;
+        filePathStart = filePathStart + FileMan.pathSepStr + FileMan.folderNameStatic;
         // Reset so a second build does not continue from the previous offsets.
         fileByteStart = 0;
         RecursiveRecordFileInfo(bw, filePathStart);
@@ -191,7 +191,7 @@ public class BigFile
             for (int i = 0; i < fileInfos.Length; i++)
             {
                 string fname = Path.GetFileNameWithoutExtension(fileInfos[i].Name);
-                CopyFileData(newPath + FileMan.hashStr + fname, startName, fs);
+                CopyFileData(newPath + FileMan.pathSepStr + fname, startName, fs);
             }
         }
         DirectoryInfo[] subDirInfos;
@@ -200,7 +200,7 @@ public class BigFile
         {
             for (int i = 0; i < subDirInfos.Length; i++)
             {
-                RecursiveRecordFileData(fs, newPath + FileMan.hashStr + subDirInfos[i].Name,
+                RecursiveRecordFileData(fs, newPath + FileMan.pathSepStr + subDirInfos[i].Name,
                     subDirInfos[i].Name, startName);
             }
         }
@@ -302,7 +302,7 @@ public class BigFile
         // "c"; a bare file name searches the start directory itself.
         while (done == false)
         {
-            index = fnamePath.IndexOf(FileMan.hashStr);
+            index = fnamePath.IndexOf(FileMan.pathSepStr);
             if (index > -1)
             {
                 dirStr = fnamePath.Substring(0, index);

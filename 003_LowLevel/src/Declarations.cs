@@ -128,7 +128,7 @@ public class FileMan
     public static string AudioFolder = "\\audio\\";
     public static string AudioFolderNoContentMan = "\\audio\\Win";
 
-    public static string hashStr = "\\";
+    public static string pathSepStr = "\\";
     public static string dotStr = ".";
 
     // Console stack output strings.
@@ -330,11 +330,11 @@ public class FileMan
         this.game = newGame;
         this.filePathStart = startPath;
         filePathStartStatic = startPath;
-        this.filePathStartTexture = startPath + FileMan.hashStr + FileMan.TextureFolder;
-        this.filePathStartNode = startPath + FileMan.hashStr + FileMan.DrawNodeFolder;
-        this.filePathStartGameplay = startPath + FileMan.hashStr + FileMan.GameplayFolder;
-        this.filePathStartLevel = startPath + FileMan.hashStr + FileMan.LevelFolder;
-        this.filePathStartAnim = startPath + FileMan.hashStr + FileMan.AnimFolder;
+        this.filePathStartTexture = startPath + FileMan.pathSepStr + FileMan.TextureFolder;
+        this.filePathStartNode = startPath + FileMan.pathSepStr + FileMan.DrawNodeFolder;
+        this.filePathStartGameplay = startPath + FileMan.pathSepStr + FileMan.GameplayFolder;
+        this.filePathStartLevel = startPath + FileMan.pathSepStr + FileMan.LevelFolder;
+        this.filePathStartAnim = startPath + FileMan.pathSepStr + FileMan.AnimFolder;
 
         // With the content manager the folder already ends in a backslash, so GetFullAudioFileName
         // adds a second one; without it, names land in the Win subfolder.
@@ -377,79 +377,79 @@ public class FileMan
     {
         // The static folder and extension must be set before calling, e.g. root, levels, intro,
         // lev gives root\levels\intro.lev.
-        string str = filePathStartStatic + hashStr + folderNameStatic + hashStr + fileName + dotStr + extStatic;
+        string str = filePathStartStatic + pathSepStr + folderNameStatic + pathSepStr + fileName + dotStr + extStatic;
         return str;
     }
 
     public string GetFullAudioFileName(string fileName)
     {
-        string str = filePathStartAudio + hashStr + fileName;
+        string str = filePathStartAudio + pathSepStr + fileName;
         return str;
     }
 
     public string GetFullTextureFileName(string fileName)
     {
         // For example root with name wall gives root\textures\wall.dds.
-        string str = filePathStartTexture + hashStr + fileName + dotStr + FileMan.TextureExt;
+        string str = filePathStartTexture + pathSepStr + fileName + dotStr + FileMan.TextureExt;
         return str;
     }
 
     public string GetFullNodeFileName(string fileName)
     {
-        string str = filePathStartNode + hashStr + fileName + dotStr + FileMan.DrawNodeExt;
+        string str = filePathStartNode + pathSepStr + fileName + dotStr + FileMan.DrawNodeExt;
         return str;
     }
 
     public string GetFullGameplayFileName(string fileName)
     {
-        string str = filePathStartGameplay + hashStr + fileName + dotStr + FileMan.GameplayExt;
+        string str = filePathStartGameplay + pathSepStr + fileName + dotStr + FileMan.GameplayExt;
         return str;
     }
 
     public string GetFullLevelFileName(string fileName)
     {
-        string str = filePathStartLevel + hashStr + fileName + dotStr + FileMan.LevelExt;
+        string str = filePathStartLevel + pathSepStr + fileName + dotStr + FileMan.LevelExt;
         return str;
     }
 
     public string GetFullAnimFileName(string fileName)
     {
-        string str = filePathStartAnim + hashStr + fileName + dotStr + FileMan.AnimExt;
+        string str = filePathStartAnim + pathSepStr + fileName + dotStr + FileMan.AnimExt;
         return str;
     }
 
     // to be used from other business logic
     public static string GetTextureFolderName()
     {
-        string str = FileMan.TextureFolder + hashStr;
+        string str = FileMan.TextureFolder + pathSepStr;
         return str;
     }
 
     // to be used from other business logic
     public static string GetDrawNodeFolderName()
     {
-        string str = FileMan.DrawNodeFolder + hashStr;
+        string str = FileMan.DrawNodeFolder + pathSepStr;
         return str;
     }
 
     // to be used from other business logic
     public static string GetGameplayFolderName()
     {
-        string str = FileMan.GameplayFolder + hashStr;
+        string str = FileMan.GameplayFolder + pathSepStr;
         return str;
     }
 
     // to be used from other business logic
     public static string GetLevelFolderName()
     {
-        string str = FileMan.LevelFolder + hashStr;
+        string str = FileMan.LevelFolder + pathSepStr;
         return str;
     }
 
     // to be used from other business logic
     public static string GetAnimFolderName()
     {
-        string str = FileMan.AnimFolder + hashStr;
+        string str = FileMan.AnimFolder + pathSepStr;
         return str;
     }
 
