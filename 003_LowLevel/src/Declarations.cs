@@ -61,7 +61,7 @@ public class ByteCounter
         // stacking headers.
         if (readCountPrefixStr == countBytePrefix)
         {
-            long num = AnimNode.ReadLong(br);
+            AnimNode.ReadLong(br);
             byteOffset = fs.Position;
         }
 
@@ -277,15 +277,13 @@ public class FileMan
 
             // The bucket is the sum of the first two characters modulo listMax: "ab" gives (97 +
             // 98) % 10 = 5. Names need at least two characters.
-            int checkVal = (array[0] + array[1]) % listMax;
-            return checkVal;
+            return (array[0] + array[1]) % listMax;
         }
 
         public int FindIndex(string testStr)
         {
             int listIndex = FindIndexForList(testStr);
-            int findIndex = lists[listIndex].FindFileIndex(testStr);
-            return findIndex;
+            return lists[listIndex].FindFileIndex(testStr);
         }
 
         public void AddIndex(string addStr, int addIndex)
@@ -377,80 +375,68 @@ public class FileMan
     {
         // The static folder and extension must be set before calling, e.g. root, levels, intro,
         // lev gives root\levels\intro.lev.
-        string str = filePathStartStatic + pathSepStr + folderNameStatic + pathSepStr + fileName + dotStr + extStatic;
-        return str;
+        return filePathStartStatic + pathSepStr + folderNameStatic + pathSepStr + fileName + dotStr + extStatic;
     }
 
     public string GetFullAudioFileName(string fileName)
     {
-        string str = filePathStartAudio + pathSepStr + fileName;
-        return str;
+        return filePathStartAudio + pathSepStr + fileName;
     }
 
     public string GetFullTextureFileName(string fileName)
     {
         // For example root with name wall gives root\textures\wall.dds.
-        string str = filePathStartTexture + pathSepStr + fileName + dotStr + FileMan.TextureExt;
-        return str;
+        return filePathStartTexture + pathSepStr + fileName + dotStr + FileMan.TextureExt;
     }
 
     public string GetFullNodeFileName(string fileName)
     {
-        string str = filePathStartNode + pathSepStr + fileName + dotStr + FileMan.DrawNodeExt;
-        return str;
+        return filePathStartNode + pathSepStr + fileName + dotStr + FileMan.DrawNodeExt;
     }
 
     public string GetFullGameplayFileName(string fileName)
     {
-        string str = filePathStartGameplay + pathSepStr + fileName + dotStr + FileMan.GameplayExt;
-        return str;
+        return filePathStartGameplay + pathSepStr + fileName + dotStr + FileMan.GameplayExt;
     }
 
     public string GetFullLevelFileName(string fileName)
     {
-        string str = filePathStartLevel + pathSepStr + fileName + dotStr + FileMan.LevelExt;
-        return str;
+        return filePathStartLevel + pathSepStr + fileName + dotStr + FileMan.LevelExt;
     }
 
     public string GetFullAnimFileName(string fileName)
     {
-        string str = filePathStartAnim + pathSepStr + fileName + dotStr + FileMan.AnimExt;
-        return str;
+        return filePathStartAnim + pathSepStr + fileName + dotStr + FileMan.AnimExt;
     }
 
     // to be used from other business logic
     public static string GetTextureFolderName()
     {
-        string str = FileMan.TextureFolder + pathSepStr;
-        return str;
+        return FileMan.TextureFolder + pathSepStr;
     }
 
     // to be used from other business logic
     public static string GetDrawNodeFolderName()
     {
-        string str = FileMan.DrawNodeFolder + pathSepStr;
-        return str;
+        return FileMan.DrawNodeFolder + pathSepStr;
     }
 
     // to be used from other business logic
     public static string GetGameplayFolderName()
     {
-        string str = FileMan.GameplayFolder + pathSepStr;
-        return str;
+        return FileMan.GameplayFolder + pathSepStr;
     }
 
     // to be used from other business logic
     public static string GetLevelFolderName()
     {
-        string str = FileMan.LevelFolder + pathSepStr;
-        return str;
+        return FileMan.LevelFolder + pathSepStr;
     }
 
     // to be used from other business logic
     public static string GetAnimFolderName()
     {
-        string str = FileMan.AnimFolder + pathSepStr;
-        return str;
+        return FileMan.AnimFolder + pathSepStr;
     }
 
     public void RemoveTexture(string partialPathName)
