@@ -72,7 +72,7 @@ public class CamInfo
 
 	public Vector2 shakePos = Vector2.Zero; 	
 	public Vector2 shakeVel = Vector2.Zero;
-	float oldShakeDist; 
+	float shakePosDist; 
 	public float shakeSpeed; 
 	public float shakeDist; 
 	public float shakeDistChange; 
@@ -184,7 +184,7 @@ public class CamInfo
 			shakeSpeed = newSpeed;
 			shakeVel = newSpeed * newDir;
 			isShaking = true;
-			oldShakeDist = 0;
+			shakePosDist = 0;
 		}
 	}
 
@@ -200,15 +200,15 @@ public class CamInfo
 				shakePos += shakeVel * stepTime;
 				shakeDist += shakeDistChange * stepTime;
 
-				oldShakeDist = shakePos.Length();
+				shakePosDist = shakePos.Length();
 
 				// Bounce the shake back if it is too far away
-				if (oldShakeDist > shakeDist)
+				if (shakePosDist > shakeDist)
 				{
-					Vector2 newShakePos = shakePos;
-					newShakePos.Normalize();
-					shakePos = shakeDist * newShakePos;
-					shakeVel = -shakeSpeed * newShakePos;
+					Vector2 shakeDir = shakePos;
+					shakeDir.Normalize();
+					shakePos = shakeDist * shakeDir;
+					shakeVel = -shakeSpeed * shakeDir;
 				}
 			}
 			else
