@@ -125,9 +125,9 @@ public static class CollHelp
         Vector2 dirRay = pt2 - pt1;
 
         rPerp.Normalize();
-        float t = rPerp.X;
+        float oldX = rPerp.X;
         rPerp.X = rPerp.Y;
-        rPerp.Y = -t;
+        rPerp.Y = -oldX;
 
         float dot;
         Vector2.Dot(ref rPerp, ref dirRay, out dot);
@@ -345,10 +345,10 @@ public static class CollHelp
         float distToClosestSquare;
         Vector2.Dot(ref adjDistVec, ref adjDistVec, out distToClosestSquare);
 
-        float megaRad = circRad * circRad;
+        float radSquared = circRad * circRad;
 
         // Same as PointHitCircle(circPoint, pt1, pt2)
-        bool hitObj = (distToClosestSquare <= megaRad);
+        bool hitObj = (distToClosestSquare <= radSquared);
 
         // Line Intersects
         if (hitObj)
@@ -364,22 +364,22 @@ public static class CollHelp
                 float angle = (float)Math.Acos(intDistDist / circRad);
                 float subSize = (float)(circRad * Math.Sin(angle));
 
-                Vector2 dNormal = d;
+                Vector2 segmentVec = d;
                 d.Normalize();
                 // If pt1 already starts inside the circle, the sign flips so the contact point is
                 // taken on the far side, where the segment exits.
-                tEntry = (numer>0.0f) ? ((Vector2.DistanceSquared(pt1, circPoint) < megaRad) ? -tEntry : tEntry) : tEntry;
+                tEntry = (numer>0.0f) ? ((Vector2.DistanceSquared(pt1, circPoint) < radSquared) ? -tEntry : tEntry) : tEntry;
                 Vector2 tMove1 = d * tEntry * subSize + closestPoint;
                 Vector2 tDiff1 = tMove1 - pt1;
 
                 // The contact point's distance from pt1 is taken as a fraction of the segment
                 // length. It is always non-negative, whichever side of pt1 the point lies on.
-                float tLength = tDiff1.Length() / dNormal.Length();
+                float tLength = tDiff1.Length() / segmentVec.Length();
 
                 // Only need to get info if intersectMove is smaller
                 if (tLength <= collHit.t)
                 {
-                    if (distVecLenSquare < megaRad)
+                    if (distVecLenSquare < radSquared)
                     {
                         collHit.startInside = true;
                     }
