@@ -258,9 +258,9 @@ public class CollGroup : AnimNode
     /// </summary>
     private CollNode LoadNode(ByteArray sr, float version, TBox.ONCallback setONCallback, Microsoft.Xna.Framework.Content.ContentManager contentMan)
     {
-        int newInd = ReadInt(sr);
+        int nodeTypeIndex = ReadInt(sr);
         CollNode newNode = null;
-        switch (newInd)
+        switch (nodeTypeIndex)
         {
             case (int)NodeType.ONE_JOINT:
                 newNode = new CollOneJoint(Vector2.Zero, string.Empty);
