@@ -130,8 +130,7 @@ public class AnimClip {
     public void BuildTree( Skeleton refPose, AnimChannelList originalList ) {
         AnimChannelList retHead = null;
         if ( refPose != null && refPose.JointStart != null ) {
-            AnimChannelList oldList = null;
-            RecursiveBuildTree( ref retHead, oldList, null, originalList, refPose.JointStart, false );
+            RecursiveBuildTree( ref retHead, null, null, originalList, refPose.JointStart, false );
         }
         channelList = retHead;
     }
@@ -165,11 +164,11 @@ public class AnimClip {
     /// and channels shift by 9.
     /// </summary>
     public void NormalizeFrameBounds() {
-        int oldDiff = FrameEnd - FrameStart;
+        int frameSpan = FrameEnd - FrameStart;
 
         int diff = FrameStart - 1;
         FrameStart = 1;
-        FrameEnd = oldDiff + FrameStart;
+        FrameEnd = frameSpan + FrameStart;
 
         RecursiveNormalizeFrameBounds( channelList, diff );
     }
