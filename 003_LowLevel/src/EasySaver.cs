@@ -23,8 +23,6 @@ public class EasySaverEditor
 
     public bool Update()
     {
-        bool ret = false;
-
         // Returns true on any press, even when no file is set and nothing was saved.
         if (editor.NewKeyPressed(selectKey) == true)
         {
@@ -49,11 +47,11 @@ public class EasySaverEditor
                     // leave the iteration at 1.
                     if (iteration > 1 || System.Text.RegularExpressions.Regex.IsMatch(fileNameOnly, iterationMark + "[01]$"))
                     {
-                        int instance = fileNameOnly.LastIndexOf(iterationMark);
+                        int markIndex = fileNameOnly.LastIndexOf(iterationMark);
                         int fileLength = fileNameOnly.Length;
-                        if (instance > -1)
+                        if (markIndex > -1)
                         {
-                            fileNameOnly = fileNameOnly.Remove(instance, fileLength - instance);
+                            fileNameOnly = fileNameOnly.Remove(markIndex, fileLength - markIndex);
                         }
 
                     }
@@ -75,7 +73,7 @@ public class EasySaverEditor
             return (true);
         }
 
-        return ret;
+        return false;
     }
 
     /// <summary>
@@ -88,15 +86,15 @@ public class EasySaverEditor
 
         iteration = 1;
 
-        int instance = fileNameOnly.LastIndexOf(iterationMark);
-        if (instance > -1)
+        int markIndex = fileNameOnly.LastIndexOf(iterationMark);
+        if (markIndex > -1)
         {
-            string resultIt = fileNameOnly.Substring(instance);
-            resultIt = resultIt.Remove(0, iterationMark.Length);
-            int totIt = Convert.ToInt32(resultIt);
-            if (totIt > 0)
+            string iterationStr = fileNameOnly.Substring(markIndex);
+            iterationStr = iterationStr.Remove(0, iterationMark.Length);
+            int parsedIteration = Convert.ToInt32(iterationStr);
+            if (parsedIteration > 0)
             {
-                iteration = totIt;
+                iteration = parsedIteration;
             }
         }
 
@@ -125,8 +123,6 @@ public class EasySaver
 
     public bool Update(bool currentFileSet, ref string saveStr)
     {
-        bool ret = false;
-
         if (editor.NewKeyPressed(selectKey) == true)
         {
 
@@ -146,11 +142,11 @@ public class EasySaver
 
                     if (iteration > 1 || System.Text.RegularExpressions.Regex.IsMatch(fileNameOnly, iterationMark + "[01]$"))
                     {
-                        int instance = fileNameOnly.LastIndexOf(iterationMark);
+                        int markIndex = fileNameOnly.LastIndexOf(iterationMark);
                         int fileLength = fileNameOnly.Length;
-                        if (instance > -1)
+                        if (markIndex > -1)
                         {
-                            fileNameOnly = fileNameOnly.Remove(instance, fileLength - instance);
+                            fileNameOnly = fileNameOnly.Remove(markIndex, fileLength - markIndex);
                         }
 
                     }
@@ -158,16 +154,14 @@ public class EasySaver
                     iteration++;
                     fileNameOnly = fileNameOnly + iterationMark + iteration.ToString();
 
-                    string fullName = startStr + fileNameOnly + ext;
-
-                    saveStr = fullName;
+                    saveStr = startStr + fileNameOnly + ext;
                 }
             }
 
             return (true);
         }
 
-        return ret;
+        return false;
     }
 
     /// <summary>
@@ -179,15 +173,15 @@ public class EasySaver
 
         iteration = 1;
 
-        int instance = fileNameOnly.LastIndexOf(iterationMark);
-        if (instance > -1)
+        int markIndex = fileNameOnly.LastIndexOf(iterationMark);
+        if (markIndex > -1)
         {
-            string resultIt = fileNameOnly.Substring(instance);
-            resultIt = resultIt.Remove(0, iterationMark.Length);
-            int totIt = Convert.ToInt32(resultIt);
-            if (totIt > 0)
+            string iterationStr = fileNameOnly.Substring(markIndex);
+            iterationStr = iterationStr.Remove(0, iterationMark.Length);
+            int parsedIteration = Convert.ToInt32(iterationStr);
+            if (parsedIteration > 0)
             {
-                iteration = totIt;
+                iteration = parsedIteration;
             }
         }
     }
