@@ -185,8 +185,8 @@ public class Joint : AnimNode
                 parent = value;
                 if (parent is Joint)
                 {
-                    Joint tempJoint = (Joint)parent;
-                    SubInfo(tempJoint.drawInfo);
+                    Joint parentJoint = (Joint)parent;
+                    SubInfo(parentJoint.drawInfo);
                 }
             }
         }
@@ -441,9 +441,9 @@ public class Joint : AnimNode
                 // ParentSelected is worked out while drawing, so it is only current once the
                 // parent has been drawn first in the same pass.
                 ParentSelected = false;
-                Joint parJ = (Joint)parent;
+                Joint parentJoint = (Joint)parent;
 
-                if (parJ.Selected == true || parJ.ParentSelected == true)
+                if (parentJoint.Selected == true || parentJoint.ParentSelected == true)
                 {
                     ParentSelected = true;
                 }
@@ -458,7 +458,7 @@ public class Joint : AnimNode
                     lineColor = useColor;
                 }
 
-                parJ.DebugDrawConnect(ddraw, this, lineColor);
+                parentJoint.DebugDrawConnect(ddraw, this, lineColor);
             }
 
             if (Selected == true && drawSelected!=false)
@@ -500,16 +500,14 @@ public class Joint : AnimNode
             if (drawConnection == true && parent is Joint)
             {
                 ParentSelected = false;
-                Joint parJ = (Joint)parent;
+                Joint parentJoint = (Joint)parent;
 
-                if (parJ.Selected == true || parJ.ParentSelected == true)
+                if (parentJoint.Selected == true || parentJoint.ParentSelected == true)
                 {
                     ParentSelected = true;
                 }
 
-                Vector3 lineColor = useColor;
-
-                parJ.DebugDrawConnect(ddraw, this, lineColor);
+                parentJoint.DebugDrawConnect(ddraw, this, useColor);
             }
 
         }
@@ -572,17 +570,16 @@ public class Joint : AnimNode
     /// </summary>
     public override void Save(System.IO.FileStream fs, float version)
     {
-        int ind = (int)nodeType;
-        AddTextLine(fs, ind.ToString());
+        AddTextLine(fs, ((int)nodeType).ToString());
         AddTextLine(fs, id.ToString());
         AddTextLine(fs, nodeBox.Text);
         AddTextLine(fs, DrawOn.ToString());
-        bool exp = false;
+        bool expanderOn = false;
         if (nodeBox.Expander != null)
         {
-            exp = nodeBox.Expander.ON;
+            expanderOn = nodeBox.Expander.ON;
         }
-        AddTextLine(fs, exp.ToString());
+        AddTextLine(fs, expanderOn.ToString());
 
         AddTextLine(fs, Angle.ToString());
         AddTextLine(fs, Pos.X.ToString());
@@ -612,10 +609,10 @@ public class Joint : AnimNode
             ReadBytes(sr, ref temp);
         }
         DrawOn = ReadBool(sr);
-        bool exp = ReadBool(sr);
+        bool expanderOn = ReadBool(sr);
         if (LowGame.allowTBoxes == true && nodeBox.Expander != null)
         {
-            nodeBox.Expander.ON = exp;
+            nodeBox.Expander.ON = expanderOn;
         }
 
 
