@@ -235,10 +235,9 @@ namespace EHelp
 
         public void AddInfoNew(Joint pJoint, JointSpaceInfo newInfo)
         {
-            float angleRel = this.angle;
             // The child offset is rotated by this pose's accumulated angle, so it must be applied
             // before newInfo.angle is added below.
-            Vector2 tempPos = MathHelp.RotateVector(newInfo.pos, angleRel);
+            Vector2 tempPos = MathHelp.RotateVector(newInfo.pos, angle);
             // Offsets of a joint-start bone are not scaled by the parent scale; all other bones
             // are.
             if (!pJoint.IsJointStart)
