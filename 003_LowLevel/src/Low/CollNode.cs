@@ -467,7 +467,7 @@ namespace Low
         {
             get
             {
-                return (float)Math.Abs(this.Scale.X * halfSize.X);
+                return Math.Abs(this.Scale.X * halfSize.X);
             }
         }
         /// <summary>
@@ -478,8 +478,8 @@ namespace Low
         {
             get
             {
-                Vector2 endPos = MathHelp.RotateVector(HalfSize, Angle);
-                return DrawPos + endPos;
+                Vector2 endOffset = MathHelp.RotateVector(HalfSize, Angle);
+                return DrawPos + endOffset;
             }
         }
         public override float HalfSizeX
