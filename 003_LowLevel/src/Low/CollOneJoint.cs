@@ -157,10 +157,10 @@ namespace Low
                 }
                 else
                 {
-                    Vector2 halfSize = new Vector2(Math.Abs(HalfSizeX), Math.Abs(HalfSizeY));
+                    Vector2 absHalfSize = new Vector2(Math.Abs(HalfSizeX), Math.Abs(HalfSizeY));
                     CollHit collHit = new CollHit();
                     return CollHelp.RectRectHit((Pos + camInfo.Pos) * camInfo.Zoom,
-                      halfSize * camInfo.Zoom,
+                      absHalfSize * camInfo.Zoom,
                       angle, gameMouse.pos, gameMouse.halfSize, 0, false, collHit, 0);
                 }
             }

@@ -90,9 +90,9 @@ namespace Low
                 }
                 else if (bindJoint != null)
                 {
-                    float angle = bindJoint.drawInfo.angle;
+                    float jointAngle = bindJoint.drawInfo.angle;
                     
-                    Vector2 rotPos = bindJoint.drawInfo.scale * MathHelp.RotateVector(pos, angle);
+                    Vector2 rotPos = bindJoint.drawInfo.scale * MathHelp.RotateVector(pos, jointAngle);
                     drawPos = rotPos + bindJoint.drawInfo.pos;
                     return drawPos;
                 }
@@ -122,8 +122,7 @@ namespace Low
             if (bindJoint != null && bindJointTwo != null)
             {
                 Vector2 vec = bindJointTwo.drawInfo.pos - bindJoint.drawInfo.pos;
-                float newAngle = (float)Math.Atan2(vec.Y, vec.X);
-                return newAngle;
+                return (float)Math.Atan2(vec.Y, vec.X);
             }
             else
             {
@@ -379,10 +378,10 @@ namespace Low
                 }
                 else
                 {
-                    Vector2 halfSize = new Vector2(Math.Abs(HalfSizeX), Math.Abs(HalfSizeY));
+                    Vector2 absHalfSize = new Vector2(Math.Abs(HalfSizeX), Math.Abs(HalfSizeY));
                     CollHit collHit = new CollHit();
                     return CollHelp.RectRectHit((Pos + camInfo.Pos) * camInfo.Zoom,
-                      halfSize * camInfo.Zoom,
+                      absHalfSize * camInfo.Zoom,
                       gameMouse.pos, gameMouse.halfSize, false, collHit);
                 }
             }
