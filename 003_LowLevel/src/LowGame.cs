@@ -217,22 +217,22 @@ public class LowGame : Game
     public bool NewKeyPressed( Keys keyCheck )
     {
         bool result = false;
-        bool added = false;
+        bool heldLastFrame = false;
 
         if ( pressedKeys.Length > 0 )
         {
-            for ( int i = 0; i < pressedKeys.Length && !added; ++i )
+            for ( int i = 0; i < pressedKeys.Length && !heldLastFrame; ++i )
             {
                 if ( pressedKeys[i] == keyCheck )
                 {
                     result = true;
-                    for ( int j = 0; j < oldPressedKeys.Length && !added; ++j )
+                    for ( int j = 0; j < oldPressedKeys.Length && !heldLastFrame; ++j )
                     {
                         // Finding the key in the previous frame's list cancels the match and stops
                         // both loops.
                         if ( pressedKeys[i] == oldPressedKeys[j] )
                         {
-                            added = true;
+                            heldLastFrame = true;
                             result = false;
                         }
                     }
