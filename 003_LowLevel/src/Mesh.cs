@@ -443,7 +443,7 @@ public class Mesh : AnimNode
         // in the same order.
         AddTextLine(fs, Quad.nodeIdNum.ToString());
 
-        AnimNode sq = (AnimNode)QuadStart;
+        AnimNode sq = QuadStart;
         int count = 0;
         // Only the Next chain from the start is counted, so this is the number of top-level quads.
         while (sq != null)
@@ -455,7 +455,7 @@ public class Mesh : AnimNode
 
         if (QuadStart != null)
         {
-            sq = (AnimNode)QuadStart;
+            sq = QuadStart;
             while (sq != null)
             {
                 sq.Save(fs, version);
