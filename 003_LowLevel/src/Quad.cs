@@ -28,7 +28,7 @@ public class Quad : AnimNode
     protected static Vector3 staticTint = Vector3.One;
     protected static float staticAlpha = -1;
 
-    protected static Vector3[] setVertsUse = new Vector3[4];
+    protected static Vector3[] setVertsUse = new Vector3[(int)VERT_ORDER.MAX];
 
     protected Scene drawNode = null;
     protected Vector2[] vertPos = null;
@@ -425,7 +425,7 @@ public class Quad : AnimNode
 
         blendMode = quad.BlendMode;
 
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < (int)VERT_ORDER.MAX; i++)
         {
             vertOffset[i].Set(quad.vertOffset[i]);
         }
@@ -475,7 +475,7 @@ public class Quad : AnimNode
         this.LoadedBindJointId = quad.LoadedBindJointId;
         this.LoadedBindJointTwoId = quad.LoadedBindJointTwoId;
 
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < (int)VERT_ORDER.MAX; i++)
         {
             vertOffset[i].Set(quad.vertOffset[i]);
             vertOffset[i].loadedJointId = quad.vertOffset[i].loadedJointId;
@@ -632,8 +632,8 @@ public class Quad : AnimNode
 
                 // The shader takes one combined matrix, so the world, view and projection matrices
                 // are multiplied in that order.
-                Matrix world = worldMatrix * viewMatrix * projectionMatrix;
-                customEffect.Parameters["worldViewProjection"].SetValue(world);
+                Matrix worldViewProjection = worldMatrix * viewMatrix * projectionMatrix;
+                customEffect.Parameters["worldViewProjection"].SetValue(worldViewProjection);
                 customEffect.CurrentTechnique = customEffect.Techniques["ColorModTexture"];
 
                 sharedEffect = customEffect;
@@ -926,8 +926,8 @@ public class Quad : AnimNode
     {
         // The node type is written first; Load does not read it, so the caller must read it to
         // choose the node class.
-        int aTV = (int)nodeType;
-        AddTextLine(fs, aTV.ToString());
+        int nodeTypeValue = (int)nodeType;
+        AddTextLine(fs, nodeTypeValue.ToString());
 
         AddTextLine(fs, id.ToString());
         AddTextLine(fs, nodeBox.Text);
@@ -956,8 +956,8 @@ public class Quad : AnimNode
         AddTextLine(fs, uvMax.Y.ToString());
         AddTextLine(fs, uvAngle.ToString());
 
-        int blah = (int)BlendMode;
-        AddTextLine(fs, blah.ToString());
+        int blendModeValue = (int)BlendMode;
+        AddTextLine(fs, blendModeValue.ToString());
 
         Joint.SaveId(fs, bindJoint, version);
 
