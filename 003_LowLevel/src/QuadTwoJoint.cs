@@ -101,8 +101,8 @@ public class QuadTwoJoint : Quad
     {
         if (bindJoint != null && bindJointTwo != null)
         {
-            Vector2 tv = bindJointTwo.drawInfo.pos - bindJoint.drawInfo.pos;
-            return (float)Math.Atan2(tv.Y, tv.X);
+            Vector2 jointDelta = bindJointTwo.drawInfo.pos - bindJoint.drawInfo.pos;
+            return (float)Math.Atan2(jointDelta.Y, jointDelta.X);
         }
         else return 0f;
     }
@@ -159,7 +159,7 @@ public class QuadTwoJoint : Quad
     public override void Bind(Joint newJoint)
     {
         BindJoint = newJoint;
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < (int)VERT_ORDER.MAX; i++)
         {
             vertOffset[i].joint = bindJoint;
             Joint joint = vertOffset[i].joint;
@@ -183,7 +183,7 @@ public class QuadTwoJoint : Quad
     public override void Rebind(Joint newJoint, Scene parentScene)
     {
         BindJoint = newJoint;
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < (int)VERT_ORDER.MAX; i++)
         {
             AnimNode joint = null;
             // Corner joints are looked up by the ids saved with the file; a missing id leaves the
@@ -203,16 +203,16 @@ public class QuadTwoJoint : Quad
             // child.
             if (newJointTwo.StartChild == newJoint)
             {
-                Joint ebind;
-                ebind = newJoint;
+                Joint swapJoint;
+                swapJoint = newJoint;
                 newJoint = newJointTwo;
-                newJointTwo = ebind;
+                newJointTwo = swapJoint;
             }
 
             BindJoint = newJoint;
             BindJointTwo = newJointTwo;
 
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < (int)VERT_ORDER.MAX; i++)
             {
                 // Each corner is assigned to whichever joint is nearer its last drawn position;
                 // drawnVertPos is filled only in the editor, so this relies on an editor draw
@@ -243,7 +243,7 @@ public class QuadTwoJoint : Quad
     {
         BindJoint = newJoint;
         BindJointTwo = newJointTwo;
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < (int)VERT_ORDER.MAX; i++)
         {
             AnimNode joint = null;
             parentScene.FindJoint(vertOffset[i].loadedJointId, ref joint);
@@ -257,7 +257,7 @@ public class QuadTwoJoint : Quad
     {
         // Relies on the source joint's copy having been made first, through copyJustMade.
         bindJoint = oldJoint.copyJustMade;
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < (int)VERT_ORDER.MAX; i++)
         {
             vertOffset[i].joint = bindJoint;
         }
@@ -270,7 +270,7 @@ public class QuadTwoJoint : Quad
         bindJoint = oldJoint.copyJustMade;
         if (oldJointTwo != null) bindJointTwo = oldJointTwo.copyJustMade;
 
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < (int)VERT_ORDER.MAX; i++)
         {
             // Corners are remapped by which source joint they followed, so the two-joint split is
             // kept in the copy.
@@ -292,7 +292,7 @@ public class QuadTwoJoint : Quad
         if (bindJoint != null)
         {
             bool posChanged = false;
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < (int)VERT_ORDER.MAX; i++)
             {
                 // The world position is rebuilt from the first corner on joint one; corners on
                 // joint two do not affect it.
@@ -344,7 +344,7 @@ public class QuadTwoJoint : Quad
 
         ofsPos = DepthMod(ofsPos, Depth);
 
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < (int)VERT_ORDER.MAX; i++)
         {
             Joint joint;
             joint = vertOffset[i].joint;
@@ -408,7 +408,7 @@ public class QuadTwoJoint : Quad
             if (LowGame.isEditor == true) drawnVertPos[i] = new Vector2(
                 setVertsUse[i].X, setVertsUse[i].Y);
         }
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < (int)VERT_ORDER.MAX; i++)
         {
             setVertsUse[i].X += ofsPos.X;
             setVertsUse[i].Y += ofsPos.Y;
