@@ -626,9 +626,8 @@ public class Skeleton: AnimNode
                 {
                     // Only joints with a reference pose read pose frames, and others just add
                     // their own transform into the child info.
-                    Joint j = (Joint)drawNode;
-                    j.UpdateInfoFromAnimRefPose(startJInfoAuto,
-                                                frameNum, jointStaticIndex);
+                    drawNode.UpdateInfoFromAnimRefPose(startJInfoAuto,
+                                                       frameNum, jointStaticIndex);
                 }
                 else
                 {
@@ -690,9 +689,8 @@ public class Skeleton: AnimNode
 
                 //Do startChild
 
-                Joint j = (Joint)drawNode;
-                j.UpdateInfoFromAnim(startJInfoAuto, frameNum, layeredFrameNum,
-                                     animBlend, jointStaticIndex);
+                drawNode.UpdateInfoFromAnim(startJInfoAuto, frameNum, layeredFrameNum,
+                                            animBlend, jointStaticIndex);
 
                 // A verlet chain overrides the animated position and angle passed to the children,
                 // so the children follow the simulation.
