@@ -116,8 +116,8 @@ public class TextNode : AnimNode
             // Converts a world position into the joint's local space: remove the joint offset,
             // divide out its scale, then undo its rotation. With the joint at (10,0), scale 2 and
             // angle 0, a new position of (14,0) stores pos (2,0).
-            Vector2 thePos = (newPos - bindJoint.drawInfo.pos) / bindJoint.drawInfo.scale;
-            pos = MathHelp.RotateVector(thePos, -bindJoint.drawInfo.angle);
+            Vector2 deltaPos = (newPos - bindJoint.drawInfo.pos) / bindJoint.drawInfo.scale;
+            pos = MathHelp.RotateVector(deltaPos, -bindJoint.drawInfo.angle);
         }
         else
         {
@@ -404,10 +404,10 @@ public class TextNode : AnimNode
             ReadBytes(sr, ref skip);
         }
         DrawOn = ReadBool(sr);
-        bool exON = ReadBool(sr);
+        bool expanded = ReadBool(sr);
         if (LowGame.allowTBoxes && nodeBox.Expander != null)
         {
-            nodeBox.Expander.ON = exON;
+            nodeBox.Expander.ON = expanded;
         }
         angle = ReadFloat(sr);
         // Pos, Scale and the colour setters take effect only because the node has no joint bound
