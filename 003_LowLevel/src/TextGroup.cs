@@ -238,23 +238,23 @@ public class TextGroup : AnimNode
     {
         // The id counter is saved so nodes added after a load get fresh ids.
         AnimNode.AddTextLine(fs, TextNode.nodeIdNum.ToString());
-        AnimNode addNode = TextStart;
+        AnimNode node = TextStart;
         int numNodes = 0;
         // Only the top-level Next chain is counted and saved; children under StartChild are not
         // written.
-        while (addNode != null)
+        while (node != null)
         {
             numNodes++;
-            addNode = addNode.Next;
+            node = node.Next;
         }
         AnimNode.AddTextLine(fs, numNodes.ToString());
         if (TextStart != null)
         {
-            addNode = TextStart;
-            while (addNode != null)
+            node = TextStart;
+            while (node != null)
             {
-                addNode.Save(fs, version);
-                addNode = addNode.Next;
+                node.Save(fs, version);
+                node = node.Next;
             }
         }
     }
