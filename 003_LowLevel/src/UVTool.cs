@@ -11,7 +11,7 @@ public class UVTool {
     /// <summary>
     /// Screen size in pixels of the UV preview; UV 0..1 maps to 0..425 pixels when drawn.
     /// </summary>
-    private static float uvTextureHalfSize = 425f;
+    private static float uvTextureSize = 425f;
     private static float uvMouseScale = 0.001f; // UV amount per pixel
 
 	private static float boxFrameLength = 8f;
@@ -45,9 +45,9 @@ public class UVTool {
         uvTexture = new BEffect();
         uvTexture.InitGraphics( editor.graphics, contentMan, newTextureName, editor.worldMatrix, editor.viewMatrix, editor.projectionMatrix );
         uvTexture.Pos = Vector2.Zero;
-        // Half of uvTextureHalfSize on each axis, so the preview spans 425 pixels across, matching
+        // Half of uvTextureSize on each axis, so the preview spans 425 pixels across, matching
         // the UV-to-pixel scale used in Draw.
-        uvTexture.HalfSize = new Vector2( uvTextureHalfSize * 0.5f, uvTextureHalfSize * 0.5f );
+        uvTexture.HalfSize = new Vector2( uvTextureSize * 0.5f, uvTextureSize * 0.5f );
     }
 
     /// <summary>
@@ -205,22 +205,22 @@ public class UVTool {
             Vector2 newMax = uvMax;
             newMax.Y = -newMax.Y;
             Vector2 halfSizes = 0.5f * ( newMax - newMin );
-            Vector2 halfTexture = new Vector2( uvTextureHalfSize * 0.5f, -uvTextureHalfSize * 0.5f );
+            Vector2 halfTexture = new Vector2( uvTextureSize * 0.5f, -uvTextureSize * 0.5f );
             // Rectangle center in screen pixels, offset by half the preview so UV (0,0) sits at
             // the preview's top-left corner.
-            Vector2 uvCenterFix = ( (halfSizes + newMin) * uvTextureHalfSize - halfTexture );
-            ddraw.DrawScreenRect( uvCenterFix, halfSizes.X * uvTextureHalfSize, halfSizes.Y * uvTextureHalfSize, 0f, Vector3.One );
+            Vector2 uvCenterFix = ( (halfSizes + newMin) * uvTextureSize - halfTexture );
+            ddraw.DrawScreenRect( uvCenterFix, halfSizes.X * uvTextureSize, halfSizes.Y * uvTextureSize, 0f, Vector3.One );
 
             // Red corner ticks mark uvMin, each offset half a tick length so the tick starts at
             // the corner.
-            ddraw.DrawScreenRect( ( newMin ) * uvTextureHalfSize - halfTexture + Vector2.UnitX * (0.5f * boxFrameLength), boxFrameLength, boxFrameWidth, 0f, Vector3.UnitX );
-            ddraw.DrawScreenRect( ( newMin ) * uvTextureHalfSize - halfTexture - Vector2.UnitY * ( 0.5f * boxFrameLength ), boxFrameWidth, boxFrameLength, 0f, Vector3.UnitX );
+            ddraw.DrawScreenRect( ( newMin ) * uvTextureSize - halfTexture + Vector2.UnitX * (0.5f * boxFrameLength), boxFrameLength, boxFrameWidth, 0f, Vector3.UnitX );
+            ddraw.DrawScreenRect( ( newMin ) * uvTextureSize - halfTexture - Vector2.UnitY * ( 0.5f * boxFrameLength ), boxFrameWidth, boxFrameLength, 0f, Vector3.UnitX );
 
             // Ticks at uvMax are offset the opposite way from those at uvMin so they point back
             // into the rectangle.
-            ddraw.DrawScreenRect( ( newMax ) * uvTextureHalfSize - halfTexture - Vector2.UnitX * ( 0.5f * boxFrameLength ), boxFrameLength, boxFrameWidth, 0f, Vector3.UnitX );
-            ddraw.DrawScreenRect( ( newMax ) * uvTextureHalfSize - halfTexture + Vector2.UnitY * ( 0.5f * boxFrameLength ), boxFrameWidth, boxFrameLength, 0f, Vector3.UnitX );
-            ddraw.DrawScreenRect( Vector2.Zero, uvTextureHalfSize * 0.5f, uvTextureHalfSize * 0.5f, 0f, Vector3.One );
+            ddraw.DrawScreenRect( ( newMax ) * uvTextureSize - halfTexture - Vector2.UnitX * ( 0.5f * boxFrameLength ), boxFrameLength, boxFrameWidth, 0f, Vector3.UnitX );
+            ddraw.DrawScreenRect( ( newMax ) * uvTextureSize - halfTexture + Vector2.UnitY * ( 0.5f * boxFrameLength ), boxFrameWidth, boxFrameLength, 0f, Vector3.UnitX );
+            ddraw.DrawScreenRect( Vector2.Zero, uvTextureSize * 0.5f, uvTextureSize * 0.5f, 0f, Vector3.One );
         }
     }
 
