@@ -275,24 +275,24 @@ Delete();
                {
                   if ( Math.Abs( angleOffset[ vJoint.VerletPointIndex ] ) > MathHelper.PiOver4 )
                   {
-                     vJoint.Angle = (float)(angOff - parJoint.drawInfo.angle - ( 2.0f * angleOffset[ vJoint.VerletPointIndex ] ));
+                     vJoint.Angle = angOff - parJoint.drawInfo.angle - ( 2.0f * angleOffset[ vJoint.VerletPointIndex ] );
                   }
                   else
                   {
-                     vJoint.Angle = (float)(angOff - parJoint.drawInfo.angle + MathHelper.Pi - ( 2.0f * angleOffset[ vJoint.VerletPointIndex ] ));
+                     vJoint.Angle = angOff - parJoint.drawInfo.angle + MathHelper.Pi - ( 2.0f * angleOffset[ vJoint.VerletPointIndex ] );
                   }
                }
                else if ( vJoint.drawInfo.scale.Y < 0 )
                {
-                  vJoint.Angle = (float)(angOff - parJoint.drawInfo.angle + ( 2.0f * angleOffset[ vJoint.VerletPointIndex ] ));
+                  vJoint.Angle = angOff - parJoint.drawInfo.angle + ( 2.0f * angleOffset[ vJoint.VerletPointIndex ] );
                }
                else if ( vJoint.drawInfo.scale.X < 0 )
                {
-                  vJoint.Angle = (float)(angOff - parJoint.drawInfo.angle + MathHelper.Pi - ( 2.0f * angleOffset[ vJoint.VerletPointIndex ] ));
+                  vJoint.Angle = angOff - parJoint.drawInfo.angle + MathHelper.Pi - ( 2.0f * angleOffset[ vJoint.VerletPointIndex ] );
                }
                else
                {
-                  vJoint.Angle = (float)(angOff - parJoint.drawInfo.angle);
+                  vJoint.Angle = angOff - parJoint.drawInfo.angle;
                }
             }
             else
@@ -302,24 +302,24 @@ Delete();
                {
                   if ( Math.Abs( angleOffset[ vJoint.VerletPointIndex ] ) > MathHelper.PiOver4 )
                   {
-                     vJoint.Angle = (float)(angOff - parJoint.Angle - ( 2.0f * angleOffset[ vJoint.VerletPointIndex ] ));
+                     vJoint.Angle = angOff - parJoint.Angle - ( 2.0f * angleOffset[ vJoint.VerletPointIndex ] );
                   }
                   else
                   {
-                     vJoint.Angle = (float)(angOff - parJoint.Angle + MathHelper.Pi - ( 2.0f * angleOffset[ vJoint.VerletPointIndex ] ));
+                     vJoint.Angle = angOff - parJoint.Angle + MathHelper.Pi - ( 2.0f * angleOffset[ vJoint.VerletPointIndex ] );
                   }
                }
                else if ( vJoint.drawInfo.scale.Y < 0 )
                {
-                  vJoint.Angle = (float)(angOff - parJoint.Angle + ( 2.0f * angleOffset[ vJoint.VerletPointIndex ] ));
+                  vJoint.Angle = angOff - parJoint.Angle + ( 2.0f * angleOffset[ vJoint.VerletPointIndex ] );
                }
                else if ( vJoint.drawInfo.scale.X < 0 )
                {
-                  vJoint.Angle = (float)(angOff - parJoint.Angle + MathHelper.Pi - ( 2.0f * angleOffset[ vJoint.VerletPointIndex ] ));
+                  vJoint.Angle = angOff - parJoint.Angle + MathHelper.Pi - ( 2.0f * angleOffset[ vJoint.VerletPointIndex ] );
                }
                else
                {
-                  vJoint.Angle = (float)(angOff - parJoint.Angle);
+                  vJoint.Angle = angOff - parJoint.Angle;
                }
             }
          }
@@ -625,8 +625,7 @@ Delete();
                // The angle offset is the difference between a segment's world direction and its
                // joint's drawn angle. UpdateDrawInfo subtracts it so art keeps its rest rotation
                // along the segment.
-               float angleOff = angle - fromJoint.drawInfo.angle;
-               angleOffset[ i ] = angleOff;
+               angleOffset[ i ] = angle - fromJoint.drawInfo.angle;
                // The last point's entry, set only when BindJointTwo has a child, is no segment
                // of the chain, and GetTotalLength leaves it out.
                segmentLength[ i ] = diffVec.Length();
@@ -855,12 +854,12 @@ Delete();
 
          unitLook =  ( MathHelp.AngToVector( endAngle ) );
 
-         int ind = pointList.Length - 1;
+         int lastIndex = pointList.Length - 1;
          for ( int i = 1; i < endHeadingNum; ++i )
          {
-            currentPos += segmentLength[ ind - i ] * unitLook;
-            pointList[ ind - i ] = Vector2.Lerp( currentPos, pointList[ ind - i ], .5f );
-            oldPointList[ ind - i ] = pointList[ ind - i ];
+            currentPos += segmentLength[ lastIndex - i ] * unitLook;
+            pointList[ lastIndex - i ] = Vector2.Lerp( currentPos, pointList[ lastIndex - i ], .5f );
+            oldPointList[ lastIndex - i ] = pointList[ lastIndex - i ];
          }
       }
 
@@ -1214,8 +1213,8 @@ Delete();
 
       Vector2 stretchVec;
       Vector2 anchorVel;
-      float sin60ish = 0;
-      Vector2 tempVec = Vector2.Zero;
+      float bendAmount = 0;
+      Vector2 bendOffset = Vector2.Zero;
 
       // With an active end anchor, the chain follows the average motion of both anchors. It also
       // receives a sideways bend push perpendicular to the start-to-end line, scaled by
@@ -1224,17 +1223,17 @@ Delete();
       {
          Vector2 endStartVec = startJointAnchor.DrawPos - EndJointAnchor.DrawPos;
 
-         Vector2 avgScale = startJointAnchor.DrawScale;
-         float ratio = .5f * ( Math.Abs( avgScale.X ) + Math.Abs( avgScale.Y ) );
+         Vector2 startAnchorScale = startJointAnchor.DrawScale;
+         float ratio = .5f * ( Math.Abs( startAnchorScale.X ) + Math.Abs( startAnchorScale.Y ) );
          // Each mirrored axis flips the bend direction. Mirroring both axes flips it twice, so the
          // bend keeps its original side.
-         if ( avgScale.X < 0 ) ratio *= -1;
-         if ( avgScale.Y < 0 ) ratio *= -1;
+         if ( startAnchorScale.X < 0 ) ratio *= -1;
+         if ( startAnchorScale.Y < 0 ) ratio *= -1;
 
-         sin60ish = bendFactor * ratio;
+         bendAmount = bendFactor * ratio;
          stretchVec = MathHelp.RotateVector( endStartVec, -MathHelper.PiOver2 );
 
-         tempVec = sin60ish * stretchVec;
+         bendOffset = bendAmount * stretchVec;
 
          Vector2 startVel = startJointAnchor.DrawPos - startOldPos;
          Vector2 endVel = endJointAnchor.DrawPos - endOldPos;
@@ -1251,21 +1250,21 @@ Delete();
       for ( int i = 0; i < pointMax; ++i )
       {
 
-         Vector2 tOldPoint = pointList[ i ];
-         Vector2 tVec = pointList[ i ] - oldPointList[ i ] + velocityGrav;
+         Vector2 prevPoint = pointList[ i ];
+         Vector2 velocity = pointList[ i ] - oldPointList[ i ] + velocityGrav;
 
          bool handleCollision = true;
 
          if ( handleCollision )
          {
-            pointList[ i ] += tVec * damping;
+            pointList[ i ] += velocity * damping;
          }
 
-         pointList[ i ] += anchorVel + tempVec;
+         pointList[ i ] += anchorVel + bendOffset;
          // The anchor motion is added to the old point as well. This way, being carried by the
          // anchor does not count as velocity on the next step, and the chain does not keep sliding
          // after the anchor stops.
-         oldPointList[ i ] = tOldPoint + anchorVel;
+         oldPointList[ i ] = prevPoint + anchorVel;
 
          // The bound joint is skipped here because Update places it on the start anchor
          // afterwards.
@@ -1404,22 +1403,23 @@ Delete();
 
    public void Load( ByteArray sr, float version, Scene parentScene, ContentManager contentMan )
    {
-      int BJ = ReadInt (sr);
-      AnimNode PJ = LoadJoint(BJ, parentScene);
-      int BJT = ReadInt(sr);
-      AnimNode bindJTwo = LoadJoint(BJT, parentScene);
-      int SA = ReadInt(sr);
-      AnimNode SJA = LoadJoint(SA, parentScene);
-      int EA = ReadInt(sr);
-      AnimNode EJA = LoadJoint(EA, parentScene);
-      int SJH = ReadInt(sr);
-      AnimNode SJ = LoadJoint(SJH, parentScene);
-      int EJH = ReadInt(sr);
-      AnimNode EJ = LoadJoint(EJH, parentScene);
+      int bindJointId = ReadInt (sr);
+      AnimNode bindJointNode = LoadJoint(bindJointId, parentScene);
+      int bindJointTwoId = ReadInt(sr);
+      AnimNode bindJointTwoNode = LoadJoint(bindJointTwoId, parentScene);
+      int startAnchorId = ReadInt(sr);
+      AnimNode startAnchorNode = LoadJoint(startAnchorId, parentScene);
+      int endAnchorId = ReadInt(sr);
+      AnimNode endAnchorNode = LoadJoint(endAnchorId, parentScene);
+      int startHeadingId = ReadInt(sr);
+      AnimNode startHeadingNode = LoadJoint(startHeadingId, parentScene);
+      int endHeadingId = ReadInt(sr);
+      AnimNode endHeadingNode = LoadJoint(endHeadingId, parentScene);
 
       // Bind runs before the limits are read so the arrays exist and pointMax matches the saved
       // per-point count.
-      this.Bind( (Joint)PJ, (Joint)SJA, (Joint)SJ, (Joint)bindJTwo, (Joint)EJA, (Joint)EJ );
+      this.Bind( (Joint)bindJointNode, (Joint)startAnchorNode, (Joint)startHeadingNode,
+                 (Joint)bindJointTwoNode, (Joint)endAnchorNode, (Joint)endHeadingNode );
 
 
       gravVec = ReadVector2 (sr);
