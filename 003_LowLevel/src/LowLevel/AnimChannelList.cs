@@ -414,8 +414,8 @@ namespace LowLevel
             JointSpaceInfo nextInfo = null;
             AnimChannelNode nextNode = null;
             float nextFrame = -1.0f;
-            JointSpaceInfo tanInNext = null;
-            JointSpaceInfo tanOutNext = null;
+            JointSpaceInfo tanInXNext = null;
+            JointSpaceInfo tanInYNext = null;
 
             nextNode = checkNode.Next;
             bool loopedNode = false;
@@ -437,8 +437,8 @@ namespace LowLevel
                 {
                     nextFrame = nextNode.FrameNum;
                 }
-                tanInNext = nextNode.tangentInX;
-                tanOutNext = nextNode.tangentInY;
+                tanInXNext = nextNode.tangentInX;
+                tanInYNext = nextNode.tangentInY;
             }
 
             // Set that next node.
@@ -452,7 +452,7 @@ namespace LowLevel
                 {
                     float inbetweenVal = (frameNum - checkNode.FrameNum) / frameDiff;
                     info.BlendHermite(nextInfo, inbetweenVal, checkNode.FrameNum, nextFrame,
-                        tanInNext, tanOutNext, checkNode.tangentOutX, checkNode.tangentOutY);
+                        tanInXNext, tanInYNext, checkNode.tangentOutX, checkNode.tangentOutY);
                 }
             }
             // If no next nodes, then just copy the this node's info.
@@ -548,14 +548,14 @@ namespace LowLevel
             // uses the first one, unless that would pair a key with itself.
             if (prevNode == null && this.ParentList.OwnerClip.Looping == true) // I know i have two if statements - but two cases, i like these separate.
             {
-                if (nextNode == null || (float)nextNode.FrameNum != this.nodeTail.FrameNum)
+                if (nextNode == null || nextNode.FrameNum != this.nodeTail.FrameNum)
                 {
                     prevNode = this.nodeTail;
                 }
             }
             if (nextNode == null && this.ParentList.OwnerClip.Looping == true)
             {
-                if (prevNode == null || (float)prevNode.FrameNum != this.nodeHead.FrameNum)
+                if (prevNode == null || prevNode.FrameNum != this.nodeHead.FrameNum)
                 {
                     nextNode = this.nodeHead;
                 }
@@ -640,9 +640,9 @@ namespace LowLevel
                         prevNode = this.nodeTail;
                     }
 
-                    if ((float)currNode.FrameNum == changedFrame || currNode.tangentsUpdatted == false ||
-                        (nextNode != null && (float)nextNode.FrameNum == changedFrame) ||
-                        (prevNode != null && (float)prevNode.FrameNum == changedFrame))
+                    if (currNode.FrameNum == changedFrame || currNode.tangentsUpdatted == false ||
+                        (nextNode != null && nextNode.FrameNum == changedFrame) ||
+                        (prevNode != null && prevNode.FrameNum == changedFrame))
                     {
                         // Been changed, update tan.
                         for (int i = 0; i < (int)JointSpaceInfo.InfoType.MAX; ++i)
