@@ -82,15 +82,15 @@ namespace LowLevel
         public void Load(ByteArray sr, ContentManager contentMan)
         {
             // The version is read to stay in step with the file but is not otherwise used.
-            float tempFloat = AnimNode.ReadFloat(sr);
+            AnimNode.ReadFloat(sr);
 
             this.refPoseName = AnimNode.ReadString(sr);
 
-            int tempInt = AnimNode.ReadInt(sr);
+            int nameCount = AnimNode.ReadInt(sr);
             // A count of 0 gives an empty array, not null.
-            this.animNames = new string[tempInt];
+            this.animNames = new string[nameCount];
 
-            for (int i = 0; i < tempInt; ++i)
+            for (int i = 0; i < nameCount; ++i)
             {
                 this.animNames[i] = AnimNode.ReadString(sr);
             }
