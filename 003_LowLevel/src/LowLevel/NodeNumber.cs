@@ -16,10 +16,10 @@ namespace LowLevel
             // A name without a marker, or with a letter after it, counts as 1, so the first copy
             // gets __2.
             int num = 1;
-            int strFind = tempName.IndexOf(NodeNumber.mark);
-            if (strFind > -1)
+            int markIndex = tempName.IndexOf(NodeNumber.mark);
+            if (markIndex > -1)
             {
-                string numString = tempName.Substring(strFind + NodeNumber.markLength);
+                string numString = tempName.Substring(markIndex + NodeNumber.markLength);
                 // Should convert entirely to lowercase. Lowercase is easier!
                 numString = numString.ToLower();
                 // Check if it is invalid.
@@ -43,12 +43,12 @@ namespace LowLevel
         }
         protected static void SetNumber(ref string tempName, int number)
         {
-            int strFind = tempName.IndexOf(NodeNumber.mark);
-            if (strFind > -1)
+            int markIndex = tempName.IndexOf(NodeNumber.mark);
+            if (markIndex > -1)
             {
                 // Everything from the first marker onward is dropped before the new number is
                 // added.
-                tempName = tempName.Remove(strFind, tempName.Length - strFind);
+                tempName = tempName.Remove(markIndex, tempName.Length - markIndex);
             }
             tempName = tempName + NodeNumber.mark + number;
         }
