@@ -39,7 +39,7 @@ public class CatClock : HandClock
         SetHand(s, secondHandJointIdLeft);
         SetHand(s, secondShadowJointIdLeft);
 
-        float m = (float)((float)currTime.Minute + s) / 60.0f;
+        float m = ((float)currTime.Minute + s) / 60.0f;
 
         SetHand(m, minuteHandJointIdLeft);
         SetHand(m, minuteShadowJointIdLeft);

@@ -27,8 +27,8 @@ public class HandClock : ClockObj
     /// </summary>
     protected void SetHand(float timeAngle, int jointId)
     {
-        Joint second = GetJoint(jointId);
-        second.Angle =  -timeAngle * MathHelper.TwoPi + clockTiltAngle;
+        Joint hand = GetJoint(jointId);
+        hand.Angle =  -timeAngle * MathHelper.TwoPi + clockTiltAngle;
     }
 
     public override void PostUpdate(FrameTime frameTime)
@@ -46,7 +46,7 @@ public class HandClock : ClockObj
 
         // Adds the seconds fraction so the minute hand sweeps smoothly: 15 min 30 s gives (15 +
         // 0.5) / 60 = 0.258.
-        float m = (float)((float)currTime.Minute + s) / 60.0f;
+        float m = ((float)currTime.Minute + s) / 60.0f;
 
         SetHand(m, minuteHandJointId);
         SetHand(m, minuteShadowJointId);
