@@ -80,7 +80,7 @@ public class ClockNameMenu : MenuBase
 	{
 		Pos = -camInfo.Pos;
 		// camMult is computed but not used below.
-		float camMult = (float)((1.0f/camInfo.Zoom) * menuScale);
+		float camMult = (1.0f/camInfo.Zoom) * menuScale;
 		ForceAnimRefresh(updateThreadIndex);
 		
 		base.Draw(graphics, ddraw, camInfo);
@@ -98,7 +98,7 @@ public class ClockNameMenu : MenuBase
 		// given.
 		if ((clockObj != null) && (currentState != STATES.INACTIVE))
 		{
-			BitmapFont font = LowGame.fonts[6];
+			BitmapFont font = LowGame.fonts[(int)MidGame.FontNames.HOMESPUN];
 			// The text is placed at a joint of the menu's animation.
 			Vector2 pos = GetJoint(nameJointId).drawInfo.pos;
 			Vector2 screenPos = TBox.PosToScreen(graphics, pos, camInfo.Pos, LowGame.fontResMult * LowGame.resHeightMult);
