@@ -67,7 +67,7 @@ public class ExtentsGrid
         int newCellCount = 0;
 
         // origin always is located at 0, 0 but it is moveable to any cell
-        ExtentsCell startCell = originCell;
+        ExtentsCell prevCell = originCell;
         ExtentsCell traverseCell = originCell;
         int xIndex = originCell.cellX;
         int yIndex = originCell.cellY;
@@ -93,19 +93,19 @@ public class ExtentsGrid
                 newCellCount++;
                 cellSizeX++;
 
-                if (startCell.cellX < xIndex)
+                if (prevCell.cellX < xIndex)
                 {
-                    startCell.cellRight = traverseCell;
-                    traverseCell.cellLeft = startCell;
+                    prevCell.cellRight = traverseCell;
+                    traverseCell.cellLeft = prevCell;
                 }
                 else
                 {
-                    startCell.cellLeft = traverseCell;
-                    traverseCell.cellRight = startCell;
+                    prevCell.cellLeft = traverseCell;
+                    traverseCell.cellRight = prevCell;
                 }
             }
 
-            startCell = traverseCell;
+            prevCell = traverseCell;
         }
 
         while (yIndex != cellY)
@@ -127,23 +127,23 @@ public class ExtentsGrid
                 newCellCount++;
                 cellSizeY++;
 
-                if (startCell.cellY < yIndex)
+                if (prevCell.cellY < yIndex)
                 {
-                    startCell.cellUp = traverseCell;
-                    traverseCell.cellDown = startCell;
+                    prevCell.cellUp = traverseCell;
+                    traverseCell.cellDown = prevCell;
                 }
                 else
                 {
-                    startCell.cellDown = traverseCell;
-                    traverseCell.cellUp = startCell;
+                    prevCell.cellDown = traverseCell;
+                    traverseCell.cellUp = prevCell;
                 }
 
                 // When a column grows, the new cell is stitched to the matching cells beside it,
                 // but only if those neighbors already exist one row over.
-                ExtentsCell setNeighbor = startCell.cellLeft;
+                ExtentsCell setNeighbor = prevCell.cellLeft;
                 if (setNeighbor != null)
                 {
-                    if (startCell.cellY < yIndex)
+                    if (prevCell.cellY < yIndex)
                         setNeighbor = setNeighbor.cellUp;
                     else
                         setNeighbor = setNeighbor.cellDown;
@@ -155,10 +155,10 @@ public class ExtentsGrid
                     }
                 }
 
-                setNeighbor = startCell.cellRight;
+                setNeighbor = prevCell.cellRight;
                 if (setNeighbor != null)
                 {
-                    if (startCell.cellY < yIndex)
+                    if (prevCell.cellY < yIndex)
                         setNeighbor = setNeighbor.cellUp;
                     else
                         setNeighbor = setNeighbor.cellDown;
@@ -171,7 +171,7 @@ public class ExtentsGrid
                 }
             }
 
-            startCell = traverseCell;
+            prevCell = traverseCell;
         }
 
         // Counts only cells created by this call.
@@ -201,16 +201,16 @@ public class ExtentsGrid
     /// The cell is located from the object's current Pos, so this must be called before Pos
     /// changes. Otherwise a different cell is searched and false is returned.
     /// </summary>
-    public bool RemoveObj(GameObj newObj)
+    public bool RemoveObj(GameObj gameObj)
     {
         int cellX = 0;
         int cellY = 0;
 
-        FindCellPos(newObj.Pos, ref cellX, ref cellY);
+        FindCellPos(gameObj.Pos, ref cellX, ref cellY);
 
         ExtentsCell cell = BridgeCellPath(cellX, cellY);
 
-        return cell.RemoveObj(newObj);
+        return cell.RemoveObj(gameObj);
     }
 
     // will ADD cells to the grid if they don't exist, to make sure the entire grid is constructed
@@ -231,30 +231,30 @@ public class ExtentsGrid
     // must be called after load is complete
     public static void DebugDrawCell(ExtentsGrid grid, ExtentsCell drawCell, DebugDraw ddraw, Vector3 drawColor)
     {
-        Vector2 topLeft = new Vector2(grid.originPos.X + (drawCell.cellX * grid.cellWidth) + 0.5f * grid.cellWidth,
+        Vector2 cellCenter = new Vector2(grid.originPos.X + (drawCell.cellX * grid.cellWidth) + 0.5f * grid.cellWidth,
                                         grid.originPos.Y + (drawCell.cellY * grid.cellHeight) + 0.5f * grid.cellHeight);
 
         if (drawCell.cellRight != null)
         {
-            ddraw.DrawLine(new Vector2(topLeft.X, topLeft.Y + debugAdd), new Vector2(topLeft.X + grid.cellWidth, topLeft.Y + debugAdd), Vector3.UnitX);
+            ddraw.DrawLine(new Vector2(cellCenter.X, cellCenter.Y + debugAdd), new Vector2(cellCenter.X + grid.cellWidth, cellCenter.Y + debugAdd), Vector3.UnitX);
         }
 
         if (drawCell.cellLeft != null)
         {
-            ddraw.DrawLine(new Vector2(topLeft.X, topLeft.Y - debugAdd), new Vector2(topLeft.X - grid.cellWidth, topLeft.Y - debugAdd), Vector3.UnitY);
+            ddraw.DrawLine(new Vector2(cellCenter.X, cellCenter.Y - debugAdd), new Vector2(cellCenter.X - grid.cellWidth, cellCenter.Y - debugAdd), Vector3.UnitY);
         }
 
         if (drawCell.cellUp != null)
         {
-            ddraw.DrawLine(new Vector2(topLeft.X + debugAdd, topLeft.Y), new Vector2(topLeft.X + debugAdd, topLeft.Y + grid.cellHeight), Vector3.UnitZ);
+            ddraw.DrawLine(new Vector2(cellCenter.X + debugAdd, cellCenter.Y), new Vector2(cellCenter.X + debugAdd, cellCenter.Y + grid.cellHeight), Vector3.UnitZ);
         }
 
         if (drawCell.cellDown != null)
         {
-            ddraw.DrawLine(new Vector2(topLeft.X - debugAdd, topLeft.Y), new Vector2(topLeft.X - debugAdd, topLeft.Y - grid.cellHeight), Vector3.One);
+            ddraw.DrawLine(new Vector2(cellCenter.X - debugAdd, cellCenter.Y), new Vector2(cellCenter.X - debugAdd, cellCenter.Y - grid.cellHeight), Vector3.One);
         }
 
-        ddraw.DrawCircle(topLeft, 0.5f * grid.cellWidth, drawColor);
+        ddraw.DrawCircle(cellCenter, 0.5f * grid.cellWidth, drawColor);
     }
 
     void DebugDrawUpDown(DebugDraw ddraw, ExtentsCell startCell)
