@@ -38,8 +38,7 @@ public class GameLayer : GameObj
 
     public static GameLayer SpawnLayer(Level newLevel)
     {
-        GameLayer newLayer = new GameLayer(newLevel, "Layer", Vector2.Zero);
-        return newLayer;
+        return new GameLayer(newLevel, "Layer", Vector2.Zero);
     }
 
     public static string editLayerTypeString = "EditLayer";
@@ -257,7 +256,7 @@ public class GameLayer : GameObj
             if (typeName == editLayerTypeString)
             {
                 newObj = GameObjList.LoadLayer(gameClassAss, this.level, midGame, sr, version, contentMan);
-                ((GameLayer)newObj).Layer = this;
+                newObj.Layer = this;
             }
             else
                 newObj = LayerLoadObj(typeName, gameClassAss, this.level, midGame, sr, version, this, contentMan);
@@ -280,7 +279,7 @@ public class GameLayer : GameObj
                 if (typeName == editLayerTypeString)
                 {
                     newObj = GameObjList.LoadLayer(gameClassAss, this.level, midGame, sr, version, contentMan);
-                    ((GameLayer)newObj).Layer = this;
+                    newObj.Layer = this;
                 }
                 else
                 {
