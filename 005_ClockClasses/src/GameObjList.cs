@@ -114,7 +114,7 @@ public class GameObjList : GameLayer
     {
         get
         {
-            return (GameObj)StartChild;
+            return StartChild;
         }
         set
         {
