@@ -241,7 +241,7 @@ public class GameFileMan : FileMan
             return returnScene;
         }
 
-        Console.WriteLine("Unable to load drawNode " + partialPathName + ". No more space.");
+        Console.WriteLine("Unable to load drawNode " + partialPathName + noMoreSpaceStr);
         return null;
     }
 
