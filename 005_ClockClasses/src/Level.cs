@@ -206,9 +206,9 @@ public class Level : LowObj
 	}
 
 	public ManualResetEvent beginUpdates = new ManualResetEvent(false);
-	public ManualResetEvent beginWhatever = new ManualResetEvent(false);
+	public ManualResetEvent beginFinish = new ManualResetEvent(false);
 	public int readyToUpdate = 0;
-	public int readyToWhatever = 0;
+	public int readyToFinish = 0;
 
 	public Level()
 	{
@@ -344,7 +344,7 @@ public class Level : LowObj
 		// Both events are set first so a worker blocked on either one can wake up before the
 		// threads are aborted.
 		beginUpdates.Set();
-		beginWhatever.Set();
+		beginFinish.Set();
 		DestroyThreads();
 		midGame.StopAllVibration();
 		
@@ -477,8 +477,8 @@ public class Level : LowObj
 	}
 	
 	/// <summary>
-	/// Spins in 1 ms sleeps until every worker has raised readyToUpdate. Clearing readyToWhatever
-	/// and resetting beginWhatever before setting beginUpdates means no worker can pass the second
+	/// Spins in 1 ms sleeps until every worker has raised readyToUpdate. Clearing readyToFinish
+	/// and resetting beginFinish before setting beginUpdates means no worker can pass the second
 	/// barrier early.
 	/// </summary>
 	private void TriggerUpdate()
@@ -489,8 +489,8 @@ public class Level : LowObj
 			Thread.Sleep(1);
 		}
 
-		readyToWhatever = 0;
-		beginWhatever.Reset();
+		readyToFinish = 0;
+		beginFinish.Reset();
 		beginUpdates.Set();
 	}
 	
@@ -498,16 +498,16 @@ public class Level : LowObj
 	/// Mirror of TriggerUpdate: waits for every worker to reach the second barrier, then re-arms
 	/// the update barrier before releasing the workers.
 	/// </summary>
-	private void TriggerWhatever()
+	private void TriggerFinish()
 	{
-		while (readyToWhatever < updateThreads.Length)
+		while (readyToFinish < updateThreads.Length)
 		{
 			Thread.Sleep(1);
 		}
 
 		readyToUpdate = 0;
 		beginUpdates.Reset();
-		beginWhatever.Set();
+		beginFinish.Set();
 	}
 
 	//Update all game objects.
@@ -530,7 +530,7 @@ public class Level : LowObj
 			if (frameTime.Paused == false || canPauseUpdate == true)
 			{
 				TriggerUpdate();
-				TriggerWhatever();
+				TriggerFinish();
 			}
 			
 			DebugUpdate(frameTime);

@@ -80,8 +80,8 @@ namespace Low
                     RecursiveGameUpdate( startLayer );
                 }
 
-                Interlocked.Increment( ref currentLevel.readyToWhatever );
-                currentLevel.beginWhatever.WaitOne();
+                Interlocked.Increment( ref currentLevel.readyToFinish );
+                currentLevel.beginFinish.WaitOne();
 
                 if ( LowGame.programExiting )
                 {
