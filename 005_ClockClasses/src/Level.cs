@@ -244,39 +244,39 @@ public class Level : LowObj
 	public void AllocateForThreads()
 	{
 		// get levels objlist count
-		GameObj test = GameObjList.ObjStart;
+		GameObj layer = GameObjList.ObjStart;
 		
-		int ourCount = 0;
-		while(test != null)
+		int layerCount = 0;
+		while(layer != null)
 		{
-			test = test.Next;
-			ourCount += 1;
+			layer = layer.Next;
+			layerCount += 1;
 		}
 		
 		// Integer division leaves the remainder to the last thread, which keeps its start and
 		// never gets an end. Example: 10 objects over 3 threads gives 3 each, so the last thread
-		// covers 4. With fewer objects than threads this is 0, ourCount never equals it, and only
+		// covers 4. With fewer objects than threads this is 0, layerCount never equals it, and only
 		// thread 0 gets a start.
-		int amountPerThread = ourCount / updateThreads.Length;
+		int amountPerThread = layerCount / updateThreads.Length;
 
-		test = GameObjList.StartChild;
+		layer = GameObjList.StartChild;
 		int currThread = 0;		
-		ourCount = 0;		
-		updateThreads[currThread].StartLayer = test;
+		layerCount = 0;		
+		updateThreads[currThread].StartLayer = layer;
 
 		// The last thread is never given an EndLayer here; the loop stops once the other threads
 		// are assigned.
-		while(test != null && currThread < updateThreads.Length - 1)
+		while(layer != null && currThread < updateThreads.Length - 1)
 		{
-			test = test.Next;
-			ourCount += 1;
+			layer = layer.Next;
+			layerCount += 1;
 			
-			if(ourCount == amountPerThread)
+			if(layerCount == amountPerThread)
 			{
-				updateThreads[currThread].EndLayer = test;
-				updateThreads[currThread + 1].StartLayer = test;
+				updateThreads[currThread].EndLayer = layer;
+				updateThreads[currThread + 1].StartLayer = layer;
 				currThread += 1;
-				ourCount = 0;
+				layerCount = 0;
 			}
 		} 
 	}
@@ -404,7 +404,7 @@ public class Level : LowObj
 	
 	//Test/add function for when making new levels.
 	//Remove all objects with certain reference poses, and recursively try again until they are all gone.
-	private void RecursiveRemove(GameObj gameObj, string refPoseName, ref bool retVal)
+	private void RecursiveRemove(GameObj gameObj, string refPoseName, ref bool removed)
 	{		
 		//Destoy object if the refpose is a match.		
 		if(gameObj.GameplayDataProp != null && gameObj.Deleted == false)
@@ -425,22 +425,22 @@ public class Level : LowObj
 				gameObj.Delete();
 				// The search stops at the first match; RemoveObjGroup restarts the walk until a
 				// full pass deletes nothing.
-				retVal = true;
+				removed = true;
 			}
 		}
 		
-		if(retVal == false)
+		if(removed == false)
 		{
 			//Now go through every child.
 			if(gameObj.StartChild != null)
 			{
-				RecursiveRemove(gameObj.StartChild, refPoseName, ref retVal);
+				RecursiveRemove(gameObj.StartChild, refPoseName, ref removed);
 			}
 			
 			//And all objects after.
 			if(gameObj.Next != null)
 			{
-				RecursiveRemove(gameObj.Next, refPoseName, ref retVal);
+				RecursiveRemove(gameObj.Next, refPoseName, ref removed);
 			}
 		}
 	}
@@ -451,14 +451,14 @@ public class Level : LowObj
 		
 		objName = objName.ToLower();
 		//Remove all objects that match this object name search.
-		bool maintain = false;
+		bool removedAny = false;
 		// Repeats full passes, one deletion each, so n matching objects cost n+1 tree walks.
 		do
 		{
-			maintain = false;
-			RecursiveRemove(gameObjList.ObjStart, objName, ref maintain);
+			removedAny = false;
+			RecursiveRemove(gameObjList.ObjStart, objName, ref removedAny);
 		
-		}while(maintain == true);
+		}while(removedAny == true);
 	}	
 	
 	public static float fullSaveVersion = 0.140f;
@@ -650,11 +650,11 @@ public class Level : LowObj
 			Vector2 debugPosition = new Vector2(100.0f, 200);
 			Color debugTint = new Color(Vector3.UnitX);
 			debugPosition = TBox.PosToScreen(graphics, debugPosition);
-			LowGame.fonts[0].DrawString("checkUpdate obj count:"+checkUpdateObjects.ToString(), debugPosition, debugTint);
+			LowGame.fonts[(int)MidGame.FontNames.ARIAL_10].DrawString("checkUpdate obj count:"+checkUpdateObjects.ToString(), debugPosition, debugTint);
 			debugPosition.Y = debugPosition.Y + 30;
-			LowGame.fonts[0].DrawString("updated obj count:"+updatedObjects.ToString(), debugPosition, debugTint);
+			LowGame.fonts[(int)MidGame.FontNames.ARIAL_10].DrawString("updated obj count:"+updatedObjects.ToString(), debugPosition, debugTint);
 			debugPosition.Y = debugPosition.Y + 30;
-			LowGame.fonts[0].DrawString("frame step:"+midGame.FrameTimeAccess.GetStep().ToString(), debugPosition, debugTint);
+			LowGame.fonts[(int)MidGame.FontNames.ARIAL_10].DrawString("frame step:"+midGame.FrameTimeAccess.GetStep().ToString(), debugPosition, debugTint);
 			debugPosition.Y = debugPosition.Y + 30;
 			Quad.PostDrawStringReset(graphics);
 		}
@@ -716,7 +716,7 @@ public class Level : LowObj
 		// tests run per query.
 		GameCollNode node = collList.head;
 		
-		int maxIndex = 0;
+		int visitedCount = 0;
 		
 		while(node != null)
 		{
@@ -726,9 +726,9 @@ public class Level : LowObj
 			}
 			
 			node = node.next;
-			maxIndex += 1;
+			visitedCount += 1;
 
-			if(maxIndex > maxHitTests)
+			if(visitedCount > maxHitTests)
 			{
 				return;
 			}
