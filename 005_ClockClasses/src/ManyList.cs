@@ -81,16 +81,16 @@ public class ManyList
 
     protected bool Transfer(GameObjLinkNode node, GameObjLinkList sourceList, GameObjLinkList destList)
     {
-        bool goingAlive = sourceList.Remove(node);
-        if (!goingAlive)
-            goingAlive = false;
+        bool removed = sourceList.Remove(node);
+        if (!removed)
+            removed = false;
 
         destList.AddOldNode(node);
 
         if (node == null)
-            goingAlive = false;
+            removed = false;
 
-        return goingAlive;
+        return removed;
     }
 
     public void ObjDraw(Microsoft.Xna.Framework.GraphicsDeviceManager graphics, DebugDraw ddraw, CamInfo camInfo)
