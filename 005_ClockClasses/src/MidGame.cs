@@ -493,8 +493,8 @@ public class MidGame : LowGame
 			if (fileMan == null)
 			{
 				fileMan = new GameFileMan(this, "Content",  useContentManager);
-				GameFileMan genericFileMan = (GameFileMan) fileMan;
-				genericFileMan.LoadBigFiles(base.Content);
+				GameFileMan gameFileMan = (GameFileMan) fileMan;
+				gameFileMan.LoadBigFiles(base.Content);
 			}
 		}
 		else
@@ -1301,8 +1301,7 @@ public class MidGame : LowGame
 		{
 			musicCue.Resume();
 		}
-		float newCategoryVolume = musicVolume;
-		musicCategory.SetVolume(newCategoryVolume);
+		musicCategory.SetVolume(musicVolume);
 
 		int showVolumeTens = (int) (musicVolume * 100.0f) / 10;
     	gameConsole.ShowString = "Music Volume " + showVolumeTens;
@@ -1332,8 +1331,7 @@ public class MidGame : LowGame
 		// effects were paused.
 		soundEffectsCategory.Resume();
 
-		float newCategoryVolume = soundEffectsVolume;
-		soundEffectsCategory.SetVolume(newCategoryVolume);
+		soundEffectsCategory.SetVolume(soundEffectsVolume);
 
 		int showVolumeTens = (int) (soundEffectsVolume * 100.0f) / 10;
     	gameConsole.ShowString = "SFX Volume " + showVolumeTens;
