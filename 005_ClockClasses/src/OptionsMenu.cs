@@ -90,7 +90,7 @@ public class OptionsMenu : MenuBase
 
     private void DrawSelector(GraphicsDeviceManager graphics, DebugDraw ddraw, CamInfo camInfo)
     {
-        int jointId = TextMenuObj.optionsJointIds[(int)(selectionIndex)];
+        int jointId = TextMenuObj.optionsJointIds[selectionIndex];
         selector.Pos = GetJoint(jointId).DrawPos;
         float menuMult = (menuScale * (1.0f / camInfo.Zoom));
         // This scales the menu itself, not the selector, so the selector inherits scale through
@@ -258,8 +258,8 @@ public class OptionsMenu : MenuBase
             // set follows the current clock's start type.
             TurnOffAllText();
             TurnOnProperText();
-            MidGame myPG = MidGameAccess;
-            if (myPG.CheckPadLeftStickPushUp())
+            MidGame midGame = MidGameAccess;
+            if (midGame.CheckPadLeftStickPushUp())
             {
                 // switchSelection makes a held stick move the selection one step only; it clears
                 // when the stick returns to neutral.
@@ -272,7 +272,7 @@ public class OptionsMenu : MenuBase
                     TestSelectionUp();
                 }
             }
-            else if (myPG.CheckPadLeftStickPushDown())
+            else if (midGame.CheckPadLeftStickPushDown())
             {
                 if (!switchSelection)
                 {
@@ -287,7 +287,7 @@ public class OptionsMenu : MenuBase
             {
                 switchSelection = false;
             }
-            if (myPG.CheckPadAButtonPressed())
+            if (midGame.CheckPadAButtonPressed())
             {
                 ToggleSelection();
             }
