@@ -29,16 +29,16 @@ namespace ClockClasses
         /// </summary>
         public void NewAttachJointId( int newJointId, GameObj newObj )
         {
-            bool newAttachObj = false;
+            bool attachObjChanged = false;
 
             if ( newObj != attachObj )
             {
                 attachObj = newObj;
 
-                newAttachObj = true;
+                attachObjChanged = true;
             }
 
-            if ( newJointId != attachJointId || newAttachObj )
+            if ( newJointId != attachJointId || attachObjChanged )
             {
                 attachJointId = newJointId;
 
@@ -50,7 +50,7 @@ namespace ClockClasses
                 {
                     if ( attachObj != null )
                     {
-                        oldAttachPos = ( (AnimNode)attachObj.GetJoint( attachJointId ) ).DrawPos;
+                        oldAttachPos = attachObj.GetJoint( attachJointId ).DrawPos;
                     }
                 }
             }
@@ -71,11 +71,11 @@ namespace ClockClasses
                     return Vector2.Zero;
                 }
 
-                Vector2 retPos = ( (AnimNode)attachObj.GetJoint( attachJointId ) ).DrawPos - oldAttachPos;
+                Vector2 jointMove = attachObj.GetJoint( attachJointId ).DrawPos - oldAttachPos;
 
-                oldAttachPos = ( (AnimNode)attachObj.GetJoint( attachJointId ) ).DrawPos;
+                oldAttachPos = attachObj.GetJoint( attachJointId ).DrawPos;
 
-                return retPos;
+                return jointMove;
             }
 
             return Vector2.Zero;
