@@ -45,7 +45,7 @@ namespace ClockClasses
             base.SetTextColor( frontColor, backColor );
 
             Joint backJoint = GetJoint( numberBackJointId );
-            ( (AnimNode)backJoint ).Tint = -( Vector3.One - frontColor );
+            backJoint.Tint = -( Vector3.One - frontColor );
 
             ForceAnimRefresh( updateThreadIndex );
         }
