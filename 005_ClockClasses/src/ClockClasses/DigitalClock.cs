@@ -177,7 +177,7 @@ namespace ClockClasses
         {
             Joint joint = GetJoint( jointId );
             Vector2 drawPos = TBox.PosToScreen(
-                graphics, ( (AnimNode)joint ).DrawPos, camInfo.Pos, LowGame.fontResMult * LowGame.resHeightMult );
+                graphics, joint.DrawPos, camInfo.Pos, LowGame.fontResMult * LowGame.resHeightMult );
 
             Color tempColor = new Color( useColor );
 
@@ -195,7 +195,7 @@ namespace ClockClasses
         {
             Joint joint = GetJoint( jointId );
             Vector2 drawPos = TBox.PosToScreen(
-                graphics, ( (AnimNode)joint ).DrawPos, camInfo.Pos, LowGame.fontResMult * LowGame.resHeightMult );
+                graphics, joint.DrawPos, camInfo.Pos, LowGame.fontResMult * LowGame.resHeightMult );
 
             Color tempColor = new Color( useColor );
             font.DrawStringRimmed( drawStr, drawPos, tempColor, 0, useScale * textScale *
@@ -225,8 +225,8 @@ namespace ClockClasses
                 padLeft.Y = -minHourMove;
             }
 
-            float xMove = padLeft.Y * hourSpeed * frameTime.GetStep();
-            alarmHour += xMove;
+            float alarmStep = padLeft.Y * hourSpeed * frameTime.GetStep();
+            alarmHour += alarmStep;
             if( System.Math.Abs( alarmHour - lastAlarmHour ) > 1.0f )
             {
                 lastAlarmHour = alarmHour;
@@ -254,8 +254,8 @@ namespace ClockClasses
                 alarmPM = false;
             }
 
-            xMove = padDPad.Y * minuteSpeed * frameTime.GetStep();
-            alarmMinute += xMove;
+            alarmStep = padDPad.Y * minuteSpeed * frameTime.GetStep();
+            alarmMinute += alarmStep;
 
             if( System.Math.Abs( alarmMinute - lastAlarmMinute ) > 1.0f )
             {
@@ -400,9 +400,7 @@ namespace ClockClasses
                 ++j;
             }
 
-            currStr = new string( newChars );
-
-            return currStr;
+            return new string( newChars );
         }
 
         /// <summary>
@@ -572,9 +570,6 @@ namespace ClockClasses
             //------   Get Current Hours And Time
 
             base.Draw( graphics, ddraw, camInfo );
-
-            float currHour = currTime.Hour;
-            float currMin = currTime.Minute;
 
             // Turns the effect pass off for text drawing. PostDrawStringReset at the end restores
             // state after it.
