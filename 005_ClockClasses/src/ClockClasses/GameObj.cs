@@ -714,13 +714,13 @@ namespace ClockClasses
             // Deleted is set first so anything checking Deleted during teardown skips this object.
             deleted = true;
 
-            bool FoundBad = true;
+            bool removedAny = true;
             // RecursiveCollRemove stops at the first node it removes, so this loops until a full
             // pass removes nothing. Children are unlinked from collisions but stay in the tree.
-            while (FoundBad && StartChild != null)
+            while (removedAny && StartChild != null)
             {
-                FoundBad = false;
-                RecursiveCollRemove(StartChild, ref FoundBad);
+                removedAny = false;
+                RecursiveCollRemove(StartChild, ref removedAny);
             }
 
 
@@ -745,23 +745,22 @@ namespace ClockClasses
             deleted = true;
         }
 
-        private void RecursiveCollRemove(GameObj gameObj, ref bool retVal)
+        private void RecursiveCollRemove(GameObj gameObj, ref bool removedAny)
         {
-            bool removeVal = gameObj.RemoveFromCollList();
-            if (removeVal)
+            if (gameObj.RemoveFromCollList())
             {
-                retVal = true;
+                removedAny = true;
                 return;
             }
 
 
             if (gameObj.StartChild != null)
             {
-                RecursiveCollRemove(gameObj.StartChild, ref retVal);
+                RecursiveCollRemove(gameObj.StartChild, ref removedAny);
             }
             if (gameObj.Next != null)
             {
-                RecursiveCollRemove(gameObj.Next, ref retVal);
+                RecursiveCollRemove(gameObj.Next, ref removedAny);
             }
         }
 
@@ -1309,9 +1308,7 @@ namespace ClockClasses
 
         public bool AllPlayersInVolume(Volume testVol, bool combatOnly)
         {
-            bool result = false;
-
-            return result;
+            return false;
         }
 
         public static bool CheckToUpdatePos(Vector2 camPos, Vector2 checkPos, float checkDepth, float totalUpdateDist)
@@ -1458,7 +1455,7 @@ namespace ClockClasses
                 {
                     // Bit 128 in the hit flag override picks the jump-through color for the debug
                     // collision draw.
-                    if ((hitFlagsOverride & 128) != 0)
+                    if ((hitFlagsOverride & (int)CollNode.HitFlagsEnum.JUMP_THROUGH) != 0)
                         CollNode.collNodeColor = jumpThroughNodeColor;
                     else
                         CollNode.collNodeColor = CollNode.defaultCollNodeColor;
@@ -1974,7 +1971,7 @@ namespace ClockClasses
             GameFileMan fileMan = midGame.FileManAccess;
 
             if (fileMan.bigFileDrawNodes != null)
-                drawNode = (ObjScene)fileMan.LoadDrawNode(midGame, drawNodeName, contentMan, newThreadIndex);
+                drawNode = fileMan.LoadDrawNode(midGame, drawNodeName, contentMan, newThreadIndex);
             else if (contentMan != null)
             {
 
@@ -1991,7 +1988,7 @@ namespace ClockClasses
             }
             else
             {
-                drawNode = (ObjScene)fileMan.LoadDrawNode(midGame, drawNodeName, null, newThreadIndex);
+                drawNode = fileMan.LoadDrawNode(midGame, drawNodeName, null, newThreadIndex);
             }
 
             drawNode.OwnerObj = this;
@@ -2088,11 +2085,11 @@ namespace ClockClasses
                 GameFileMan fileMan = midGame.FileManAccess;
 
                 if (fileMan.bigFileGameplayData != null)
-                    gameplayData = (GameplayData)fileMan.LoadGameplayData(gameplayName, contentMan);
+                    gameplayData = fileMan.LoadGameplayData(gameplayName, contentMan);
                 else if (contentMan != null)
                     gameplayData = contentMan.Load<GameplayData>(FileMan.GetGameplayFolderName() + gameplayName);
                 else
-                    gameplayData = (GameplayData)fileMan.LoadGameplayData(gameplayName, null);
+                    gameplayData = fileMan.LoadGameplayData(gameplayName, null);
 
                 // Gameplay data may name the skeleton, used when no draw node name was given. This
                 // must run before LoadDrawObj.
@@ -2343,10 +2340,10 @@ namespace ClockClasses
 
                         if (attrArray.Length > 0)
                         {
-                            int symbolValue = LowObj.ReadInt(sr);
+                            int intValue = LowObj.ReadInt(sr);
                             varCount--;
 
-                            Prop.SetValue(this, symbolValue, null);
+                            Prop.SetValue(this, intValue, null);
                         }
                         else
                         {
@@ -2378,10 +2375,10 @@ namespace ClockClasses
                                     attrArray = Prop.GetCustomAttributes(typeof(LevEditGameObjLink), false);
                                     if (attrArray.Length > 0)
                                     {
-                                        int retId = LowObj.ReadInt(sr);
+                                        int linkId = LowObj.ReadInt(sr);
                                         varCount--;
 
-                                        Prop.SetValue(this, retId, null);
+                                        Prop.SetValue(this, linkId, null);
                                     }
                                 }
                             }
