@@ -2,7 +2,7 @@ namespace ClockClasses
 {
     public class GroundInfo
     {
-        private const int ledgeFlag = 128;
+        private const int ledgeFlag = (int)CollNode.HitFlagsEnum.JUMP_THROUGH;
 
         protected float groundTimer;
         public float oldGroundTimer;
