@@ -55,13 +55,13 @@ namespace ClockClasses
         /// Unlinks the node from the head, the tail or the middle. A node that matches none of
         /// these still has its links cleared and the count decremented.
         /// </summary>
-        public void RemoveNode( GameCollNode newNode )
+        public void RemoveNode( GameCollNode node )
         {
-            newNode.gameObj.ASSERT( nodeCount > 0, assertNodeCountStr );
-            newNode.gameObj.ASSERT( head != null, assertHeadStr );
-            newNode.gameObj.ASSERT( tail != null, assertTailStr );
+            node.gameObj.ASSERT( nodeCount > 0, assertNodeCountStr );
+            node.gameObj.ASSERT( head != null, assertHeadStr );
+            node.gameObj.ASSERT( tail != null, assertTailStr );
 
-            if ( newNode == head )
+            if ( node == head )
             {
                 // For a single-node list, head.next is null, so this empties the tail too.
                 if ( tail == head )
@@ -76,7 +76,7 @@ namespace ClockClasses
                     head.prev = null;
                 }
             }
-            else if ( newNode == tail )
+            else if ( node == tail )
             {
                 tail = tail.prev;
 
@@ -85,14 +85,14 @@ namespace ClockClasses
                     tail.next = null;
                 }
             }
-            else if ( newNode.prev != null && newNode.next != null )
+            else if ( node.prev != null && node.next != null )
             {
-                newNode.prev.next = newNode.next;
-                newNode.next.prev = newNode.prev;
+                node.prev.next = node.next;
+                node.next.prev = node.prev;
             }
 
-            newNode.next = null;
-            newNode.prev = null;
+            node.next = null;
+            node.prev = null;
 
             --nodeCount;
         }
