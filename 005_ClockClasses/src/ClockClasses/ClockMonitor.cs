@@ -540,9 +540,9 @@ namespace ClockClasses
                 {
                     focusClockIndex = clockObj.FocusIndex;
                     CurrentClock = clockObj;
-                    CamInfo camVol = CamAccess;
-                    camVol.Zoom = CamInfo.gameStartZoom;
-                    camVol.Pos = -currentClock.Pos;
+                    CamInfo cam = CamAccess;
+                    cam.Zoom = CamInfo.gameStartZoom;
+                    cam.Pos = -currentClock.Pos;
                 }
             }
         }
