@@ -256,15 +256,15 @@ namespace ClockApp
 			Window.AllowUserResizing = true;
 			Window.ClientSizeChanged += new EventHandler<EventArgs>(this.WindowClientSizeChanged);
 
-			float screenHeight = 0.5f * viewport.Height;
-			float screenWidth = 0.5f * viewport.Width;
+			float halfScreenHeight = 0.5f * viewport.Height;
+			float halfScreenWidth = 0.5f * viewport.Width;
 			LowGame.colorSquare = new BEffect();
 			LowGame.colorSquare.InitGraphics(graphics, this.Content, @"textures\effects\basic\colorSquare", worldMatrix, viewMatrix, projectionMatrix);
 
 			this.gameConsole = new GameConsole(
-				new Vector2(ObjScene.borderLeft - screenWidth, -screenHeight + 20f),
+				new Vector2(ObjScene.borderLeft - halfScreenWidth, -halfScreenHeight + 20f),
 				TBox.buttonColor,
-				fonts[0],
+				fonts[(int)MidGame.FontNames.ARIAL_10],
 				LowGame.colorSquare
 				);
 
@@ -286,10 +286,11 @@ namespace ClockApp
 
 			if (LowGame.allowTBoxes)
 			{
-				this.quitBox = new QuitBox(new Vector2(-100, 100), TBox.buttonColor, fonts[3], fonts[2], LowGame.colorSquare);
+				this.quitBox = new QuitBox(new Vector2(-100, 100), TBox.buttonColor,
+					fonts[(int)MidGame.FontNames.TREB_14], fonts[(int)MidGame.FontNames.TREB_12], LowGame.colorSquare);
 				quitBox.onCallback = this.QuitONCallback;
 
-				this.pauseBox = new TBox("Paused", new Vector2(-100, 100), TBox.buttonColor, fonts[3], LowGame.colorSquare);
+				this.pauseBox = new TBox("Paused", new Vector2(-100, 100), TBox.buttonColor, fonts[(int)MidGame.FontNames.TREB_14], LowGame.colorSquare);
 				pauseBox.onCallback = this.QuitONCallback;
 			}
 
@@ -404,7 +405,7 @@ namespace ClockApp
 			graphics.ApplyChanges();
 		}
 
-		private bool EqualsOnePointThree(float checkVal)
+		private bool IsNearFourByThree(float checkVal)
 		{
 			// This is an open range, so 4:3 (about 1.333) passes and 5:4 (1.25) and 16:10 (1.6) do
 			// not.
@@ -423,7 +424,7 @@ namespace ClockApp
 			// on every pass and end up holding the final mode in the list, whether or not it fits.
 			foreach (DisplayMode dm in GraphicsAdapter.DefaultAdapter.SupportedDisplayModes) // sorted from lowest to highest
 			{	
-				if (dm.Width <= maxResWidth && dm.Height <= maxResHeight && EqualsOnePointThree(dm.AspectRatio))
+				if (dm.Width <= maxResWidth && dm.Height <= maxResHeight && IsNearFourByThree(dm.AspectRatio))
 				{
 					e.GraphicsDeviceInformation.PresentationParameters.BackBufferFormat = dm.Format;
 					e.GraphicsDeviceInformation.PresentationParameters.BackBufferHeight = dm.Height;
@@ -527,8 +528,7 @@ namespace ClockApp
 
 		private void StartTestLevel()
 		{
-			int levelIndex = (int)MidGame.LEVEL_INDICES.TEST_LEVEL;
-			this.currentLevelIndex = (MidGame.LEVEL_INDICES)levelIndex;
+			this.currentLevelIndex = MidGame.LEVEL_INDICES.TEST_LEVEL;
 			ClockObj.focusIndexLoadedStatic = 0;
 			this.LoadLevel(this.currentLevelStr, this.currentLevelIndex);
 			levelLoaded.GamePostLoad();
@@ -638,36 +638,36 @@ namespace ClockApp
 
 		public void DebugControls(FrameTime frameTime)
 		{
-			float tempTime;
+			float speedMod;
 
 			// Slow mode//////////////////////////////////////////
 			if (base.NewKeyPressed(Keys.OemMinus))
 			{
-				tempTime = 0.1f;
+				speedMod = 0.1f;
 
 				// Pressing the same key again returns speed to 1x. Pressing the other key switches
 				// straight to its speed.
-				if (frameTime.debugSpeedMod == tempTime)
+				if (frameTime.debugSpeedMod == speedMod)
 				{
 					frameTime.debugSpeedMod = 1f;
 				}
 				else
 				{
-					frameTime.debugSpeedMod = tempTime;
+					frameTime.debugSpeedMod = speedMod;
 				}
 			}
 			// Faster mode////////////////////////////////////////
 			if (base.NewKeyPressed(Keys.OemPlus))
 			{
-				tempTime = 2f;
+				speedMod = 2f;
 
-				if (frameTime.debugSpeedMod == tempTime)
+				if (frameTime.debugSpeedMod == speedMod)
 				{
 					frameTime.debugSpeedMod = 1f;
 				}
 				else
 				{
-					frameTime.debugSpeedMod = tempTime;
+					frameTime.debugSpeedMod = speedMod;
 				}
 			}
 
@@ -1000,10 +1000,10 @@ namespace ClockApp
 
 		private void DrawScreenBox(DebugDraw ddraw)
 		{
-			float similarHeight = 480.0f;
-			float similarWidth = 640;
+			float boxHeight = 480.0f;
+			float boxWidth = 640;
 
-			ddraw.DrawRect(-this.camInfo.Pos, similarWidth, similarHeight, 0f, this.screenBoxColor);
+			ddraw.DrawRect(-this.camInfo.Pos, boxWidth, boxHeight, 0f, this.screenBoxColor);
 		}
 
 		private void DebugDrawBools(Vector2 fpos, bool[] barray, string preStr)
@@ -1012,7 +1012,7 @@ namespace ClockApp
 			Color c = new Color(Vector3.UnitX);
 			
 			fpos.X = 50f;
-			fonts[0].DrawString(preStr, fpos, c);
+			fonts[(int)MidGame.FontNames.ARIAL_10].DrawString(preStr, fpos, c);
 
 			fpos.X = 150f;
 			for (int i = 0; i < barray.Length; i++)
@@ -1022,25 +1022,25 @@ namespace ClockApp
 				{
 					ival = 1;
 				}
-				fonts[0].DrawString(ival.ToString(), fpos, c);
+				fonts[(int)MidGame.FontNames.ARIAL_10].DrawString(ival.ToString(), fpos, c);
 				fpos.X += 15f;
 			}
 			Quad.PostDrawStringReset(graphics);
 		}
 
-		private void DebugDrawInts(Vector2 fpos, int[] barray, string preStr)
+		private void DebugDrawInts(Vector2 fpos, int[] values, string preStr)
 		{
 			Quad.SetEffectPassOff(graphics);
 
 			Color c = new Color(Vector3.UnitX);
 			
 			fpos.X = 50f;
-			fonts[0].DrawString(preStr, fpos, c);
+			fonts[(int)MidGame.FontNames.ARIAL_10].DrawString(preStr, fpos, c);
 
 			fpos.X = 150f;
-			for (int i = 0; i < barray.Length; i++)
+			for (int i = 0; i < values.Length; i++)
 			{
-				fonts[0].DrawString(barray[i].ToString(), fpos, c);
+				fonts[(int)MidGame.FontNames.ARIAL_10].DrawString(values[i].ToString(), fpos, c);
 				fpos.X += 15f;
 			}
 
@@ -1057,15 +1057,15 @@ namespace ClockApp
 				fpos = TBox.PosToScreen(graphics, fpos);
 
 				fpos.Y += 30f;
-				fonts[0].DrawString("GC TotalMemory:" + GC.GetTotalMemory(false).ToString(), fpos, drawColor);
+				fonts[(int)MidGame.FontNames.ARIAL_10].DrawString("GC TotalMemory:" + GC.GetTotalMemory(false).ToString(), fpos, drawColor);
 				fpos.Y += 30f;
-				fonts[0].DrawString("cam zoom:" + camInfo.Zoom.ToString(), fpos, drawColor);
+				fonts[(int)MidGame.FontNames.ARIAL_10].DrawString("cam zoom:" + camInfo.Zoom.ToString(), fpos, drawColor);
 
 				fpos.Y += 25f;
 				fpos.Y += 25f;
 				Quad.SetEffectPassOff(graphics);
 				drawColor = new Color(Vector3.UnitY);
-				fonts[0].DrawString(totalGameplayTime.GetDebugString(), fpos, drawColor);
+				fonts[(int)MidGame.FontNames.ARIAL_10].DrawString(totalGameplayTime.GetDebugString(), fpos, drawColor);
 				fpos.Y += 25f;
 
 				Quad.PostDrawStringReset(graphics);
